@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace OBDALIO.Biomech
+{
+    /// <summary>
+    /// Returns false when the bone cannot be found; the position is world space when it comes from
+    /// AnimatorBoneEstimator.
+    /// </summary>
+    public interface IHumanBonePositionEstimator
+    {
+        bool TryGetPosition(HumanBodyBones bone, out Vector3 position);
+    }
+}

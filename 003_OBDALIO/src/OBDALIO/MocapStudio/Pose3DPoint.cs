@@ -1,0 +1,9 @@
+namespace OBDALIO.MocapStudio
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class Pose3DPoint
+    {
+    }
+}

@@ -1,0 +1,17 @@
+namespace SimpleJSON
+{
+    /// <summary>
+    /// Values start at 1, so default(JSONNodeType) matches no named member.
+    /// </summary>
+    public enum JSONNodeType
+    {
+        Array = 1,
+        Object = 2,
+        String = 3,
+        Number = 4,
+        NullValue = 5,
+        Boolean = 6,
+        None = 7,
+        Custom = 0xFF,
+    }
+}
