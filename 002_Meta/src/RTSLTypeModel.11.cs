@@ -452,7 +452,7 @@ public sealed partial class RTSLTypeModel : TypeModel
 		// fresh instance gets the same default back.
 		if (obj.transition != default(UnityEngine.UI.Selectable.Transition))
 		{
-			ProtoWriter.WriteFieldHeader(272, WireType.Varint, dest);
+			ProtoWriter.WriteFieldHeader(272, WireType.Variant, dest);
 			ProtoWriter.WriteInt32((int)obj.transition, dest);
 		}
 		if (obj.colors != null)
@@ -479,19 +479,19 @@ public sealed partial class RTSLTypeModel : TypeModel
 		// An id of 0 is left out, so 0 and a missing reference read back the same.
 		if (obj.targetGraphic != 0L)
 		{
-			ProtoWriter.WriteFieldHeader(276, WireType.Varint, dest);
+			ProtoWriter.WriteFieldHeader(276, WireType.Variant, dest);
 			ProtoWriter.WriteInt64(obj.targetGraphic, dest);
 		}
 		// false is not written; a reader must treat a missing field 277 as false.
 		if (obj.interactable != false)
 		{
-			ProtoWriter.WriteFieldHeader(277, WireType.Varint, dest);
+			ProtoWriter.WriteFieldHeader(277, WireType.Variant, dest);
 			ProtoWriter.WriteBoolean(obj.interactable, dest);
 		}
 		// As with targetGraphic, a 0 image id is left out.
 		if (obj.image != 0L)
 		{
-			ProtoWriter.WriteFieldHeader(278, WireType.Varint, dest);
+			ProtoWriter.WriteFieldHeader(278, WireType.Variant, dest);
 			ProtoWriter.WriteInt64(obj.image, dest);
 		}
 	}

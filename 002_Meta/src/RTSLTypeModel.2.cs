@@ -8,9 +8,7 @@ using ProtoBuf.Meta;
 
 using UnityEngine.Battlehub.SL2;
 using Battlehub.RTEditor;
-using Battlehub.RTEditor.Models;
 using Battlehub.RTCommon;
-using Battlehub.RTHandles;
 using Battlehub.RTSL;
 using UnityObject = UnityEngine.Object;
 using Object = UnityEngine.Object;

@@ -4,7 +4,6 @@ using ProtoBuf;
 using ProtoBuf.Meta;
 using UnityEngine;
 
-using Battlehub.Utils;
 
 
 public sealed partial class RTSLTypeModel : TypeModel

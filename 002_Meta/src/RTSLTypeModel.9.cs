@@ -150,7 +150,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel {
                     // varints, read until the block is exhausted.
                     if (reader.WireType == WireType.String) {
                         var token2 = ProtoReader.StartSubItem(reader);
-                        while (ProtoReader.HasSubValue(WireType.Varint, reader)) {
+                        while (ProtoReader.HasSubValue(WireType.Variant, reader)) {
                             value2.Add(reader.ReadInt64());
                         }
                         ProtoReader.EndSubItem(token2, reader);
@@ -224,7 +224,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel {
         // fields.
         if (obj.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentMeshRenderer<long>)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentMeshRenderer<long>), obj.GetType());
 
-        {var __val = obj.additionalVertexStreams; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(256, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
+        {var __val = obj.additionalVertexStreams; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(256, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
     }
 
     /// <summary>
@@ -269,12 +269,12 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel {
         // being partly written.
         if (obj.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentSkinnedMeshRenderer<long>)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentSkinnedMeshRenderer<long>), obj.GetType());
 
-        {var __val = obj.quality; if (__val != default(global::UnityEngine.SkinQuality)) {ProtoBuf.ProtoWriter.WriteFieldHeader(256, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteInt32((int)__val, writer); }}
-        {var __val = obj.updateWhenOffscreen; if (__val != default(bool)) {ProtoBuf.ProtoWriter.WriteFieldHeader(257, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteBoolean(__val, writer); }}
-        {var __val = obj.rootBone; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(258, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
-        {var __arr = obj.bones; if (__arr != null) { for (int __i = 0; __i < __arr.Length; ++__i) { var __val = __arr[__i]; ProtoBuf.ProtoWriter.WriteFieldHeader(259, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); } } }
-        {var __val = obj.sharedMesh; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(260, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
-        {var __val = obj.skinnedMotionVectors; if (__val != default(bool)) {ProtoBuf.ProtoWriter.WriteFieldHeader(261, ProtoBuf.WireType.Varint, writer); ProtoBuf.ProtoWriter.WriteBoolean(__val, writer); }}
+        {var __val = obj.quality; if (__val != default(global::UnityEngine.SkinQuality)) {ProtoBuf.ProtoWriter.WriteFieldHeader(256, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteInt32((int)__val, writer); }}
+        {var __val = obj.updateWhenOffscreen; if (__val != default(bool)) {ProtoBuf.ProtoWriter.WriteFieldHeader(257, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteBoolean(__val, writer); }}
+        {var __val = obj.rootBone; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(258, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
+        {var __arr = obj.bones; if (__arr != null) { for (int __i = 0; __i < __arr.Length; ++__i) { var __val = __arr[__i]; ProtoBuf.ProtoWriter.WriteFieldHeader(259, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); } } }
+        {var __val = obj.sharedMesh; if (__val != default(long)) {ProtoBuf.ProtoWriter.WriteFieldHeader(260, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteInt64(__val, writer); }}
+        {var __val = obj.skinnedMotionVectors; if (__val != default(bool)) {ProtoBuf.ProtoWriter.WriteFieldHeader(261, ProtoBuf.WireType.Variant, writer); ProtoBuf.ProtoWriter.WriteBoolean(__val, writer); }}
         {var __val = obj.localBounds; if (__val != null) {ProtoBuf.ProtoWriter.WriteFieldHeader(262, ProtoBuf.WireType.String, writer); var token = ProtoBuf.ProtoWriter.StartSubItem(__val, writer); Write(__val, writer); ProtoBuf.ProtoWriter.EndSubItem(token, writer); }}
     }
 
@@ -319,7 +319,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel {
                     List<long> value2 = new List<long>();
                     if (reader.WireType == WireType.String) {
                         var token2 = ProtoReader.StartSubItem(reader);
-                        while (ProtoReader.HasSubValue(WireType.Varint, reader)) {
+                        while (ProtoReader.HasSubValue(WireType.Variant, reader)) {
                             value2.Add(reader.ReadInt64());
                         }
                         ProtoReader.EndSubItem(token2, reader);

@@ -64,7 +64,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         var __tmp_hashCode = value.hashCode;
         if (__tmp_hashCode != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(256, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(256, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_hashCode, dest);
         }
         
@@ -78,7 +78,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         var __tmp_materialHashCode = value.materialHashCode;
         if (__tmp_materialHashCode != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(258, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(258, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_materialHashCode, dest);
         }
         
@@ -233,7 +233,7 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         // on the wire.
         if (__tmp_enabled != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(261, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(261, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(__tmp_enabled, dest);
         }
         
@@ -242,42 +242,42 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         var __tmp_shadowCastingMode = (int)value.shadowCastingMode;
         if (__tmp_shadowCastingMode != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(262, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(262, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_shadowCastingMode, dest);
         }
         
         var __tmp_receiveShadows = value.receiveShadows;
         if (__tmp_receiveShadows != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(263, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(263, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(__tmp_receiveShadows, dest);
         }
         
         var __tmp_motionVectorGenerationMode = (int)value.motionVectorGenerationMode;
         if (__tmp_motionVectorGenerationMode != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(264, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(264, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_motionVectorGenerationMode, dest);
         }
         
         var __tmp_lightProbeUsage = (int)value.lightProbeUsage;
         if (__tmp_lightProbeUsage != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(265, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(265, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_lightProbeUsage, dest);
         }
         
         var __tmp_reflectionProbeUsage = (int)value.reflectionProbeUsage;
         if (__tmp_reflectionProbeUsage != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(266, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(266, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_reflectionProbeUsage, dest);
         }
         
         var __tmp_renderingLayerMask = value.renderingLayerMask;
         if (__tmp_renderingLayerMask != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(267, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(267, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteUInt32(__tmp_renderingLayerMask, dest);
         }
         
@@ -293,21 +293,21 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         var __tmp_sortingLayerID = value.sortingLayerID;
         if (__tmp_sortingLayerID != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(269, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(269, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_sortingLayerID, dest);
         }
         
         var __tmp_sortingOrder = value.sortingOrder;
         if (__tmp_sortingOrder != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(270, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(270, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_sortingOrder, dest);
         }
         
         var __tmp_allowOcclusionWhenDynamic = value.allowOcclusionWhenDynamic;
         if (__tmp_allowOcclusionWhenDynamic != default)
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(271, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(271, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(__tmp_allowOcclusionWhenDynamic, dest);
         }
         
@@ -328,14 +328,14 @@ public sealed partial class RTSLTypeModel : global::ProtoBuf.Meta.TypeModel
         var __tmp_lightmapIndex = value.lightmapIndex;
         if (__tmp_lightmapIndex != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(274, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(274, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_lightmapIndex, dest);
         }
         
         var __tmp_realtimeLightmapIndex = value.realtimeLightmapIndex;
         if (__tmp_realtimeLightmapIndex != default(int))
         {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(275, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(275, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(__tmp_realtimeLightmapIndex, dest);
         }
         

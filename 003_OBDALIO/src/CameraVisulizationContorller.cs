@@ -14,6 +14,8 @@ using OBDALIO.Unity.SDK;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Quaternion = UnityEngine.Quaternion;
+using Vector3 = UnityEngine.Vector3;
 
 /// <summary>
 /// Keeps one CameraView per networked camera: a gizmo in the 3D view, an indicator in the side
@@ -384,11 +386,11 @@ public class CameraVisulizationContorller : MonoBehaviour {
                          $"{e.OldValue.ToString( e.Input.Format )} >> " +
                          $"{e.NewValue.ToString( e.Input.Format )}",
       async () => {
-        e.Input.SetValue( e.NewValue, push: true );
+        e.Input.SetValue( e.NewValue, invokeEvent: false );
         await OnFieldValueChanged( fieldName, e.NewValue );
       },
       async () => {
-        e.Input.SetValue( e.OldValue, push: true );
+        e.Input.SetValue( e.OldValue, invokeEvent: false );
         await OnFieldValueChanged( fieldName, e.OldValue );
       } );
   }

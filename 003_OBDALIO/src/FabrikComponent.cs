@@ -77,7 +77,7 @@ public class FabrikComponent : MonoBehaviour
     // Create the solver with just the skeleton profile
     _solver = new FabrikFullBodyIK(
         boneLengthEstimator: _boneLengthEstimator,
-        skeleton: skeleton,
+        skeletonData: skeleton,
         spineBoneCount: 3);
 
     // Missing targets are created so Update can always write to all fourteen; with ExecuteAlways

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Assimp;
 using OBDALIO.Unity.SDK;
 
 /// <summary>

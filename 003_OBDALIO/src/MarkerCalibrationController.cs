@@ -13,6 +13,8 @@ using OBDALIO.Unity.SDK;
 using UnityEngine;
 using UnityEngine.UI;
 using static OBDALIO.GRPC.CVS.ObjectDetectionService;
+using Range = OBDALIO.MocapUI.Range;
+using Vector3 = UnityEngine.Vector3;
 
 public class MarkerCalibrationController : MonoBehaviour {
     public static class MaterialProperties {

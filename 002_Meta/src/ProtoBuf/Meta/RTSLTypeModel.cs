@@ -1,6 +1,5 @@
 #pragma warning disable CS1591, CS0612, CS3021, IDE1006
-namespace ProtoBuf.Meta
-{
+using ProtoBuf.Meta;
     using global::System;
     public sealed partial class RTSLTypeModel : TypeModel
     {
@@ -493,5 +492,4 @@ namespace ProtoBuf.Meta
         };
         }
     }
-}
 #pragma warning restore CS1591, CS0612, CS3021, IDE1006

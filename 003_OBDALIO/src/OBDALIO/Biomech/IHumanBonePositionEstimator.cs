@@ -8,6 +8,9 @@ namespace OBDALIO.Biomech
     /// </summary>
     public interface IHumanBonePositionEstimator
     {
+        /// <summary>
+        /// Check the return value before reading position; the bone may have no estimate.
+        /// </summary>
         bool TryGetPosition(HumanBodyBones bone, out Vector3 position);
     }
 }

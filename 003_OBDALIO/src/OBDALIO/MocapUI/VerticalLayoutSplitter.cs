@@ -1,6 +1,7 @@
 namespace OBDALIO.MocapUI
 {
     using System.Collections;
+    using OBDALIO.Unity.SDK;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;

@@ -92,6 +92,17 @@ namespace OBDALIO.PropertyGrid
             TypeConverter = TypeDescriptor.GetConverter(this.PropertyType);
         }
 
+        private PropertyInfoBase(Object[] items, FieldInfo field)
+            : this(field.Name, field.FieldType, field.GetValue, field.IsInitOnly ? null : field.SetValue, items)
+        {
+            Header = field.GetCustomAttribute<HeaderAttribute>()?.header;
+        }
+
+        private PropertyInfoBase(Object[] items, PropertyInfo property)
+            : this(property.Name, property.PropertyType, property.GetValue, property.SetMethod?.IsPublic == true ? property.SetValue : null, items)
+        {
+        }
+
         public Object ConvertFromObject(Object value)
         {
             // Strings go through the TypeConverter. If that fails, an error is logged and the

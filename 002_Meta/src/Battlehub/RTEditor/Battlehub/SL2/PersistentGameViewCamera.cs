@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace Battlehub.RTEditor.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentGameViewCamera<TID> : global::UnityEngine.Battlehub.SL2.PersistentMonoBehaviour<TID>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace Battlehub.RTSL.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentRuntimeScene<TID> : PersistentRuntimePrefab<TID>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace UnityEngine.Audio.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentAudioMixerGroup<TID> : global::UnityEngine.Battlehub.SL2.PersistentObject<TID>
+    {
+    }
+}

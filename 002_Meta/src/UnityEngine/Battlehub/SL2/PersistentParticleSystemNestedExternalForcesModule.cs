@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace UnityEngine.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentParticleSystemNestedExternalForcesModule<TID>
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using ProtoBuf;
+
+namespace UnityEngine.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentVector3<TID>
+    {
+        [ProtoMember(256)]
+        public float x;
+
+        [ProtoMember(257)]
+        public float y;
+
+        [ProtoMember(258)]
+        public float z;
+    }
+}

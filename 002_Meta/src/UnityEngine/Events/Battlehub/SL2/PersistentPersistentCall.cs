@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace UnityEngine.Events.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentPersistentCall<TID>
+    {
+    }
+}

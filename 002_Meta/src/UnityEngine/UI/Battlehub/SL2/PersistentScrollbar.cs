@@ -1,0 +1,9 @@
+using ProtoBuf;
+
+namespace UnityEngine.UI.Battlehub.SL2
+{
+    [ProtoContract]
+    public partial class PersistentScrollbar<TID> : PersistentSelectable<TID>
+    {
+    }
+}

@@ -1,0 +1,44 @@
+// Stand-in for the Unity engine (UnityEngine): the global pseudo-random generator (xorshift128), only the members the project calls.
+using System;
+
+namespace UnityEngine
+{
+    public static partial class Random
+    {
+        private static uint s0, s1, s2, s3;
+
+        static Random()
+        {
+            InitState((int)DateTime.Now.Ticks);
+        }
+
+        public static void InitState(int seed)
+        {
+            s0 = (uint)seed;
+            s1 = s0 * 1812433253u + 1u;
+            s2 = s1 * 1812433253u + 1u;
+            s3 = s2 * 1812433253u + 1u;
+        }
+
+        private static uint Next()
+        {
+            uint t = s0 ^ (s0 << 11);
+            s0 = s1;
+            s1 = s2;
+            s2 = s3;
+            s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
+            return s3;
+        }
+
+        public static float value => (Next() & 0x7FFFFFu) / 8388607f;
+
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            if (minInclusive == maxExclusive) return minInclusive;
+            if (minInclusive < maxExclusive) return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));
+            return maxExclusive + 1 + (int)(Next() % (uint)(minInclusive - maxExclusive));
+        }
+    }
+}
