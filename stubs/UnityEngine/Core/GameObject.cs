@@ -167,6 +167,7 @@ namespace UnityEngine
                 }
             }
             var component = (Component)NewInstance(componentType);
+            FillSerializedDefaults(component, 0);
             Attach(component);
             component.Refresh();
             return component;

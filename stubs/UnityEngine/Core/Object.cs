@@ -364,6 +364,37 @@ namespace UnityEngine
                 && !t.IsGenericTypeDefinition && (IsStandInType(t) || t.Assembly != typeof(object).Assembly);
         }
 
+        // As the engine's serializer leaves them after loading: no serialized string, array, list or
+        // serializable class field of a new component is null.
+        internal static void FillSerializedDefaults(object target, int depth)
+        {
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                var type = f.FieldType;
+                if (IsStandInType(f.DeclaringType) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(type) || type.IsValueType)
+                {
+                    continue;
+                }
+                if (type == typeof(string))
+                {
+                    f.SetValue(target, "");
+                }
+                else if (type.IsArray)
+                {
+                    f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                }
+                else if (depth < 7 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    var value = Activator.CreateInstance(type, true);
+                    if (!IsList(type))
+                    {
+                        FillSerializedDefaults(value, depth + 1);
+                    }
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
