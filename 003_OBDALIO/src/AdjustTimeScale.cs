@@ -34,8 +34,9 @@ public class AdjustTimeScale : MonoBehaviour
         }
         else if (Input.GetAxis("Mouse ScrollWheel") < 0f) // backwards
         {
-            // Lowers only from 0.2 upward, so the floor is about 0.1 and time never stops.
-            if (Time.timeScale >= 0.2f)
+            // Lowers only from about 0.2 upward (float steps land just under 0.2), so the floor is
+            // about 0.1 and time never stops.
+            if (Time.timeScale > 0.15f)
             {
                 Time.timeScale -= 0.1f;
             }

@@ -1,5 +1,4 @@
 using OBDALIO;
-using OBDALIO.Discovery;
 using OBDALIO.GRPC.CVS;
 using OBDALIO.MocapStudio;
 using OBDALIO.Unity.SDK;

@@ -219,16 +219,6 @@ public class BandwidthManager : Singleton<BandwidthManager>
         }
 
         /// <summary>
-        /// Releases the connection of the allocator before it gets destroyed
-        /// </summary>
-        ~Allocator()
-        {
-            // Runs on collection if Release was not called. A second Release finds no match and
-            // only recomputes the allocations.
-            Release();
-        }
-
-        /// <summary>
         /// Releases the allocator from the bandwidth manager.
         /// </summary>
         public void Release()
@@ -280,11 +270,11 @@ public class BandwidthManager : Singleton<BandwidthManager>
         //Throttle based on maximum allowed bitrate
         var throttling = (float) Math.Min(1.0, maxBitratesAllowed / reqTotal);
 
-        //How much to change the resolution
-        var resThrottling = Mathf.Pow(throttling, 1.0f - ResolutionToQualityRatio);
-
         //How much to change the quality
-        var qualityThrottling = Mathf.Sqrt(throttling / resThrottling);
+        var qualityThrottling = Mathf.Pow(throttling, ResolutionToQualityRatio);
+
+        //How much to change the resolution (width and height each, so the pixels change by its square)
+        var resThrottling = Mathf.Sqrt(throttling / qualityThrottling);
 
         // FrameRate is never changed here, so it always stays at the requested value.
         var log = new StringBuilder();
@@ -294,9 +284,9 @@ public class BandwidthManager : Singleton<BandwidthManager>
             var allocator = weakRef.Target as Allocator;
             // Each value is scaled from Requested rather than from the previous Allocated, so
             // repeated updates do not compound.
-            allocator.Allocated.Width = Mathf.RoundToInt(allocator.Requested.Width * qualityThrottling);
-            allocator.Allocated.Height = Mathf.RoundToInt(allocator.Requested.Height * qualityThrottling);
-            allocator.Allocated.JpgQuality = Mathf.RoundToInt(allocator.Requested.JpgQuality * resThrottling);
+            allocator.Allocated.Width = Mathf.RoundToInt(allocator.Requested.Width * resThrottling);
+            allocator.Allocated.Height = Mathf.RoundToInt(allocator.Requested.Height * resThrottling);
+            allocator.Allocated.JpgQuality = Mathf.RoundToInt(allocator.Requested.JpgQuality * qualityThrottling);
             actTotal += allocator.Allocated.BitRate;
             log.AppendLine(allocator.ToString());
         }

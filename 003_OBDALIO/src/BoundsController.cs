@@ -3,6 +3,7 @@ using OBDALIO.Unity.SDK;
 using OBDALIO.MocapStudio;
 using OBDALIO.MocapUI;
 using OBDALIO.PropertyGrid;
+using Battlehub.RTCommon;
 using System.Linq;
 using UnityEngine;
 

@@ -44,6 +44,23 @@ public class CVSCamera : ICamera
     public float[] DistortionCoefficient { get; private set; }
 
     /// <summary>
+    /// The camera's kind comes from the info's type name; an unnamed or unknown kind stays Unknown.
+    /// Coefficients that fail IsValidDistort are replaced by five zeros (no distortion).
+    /// </summary>
+    public CVSCamera(CvsCameraInfo info, OBDALIO.GRPC.OMS.ComponentDescriptor componentDescriptor)
+    {
+        Info = info;
+        ComponentDescriptor = componentDescriptor;
+        AspectRatio = info.Height > 0 ? (float)info.Width / info.Height : 1f;
+        var distortion = info.DistortionCoefficients.ToArray();
+        DistortionCoefficient = IsValidDistort(distortion) ? distortion : new float[5];
+        if (Enum.TryParse(info.Type, out CameraTypes type) && Enum.IsDefined(typeof(CameraTypes), type))
+        {
+            Type = type;
+        }
+    }
+
+    /// <summary>
     /// Accepts exactly five coefficients, each within [-2, 2]; null, a length of 4 or a value of
     /// 2.5 fails.
     /// </summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using OBDALIO.Discovery;
 using OBDALIO.GRPC.CVS;
 using OBDALIO.GRPC.OMS;
 using OBDALIO.Unity.SDK;

@@ -219,8 +219,8 @@ public partial class CalibrationVisualizationController : MonoBehaviour
                 _isProgressBarVisible = false;
             }
 
-            // A message with mode None means calibration has ended and every visual is cleared.
-            if (msg.Mode != CalibrationModes.None)
+            // A message with mode Idle means calibration has ended and every visual is cleared.
+            if (msg.Mode != CalibrationModes.Idle)
             {
                 // Render the point cloud of all cameras.
                 RefreshPointClouds(msg);
@@ -238,10 +238,10 @@ public partial class CalibrationVisualizationController : MonoBehaviour
                 // Get the configuration mode and display it.
                 switch (msg.Mode)
                 {
-                    case CalibrationModes.Camera:
+                    case CalibrationModes.Tracking:
                         CalibrationText.text = "Camera Calibration...";
                         break;
-                    case CalibrationModes.Device:
+                    case CalibrationModes.DeviceCalibration:
                         CalibrationText.text = "Device Calibration...";
                         break;
                 }
@@ -260,11 +260,23 @@ public partial class CalibrationVisualizationController : MonoBehaviour
     {
         UnityThread.Log.Info("Calibration Visualization: Starting read vis loop.");
 
-        // Get calibration visualization messages while available.
-        while (!_cts.IsCancellationRequested && await _stream.ResponseStream.MoveNext(_cts.Token))
+        // Get calibration visualization messages while available; a cancelled or broken stream ends the loop.
+        var cts = _cts;
+        var stream = _stream;
+        try
         {
-            // Cloned because Current belongs to the stream and is replaced on the next MoveNext.
-            _calibrationMessages.Enqueue(_stream.ResponseStream.Current.Clone());
+            while (!cts.IsCancellationRequested && await stream.ResponseStream.MoveNext(cts.Token))
+            {
+                // Cloned because Current belongs to the stream and is replaced on the next MoveNext.
+                _calibrationMessages.Enqueue(stream.ResponseStream.Current.Clone());
+            }
+        }
+        catch (RpcException e) when (!cts.IsCancellationRequested)
+        {
+            UnityThread.Log.Warning($"Calibration Visualization: the stream broke: {e.Status.Detail}");
+        }
+        catch (RpcException)
+        {
         }
 
         UnityThread.Log.Info("Calibration Visualization: Read vis loop stopped.");

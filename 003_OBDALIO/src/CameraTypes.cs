@@ -3,6 +3,7 @@
 /// </summary>
 public enum CameraTypes
 {
+    Unknown = -1,
     OpenCVCamera = 0,
     Basler = 1,
     VideoFile = 2,

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using OBDALIO.GRPC.CVS.Extensions;
 using OBDALIO.Unity.SDK;
 using TMPro;
 using UnityEngine;

@@ -1018,7 +1018,9 @@ public class CameraVisulizationContorller : MonoBehaviour {
 
     BalanceStreamingFrameRate();
     foreach ( var cameraView in _cameraViewByGizmo.Values ) {
-      cameraView.SetGizmoVisibility( ShowCameraGizmos );
+      // The camera looked through keeps its gizmo hidden while its feed fills the viewport.
+      var isLookedThrough = cameraView == ViewportCameraView && CameraFeedImage.gameObject.activeSelf;
+      cameraView.SetGizmoVisibility( ShowCameraGizmos && !isLookedThrough );
     }
 
     if ( _fullScreenCameraFeedImageView ) {

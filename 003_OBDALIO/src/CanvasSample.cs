@@ -96,7 +96,7 @@ public class CanvasSampleOpenFileImage : MonoBehaviour, IPointerDownHandler
     }
 
     private void OnClick() {
-        var paths = StandaloneFileBrowser.OpenFilePanel( "Title", "", ".png", false );
+        var paths = StandaloneFileBrowser.OpenFilePanel( "Title", "", "png", false );
         if ( paths.Length > 0 ) {
             StartCoroutine( OutputRoutine( new Uri( paths[ 0 ] ).AbsoluteUri ) );
         }

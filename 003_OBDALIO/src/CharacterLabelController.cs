@@ -99,6 +99,11 @@ public class CharacterLabelController : MonoBehaviour
 
     private void Update()
     {
+        if (!SkeletonConsumer.Instance)
+        {
+            return;
+        }
+
         foreach (Person person in SkeletonConsumer.Instance.Persons)
         {
             Vector3 headPosition = person.HeadPosition + HeadOffset * Vector3.up;

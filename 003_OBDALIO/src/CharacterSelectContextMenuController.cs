@@ -167,7 +167,7 @@ public class CharacterSelectContextMenuController : ContextMenuController
         // The last Button under the menu acts as a template. It is cloned once per character
         // prefab and then destroyed below, so it must come after the fixed buttons in the
         // hierarchy.
-        var buttonPrefab = ContextMenu.GetComponentsInChildren<Button>().Last();
+        var buttonPrefab = ContextMenu.GetComponentsInChildren<Button>(true).Last();
 
         for (int i = 0; i < Singleton<SkeletonConsumer>.Instance.CharacterPrefabs.Length; i++)
         {
@@ -180,7 +180,7 @@ public class CharacterSelectContextMenuController : ContextMenuController
             var name = Singleton<SkeletonConsumer>.Instance.CharacterPrefabs[i].name;
 
             var button = Instantiate(buttonPrefab, ContextMenu);
-            button.GetComponentInChildren<Text>().text = name;
+            button.GetComponentInChildren<Text>(true).text = name;
             // name is a fresh local on each pass, so each closure captures its own prefab name.
             button.onClick.AddListener(() => OnChooseCharacterButton_Click(name));
         }
@@ -281,8 +281,8 @@ public class CharacterSelectContextMenuController : ContextMenuController
 
             RenameEntityDisplayNameButton.interactable = isDetected && IdentificationController.IsIdentificationServiceAvailable;
             DeleteEntityButton.interactable = isDetected && IdentificationController.IsIdentificationServiceAvailable;
-            RenameEntityDisplayNameButton.GetComponentInChildren<Text>().text = isDetected ? "Rename Entity" + displayText : "Not Detected";
-            DeleteEntityButton.GetComponentInChildren<Text>().text = isDetected ? "Forget Entity" + displayText : "Not Detected";
+            RenameEntityDisplayNameButton.GetComponentInChildren<Text>(true).text = isDetected ? "Rename Entity" + displayText : "Not Detected";
+            DeleteEntityButton.GetComponentInChildren<Text>(true).text = isDetected ? "Forget Entity" + displayText : "Not Detected";
         }
 
         return isShouldShow;

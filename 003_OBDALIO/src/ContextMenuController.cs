@@ -27,7 +27,8 @@ public class ContextMenuController : MonoBehaviour
         // Update.
         enabled = this.AreAllFieldsAssigned();
 
-        Hide();
+        if (enabled)
+            Hide();
     }
 
     public virtual void Show()

@@ -1,4 +1,3 @@
-using OBDALIO.Unity.SDK.Emulator;
 using UnityEngine;
 
 /// <summary>

@@ -56,7 +56,7 @@ public class FileMenuView : MonoBehaviour
 
         };
 
-        OpenFilePanelAsync("Import...", "", ".fbx", false, callback);
+        OpenFilePanelAsync("Import...", "", "fbx", false, callback);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public class FileMenuView : MonoBehaviour
     public void ExpostFile()
     {
         // Writes ten zero bytes to the chosen path and passes no callback.
-        SaveFilePanelAsync("Export...", "", "Untitled", ".fbx", new byte[10], null);
+        SaveFilePanelAsync("Export...", "", "Untitled", "fbx", new byte[10], null);
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ public class ImportFBX : MonoBehaviour
         
     }
 
-    Material ImportMaterial(Assimp.Material material)
+    UnityEngine.Material ImportMaterial(Assimp.Material material)
     {
         return null;
     }
@@ -42,7 +42,7 @@ public class ImportFBX : MonoBehaviour
         var indices = assimpMesh.Faces.SelectMany(f =>
         {
             // Reversing each face's indices flips its winding.
-            var indices = f.Indices.Reverse().ToArray();
+            var indices = Enumerable.Reverse(f.Indices).ToArray();
             if (indices.Length == 4)
             {
                 // A quad splits into two triangles sharing its first index. For example, 0,1,2,3
@@ -56,11 +56,11 @@ public class ImportFBX : MonoBehaviour
         // Only the first UV channel is used, and its third component is dropped.
         var uvs = assimpMesh.TextureCoordinateChannels[0].ToUnity().Select(v => new Vector2(v.x, v.y)).ToArray();
         var normals = assimpMesh.Normals.ToUnityLH();
-        var tangents = assimpMesh.Tangents.ToUnityLH().Cast<Vector4>().ToArray();
+        var tangents = assimpMesh.Tangents.ToUnityLH().Select(t => (Vector4)t).ToArray();
 
         var mr = go.EnsureComponent<MeshRenderer>();
         var mf = go.EnsureComponent<MeshFilter>();
-        var mesh = new Mesh();
+        var mesh = new UnityEngine.Mesh();
         // 32-bit indices lift the 65,535-vertex limit of the default 16-bit format.
         mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         mesh.vertices = vertices;
@@ -89,7 +89,7 @@ public class ImportFBX : MonoBehaviour
         // Bounds are recomputed from the final vertices so culling matches the mesh.
         mesh.RecalculateBounds();
         mf.mesh = mesh;
-        mr.material = new Material(Shader.Find("Standard"));
+        mr.material = new UnityEngine.Material(Shader.Find("Standard"));
     }
 
     void Import(string path)

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using OBDALIO;
 using OBDALIO.Core;
-using OBDALIO.Discovery;
 using OBDALIO.GRPC.CVS;
 using OBDALIO.GRPC.OMS;
 using OBDALIO.MocapUI;

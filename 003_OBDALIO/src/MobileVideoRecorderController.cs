@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using OBDALIO;
 using OBDALIO.Core;
-using OBDALIO.Discovery;
 using OBDALIO.GRPC.DGS;
 using OBDALIO.MocapStudio;
 using OBDALIO.Unity.SDK;
@@ -265,7 +264,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         }
         else
         {
-            this.LogError("Could not parse {}");
+            this.LogError($"Could not parse {MobileVideoResolutionDropdown.options[MobileVideoResolutionDropdown.value].text}");
         }
 
         return recordingRequest;
@@ -840,7 +839,8 @@ public partial class MobileVideoRecorderController : MonoBehaviour
 
     private void OnServer_OnRegistrationChanged(object sender, EventArgs e)
     {
-        UpdateToolbarVisibility();
+        // Registration changes arrive on a worker thread; the toolbar is touched on the main thread.
+        UnityThread.Invoke(UpdateToolbarVisibility);
     }
 
     /// <summary>
@@ -1026,7 +1026,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         // back the current value and applies it again.
         if (float.TryParse(s, out var f))
         {
-            var v = (long)(f*1e6);
+            var v = (long)Math.Round(f*1e6);
             SetSensorExposureTime(v);
         }
         else

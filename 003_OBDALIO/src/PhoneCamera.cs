@@ -1,6 +1,5 @@
 using OBDALIO.GRPC.OMS;
 using OBDALIO.Unity.SDK;
-using OBDALIO.Utilities.Extensions;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

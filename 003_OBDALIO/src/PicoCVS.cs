@@ -63,7 +63,7 @@ public class PicoCVS
             Type = ComponentType.RPC,
             Protocol = ComponentProtocol.Udp,
             Platform = PlatformType.PicoHeadset,
-            Port = 60666,
+            Port = OmsSettings.DiscoveryPort,
         };
         (bool success, RegistrationClient registrationClient) = await DiscoveryClient.DiscoverOmsAsyncContinous(1000, componentPreferences, _cancellationTokenSource);
         if (success)
@@ -74,12 +74,12 @@ public class PicoCVS
 
     private async Task RegisterAndKeepAlive()
     {
-        Extensions.Log(this, $"Registering component: {_registeredComponent}.");
+        this.Log($"Registering component: {_registeredComponent}.");
         // The task is kept and awaited only after logging, so "Registration completed" marks the
         // request being sent, not its end; the await lasts as long as the registration stays
         // alive.
         var registration = _registrationClient.Register(_registeredComponent);
-        Extensions.Log(this, $"Registration completed.");
+        this.Log($"Registration completed.");
         await registration;
     }
 
@@ -105,9 +105,9 @@ public class PicoCVS
             while (!_cancellationTokenSource.IsCancellationRequested)
             {
                 await ConnectToOMS();
-                Extensions.Log(this, $"Connection to OMS lost, trying to reconnect!");
+                this.Log($"Connection to OMS lost, trying to reconnect!");
             }
-            Extensions.Log(this, $"Connection to OMS lost!");
+            this.Log($"Connection to OMS lost!");
         })
         .ContinueWith(t =>
         {

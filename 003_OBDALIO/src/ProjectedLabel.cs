@@ -33,8 +33,8 @@ public class ProjectedLabel : MonoBehaviour
 
     void Init()
     {
-        // Init runs only when every field is assigned; otherwise _text stays unset and the next
-        // lines in Update use it regardless.
+        // Init runs only when every field is assigned; otherwise _text stays unset and Update
+        // returns.
         if (!this.AreAllFieldsAssigned())
         {
             this.LogError("Container is not set.");
@@ -58,6 +58,10 @@ public class ProjectedLabel : MonoBehaviour
         if (!_text)
         {
             Init();
+            if (!_text)
+            {
+                return;
+            }
         }
 
         _text.text = Text;

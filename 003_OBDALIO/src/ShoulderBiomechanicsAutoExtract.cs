@@ -47,14 +47,14 @@ public struct AnatomicalPlanes
     /// <summary>
     /// Default anatomical planes
     /// <list type="bullet">
-    /// <item><description>Forward represents the sagittal plane</description></item>
+    /// <item><description>Right represents the sagittal plane</description></item>
     /// <item><description>Up represents the transverse plane</description></item>
-    /// <item><description>Right represents the frontal plane</description></item>
+    /// <item><description>Forward represents the frontal plane</description></item>
     /// </list>
     /// </summary>
     public static readonly AnatomicalPlanes Default = new (
-        Vector3.forward,
         Vector3.right,
+        Vector3.forward,
         Vector3.up
     );
 }

@@ -27,8 +27,8 @@ public class ShowAnalytics : MonoBehaviour
     {
         if (_person != null)
         {
-            // Restores the prefab at index 0, not the character the person had before.
-            SkeletonConsumer.Instance.OverrideCharacter(_person, SkeletonConsumer.Instance.CharacterPrefabs[0].name);
+            // Gives the person back the character its entity maps to.
+            SkeletonConsumer.Instance.ResetCharacter(_person.Id);
         }
         SkeletonConsumer.Instance.ShowVisualization = false;
         SkeletonConsumer.Instance.ShowSkeleton = false;

@@ -152,9 +152,8 @@ public class SliderInput : MonoBehaviour
     {
         StopAllCoroutines();
         _delatedSliderValueChanged = null;
-        // Assumes a value change began the drag; with no earlier change _sliderOldValue is null
-        // and .Value throws.
-        var oldValue = this._sliderOldValue.Value;
+        // A press without a drag records no start value; the current value stands in for it.
+        var oldValue = this._sliderOldValue ?? this.Value;
         var newValue = Slider.value;
         SetValue(newValue);
         if (newValue != oldValue)

@@ -1,7 +1,6 @@
 using System;
 using ALine;
 using OBDALIO.GRPC.CVS;
-using OBDALIO.GRPC.Protobuf;
 using OBDALIO.MocapStudio;
 using OBDALIO.Unity.SDK;
 using Google.Protobuf.WellKnownTypes;

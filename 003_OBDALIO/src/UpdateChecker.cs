@@ -24,7 +24,7 @@ public class InstallerVersionInfo
     /// <summary>
     /// Parse xml file list and get the latest version
     /// </summary>
-    public static InstallerVersionInfo ExtractLatestVersion(string xmlData)
+    public static InstallerVersionInfo ExtractLatestVersion(string xmlData, string listingUrl)
     {
         if (string.IsNullOrWhiteSpace(xmlData))
         {
@@ -36,7 +36,7 @@ public class InstallerVersionInfo
         Version latestVersion = new Version("0.0.0.0"); // Initialize with the lowest possible version
 
         // if xml data has bom, remove it
-        if (xmlData.StartsWith("\uFEFF"))
+        if (xmlData.StartsWith("\uFEFF", StringComparison.Ordinal))
             xmlData = xmlData.Substring(1);
 
         XmlDocument doc = new XmlDocument();
@@ -52,7 +52,7 @@ public class InstallerVersionInfo
             {
                 string fileName = nameNode.InnerText; // File name is contained in inner text
                 string versionString = ExtractVersionFromFileName(fileName);
-                string url = $"https://downloads.example/filearchive/{fileName}";
+                string url = $"{listingUrl.Split('?')[0]}/{fileName}";
 
                 if (string.IsNullOrEmpty(versionString))
                     continue;
@@ -164,7 +164,7 @@ public class UpdateChecker : MonoBehaviour
 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
-                    var installerVersionInfo = InstallerVersionInfo.ExtractLatestVersion(request.downloadHandler.text);
+                    var installerVersionInfo = InstallerVersionInfo.ExtractLatestVersion(request.downloadHandler.text, DownloadPageUrl);
 
                     if (installerVersionInfo == null)
                     {
@@ -306,7 +306,7 @@ public class UpdateChecker : MonoBehaviour
             {
                 // Estimate download size is 100 MB
                 fileSize = 104857600;
-                this.LogWarning($"Cannot get file size from site, estimating size is: {fileSize / 1024 / 1024: F2}MB");
+                this.LogWarning($"Cannot get file size from site, estimating size is: {fileSize / 1024 / 1024:F2}MB");
             }
 
             // Check if the file already exists and is the same size
@@ -342,6 +342,8 @@ public class UpdateChecker : MonoBehaviour
 
                     string timeDisplay = $"Downloading version {installerVersionInfo.Version} - {speedMbPerSec:F2} MB/s - ETA: {etaTimeSpan:mm\\:ss}";
                     UpdateProgressUI(timeDisplay, request.downloadProgress);
+                    lastDownloadedBytes = request.downloadedBytes;
+                    startTime = Time.time;
                     yield return null;
                 }
             }

@@ -15,7 +15,7 @@ public class ViewMenuController : MonoBehaviour
 
     public void ToggleBoundsVisibility()
     {
-        Singleton<SkeletonConsumer>.Instance.ShowBounds = !Singleton<SkeletonConsumer>.Instance.ShowBounds;
+        Singleton<SkeletonConsumer>.Instance.ShowBounds = Bounds.IsOn;
         // Pushes the new ShowBounds value back to the property grid so the inspector shows it.
         PropertyGrid.ModelToView(Singleton<SkeletonConsumer>.Instance, nameof(Singleton<SkeletonConsumer>.Instance.ShowBounds));
     }

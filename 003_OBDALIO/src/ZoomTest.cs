@@ -408,15 +408,8 @@ public class ZoomTest : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
             return;
         }
 
-        // A delta of +1 zooms by 2, and -1 zooms by 0.5.
-        if ( eventData.scrollDelta.y > 0 )
-        {
-            Zoom( 2.0f * eventData.scrollDelta.y );
-        }
-        else
-        {
-            Zoom( -0.5f * eventData.scrollDelta.y );
-        }
+        // Each notch doubles or halves: a delta of +1 zooms by 2, -1 by 0.5, -2 by 0.25.
+        Zoom( Mathf.Pow( 2.0f, eventData.scrollDelta.y ) );
     }
 
     [Header( "Cursors" )]

@@ -6,6 +6,7 @@ public static class Program
     static int Main(string[] args)
     {
         PlayerLoopHost.InstallSynchronizationContext();
+        Debug.Log("Started with arguments: " + string.Join(" ", args));
         MainScene.Build(args);
         PlayerLoopHost.Run();
         return PlayerLoopHost.ExitCode;

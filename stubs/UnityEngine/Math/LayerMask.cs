@@ -51,6 +51,8 @@ namespace UnityEngine
             names[2] = "Ignore Raycast";
             names[4] = "Water";
             names[5] = "UI";
+            // The user layer the project's settings add (the 2D pose overlays draw on it).
+            names[8] = "Pose2D";
             return names;
         }
     }

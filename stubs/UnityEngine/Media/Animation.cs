@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // Every bone, numbered without gaps as the engine numbers them (code indexes arrays by (int)bone).
     public enum HumanBodyBones
     {
         Hips = 0,
@@ -15,6 +16,7 @@ namespace UnityEngine
         Spine = 7,
         Chest = 8,
         Neck = 9,
+        Head = 10,
         LeftShoulder = 11,
         RightShoulder = 12,
         LeftUpperArm = 13,
@@ -25,8 +27,39 @@ namespace UnityEngine
         RightHand = 18,
         LeftToes = 19,
         RightToes = 20,
+        LeftEye = 21,
+        RightEye = 22,
+        Jaw = 23,
+        LeftThumbProximal = 24,
+        LeftThumbIntermediate = 25,
+        LeftThumbDistal = 26,
+        LeftIndexProximal = 27,
+        LeftIndexIntermediate = 28,
         LeftIndexDistal = 29,
+        LeftMiddleProximal = 30,
+        LeftMiddleIntermediate = 31,
+        LeftMiddleDistal = 32,
+        LeftRingProximal = 33,
+        LeftRingIntermediate = 34,
+        LeftRingDistal = 35,
+        LeftLittleProximal = 36,
+        LeftLittleIntermediate = 37,
+        LeftLittleDistal = 38,
+        RightThumbProximal = 39,
+        RightThumbIntermediate = 40,
+        RightThumbDistal = 41,
+        RightIndexProximal = 42,
+        RightIndexIntermediate = 43,
         RightIndexDistal = 44,
+        RightMiddleProximal = 45,
+        RightMiddleIntermediate = 46,
+        RightMiddleDistal = 47,
+        RightRingProximal = 48,
+        RightRingIntermediate = 49,
+        RightRingDistal = 50,
+        RightLittleProximal = 51,
+        RightLittleIntermediate = 52,
+        RightLittleDistal = 53,
         UpperChest = 54,
     }
 

@@ -39,6 +39,7 @@ namespace UnityEngine
         Triangles = 0,
         Lines = 3,
         LineStrip = 4,
+        Points = 5,
     }
 
     public enum LineTextureMode

@@ -109,6 +109,8 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG() => Encode(SKEncodedImageFormat.Png, 100);
 
+        public byte[] EncodeToJPG(int quality = 75) => Encode(SKEncodedImageFormat.Jpeg, quality);
+
         internal byte[] Encode(SKEncodedImageFormat imageFormat, int quality)
         {
             var info = new SKImageInfo(Width, Height, SKColorType.Rgba8888, SKAlphaType.Unpremul);

@@ -162,6 +162,8 @@ namespace OBDALIO.Filters
             _skeletonInfoById.Clear();
 
             _currentAnimation = animation;
+            if (animation == null)
+                return;
 
             // Sort skeleton replies by time stamp. CaptureTimestamp is your best bet.
             var skeletons = _currentAnimation.Skeletons.ToList();
@@ -213,6 +215,8 @@ namespace OBDALIO.Filters
                         }
 
                         var jointIndex = OBDALIO.Unity.SDK.Joints.Parse(jointId);
+                        if (jointIndex >= skeletonInfo.MarkersByJointFrame.Length)
+                            continue;
                         if (skeletonInfo.MarkersByJointFrame[jointIndex] == null)
                         {
                             skeletonInfo.MarkersByJointFrame[jointIndex] = new List<TrackedMarker>();
@@ -348,14 +352,13 @@ namespace OBDALIO.Filters
             
             foreach (var skeletonInfo in _skeletonInfoById.Values)
             {
-                // The on-ground state is declared outside the foot loop, so a contact still open
-                // at the end of the left foot carries over into the right foot's first frame.
                 var areFeetOnTheGround = false;
                 var firstFeetOnGroundFrame = 0;
                 
                 foreach (var footJoints in footJointGroups)
                 {
                     var mainJointIx = footJoints.Key;
+                    areFeetOnTheGround = false;
 
                     for (var frameIx = 0; frameIx < skeletonInfo.FrameCount; ++frameIx)
                     {
@@ -396,9 +399,7 @@ namespace OBDALIO.Filters
                                 for (var i = 0; i <= interpolationFrameCount; ++i)
                                 {
                                     var ix = firstFeetOnGroundFrame + i;
-                                    // If the span is 0 or 1 frame, this count is 0 and t becomes
-                                    // NaN.
-                                    var t = (float)i / interpolationFrameCount;
+                                    var t = interpolationFrameCount > 0 ? (float)i / interpolationFrameCount : 1f;
                                     skeletonInfo.FilteredPositionByJoint[jointIxCast][ix] = Vector3.Lerp(skeletonInfo.FilteredPositionByJoint[jointIxCast][firstFeetOnGroundFrame], centerPoint, t);
                                 }
 
@@ -410,7 +411,7 @@ namespace OBDALIO.Filters
                                 for (var i = 0; i <= interpolationFrameCount; ++i)
                                 {
                                     var ix = lastFeetOnGroundFrame - i;
-                                    var t = (float)i / interpolationFrameCount;
+                                    var t = interpolationFrameCount > 0 ? (float)i / interpolationFrameCount : 1f;
                                     skeletonInfo.FilteredPositionByJoint[jointIxCast][ix] = Vector3.Lerp(skeletonInfo.FilteredPositionByJoint[jointIxCast][lastFeetOnGroundFrame], centerPoint, t);
                                 }
                             }
@@ -430,10 +431,12 @@ namespace OBDALIO.Filters
         private void CalcNaiveTri()
         {
 
-            if (_currentAnimation == null)
+            if (_currentAnimation == null || _currentAnimation.ObjectDetections.Count == 0)
                 return;
             var msStopwatch = Stopwatch.StartNew();
             var cameraVisualization = FindObjectOfType<CameraVisulizationContorller>();
+            if (!cameraVisualization)
+                return;
             var cameraViews = cameraVisualization.CameraViewByCameraId.Values.ToArray();
 
             // Camera order comes from the first detection reply, and each marker's rays are
@@ -445,6 +448,11 @@ namespace OBDALIO.Filters
             for (int i = 0; i < cameraIds.Length; i++)
             {
                 var cameraView = cameraViews.FirstOrDefault(v => v.Camera.Id == cameraIds[i]);
+                if (cameraView == null)
+                {
+                    Debug.LogWarning($"Cannot triangulate: camera {cameraIds[i]} is not shown.");
+                    return;
+                }
                 allCameaPositions[i] = cameraView.Gizmo.transform.position;
                 weights[i] = 1;
             }
@@ -463,6 +471,8 @@ namespace OBDALIO.Filters
             {
                 foreach (var jointIndex in jointIndices)
                 {
+                        if (info.MarkersByJointFrame.Length <= jointIndex || info.MarkersByJointFrame[jointIndex] == null)
+                            continue;
                         // Frames are computed in parallel, so these timing totals and the counter
                         // are updated from several threads at once.
                         Parallel.For(0, info.MarkersByJointFrame[jointIndex].Count, (frame) =>
@@ -491,15 +501,16 @@ namespace OBDALIO.Filters
                         var redPoint = Triangulation.TriangulateUnnormalizedBearingsMidpoint(cameraPositions.ToArray(), censoredRays.ToArray(), weights);
                         totalMSStage1 += stopWatchParalel.Elapsed.TotalMilliseconds;
 
-                        info.NaiveTriaPositionByJoint[jointIndex][frame] = redPoint;
-                        count++;
+                        if (frame < info.NaiveTriaPositionByJoint[jointIndex].Length)
+                            info.NaiveTriaPositionByJoint[jointIndex][frame] = redPoint;
+                        System.Threading.Interlocked.Increment(ref count);
                     });
                     
                 }
             }
             Debug.Log($"NOT Parallel: {msStopwatch.Elapsed.TotalMilliseconds:N2}");
-            Debug.Log($"Stage0: {totalMSStage0/count:N2}");
-            Debug.Log($"Stage1: {totalMSStage1 / count:N2}");
+            Debug.Log($"Stage0: {totalMSStage0/System.Math.Max(1, count):N2}");
+            Debug.Log($"Stage1: {totalMSStage1 / System.Math.Max(1, count):N2}");
         }
         private void ResetTrails()
         {
@@ -555,8 +566,11 @@ namespace OBDALIO.Filters
         /// </summary>
         private void OnValidate()
         {
+            if (!Application.isPlaying || !Singleton<PlaybackManager>.Instance)
+                return;
             // Order matters: filters fill the filtered data, foot contact edits it, length
             // adjustment reads it, then triangulation and trails draw from the results.
+            InitAnimation(Singleton<PlaybackManager>.Instance.CurrentAnimation);
             ApplyFilters();
             ApplyFootContact();
             ApplyLengthAdjustment();
@@ -590,7 +604,7 @@ namespace OBDALIO.Filters
             // Playback loop may have changed
             if (Singleton<PlaybackManager>.Instance.CurrentAnimation != _currentAnimation)
             {
-                ResetTrails();
+                OnValidate();
             }
         }
     }

@@ -1,6 +1,5 @@
 using OBDALIO.GRPC.CVS;
 using OBDALIO.MocapStudio;
-using OBDALIO.Recorder;
 using OBDALIO.Unity.SDK;
 using OBDALIO.Unity.SDK.Exporters;
 using OBDALIO.Unity.SDK.Playback;
@@ -49,10 +48,10 @@ namespace OBDALIO.Mocap
 
         private void ImportCommandLineArg()
         {
-            var args = Environment.GetCommandLineArgs();
-            if (args.Length > 1)
+            var args = CommandLineArgs;
+            if (args.Length > 0)
             {
-                var arg = args[1];
+                var arg = args[0];
 
                 this.Import(new[] { arg });
             }
@@ -93,7 +92,7 @@ namespace OBDALIO.Mocap
                 var btn = i < childButtons.Length ? childButtons[i] : Instantiate(childButtons[0], ImportRecentSubMenuContainer);
                 var file = recentFiles[i];
                 var text = btn.GetComponentInChildren<Text>();
-                string fileName = new FileInfo(file).ShortenFilePath();
+                string fileName = new FileInfo(file).ShortenFilePath(MaxRecentFileChars);
                 text.text = string.Format("{0}. {1}", i + 1, fileName);
                 btn.gameObject.SetActive(true);
                 btn.onClick.RemoveAllListeners();
@@ -194,7 +193,7 @@ namespace OBDALIO.Mocap
             {
                 MessageBox.ShowError("Post-Processing Recording Failed!", $"Failed in post-process.\nError: {syncpointExportTask.Exception.Message}");
             }
-            onProgress?.Invoke("nPostprocessing Completed!", 1);
+            onProgress?.Invoke("\nPostprocessing Completed!", 1);
             Singleton<SkeletonConsumer>.Instance.DestroyInactivePersons = destroyInactivePersons;
             yield break;
         }

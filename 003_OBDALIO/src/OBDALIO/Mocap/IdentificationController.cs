@@ -53,8 +53,9 @@ namespace OBDALIO.Mocap
             ToggleRegistrationButton.interactable = SetDisplayNameButton.interactable = ForgetEntityButton.interactable = ForgetAllEntitiesButton.interactable = isServiceAvailable;
             // A Button that is not interactable still lets its EventTrigger fire, so the triggers
             // are disabled as well.
-            SetDisplayNameButton.GetComponent<EventTrigger>().enabled = isServiceAvailable;
-            ForgetEntityButton.GetComponent<EventTrigger>().enabled = isServiceAvailable;
+            foreach (var trigger in new[] { SetDisplayNameButton.GetComponent<EventTrigger>(), ForgetEntityButton.GetComponent<EventTrigger>() })
+                if (trigger)
+                    trigger.enabled = isServiceAvailable;
 
             // initial values
             var entityDetectionState = await GetDetectionState();
@@ -157,9 +158,9 @@ namespace OBDALIO.Mocap
                 return null;
             }
 
-            // A new channel is built on every call, so the client uses whatever address and port
-            // the server reports right now.
-            return new SkeletonService.SkeletonServiceClient(new Grpc.Core.Channel($"{service.Ip}:{service.Port}", Grpc.Core.ChannelCredentials.Insecure));
+            // The client is made on every call, so it uses whatever address and port the server
+            // reports right now; clients of one endpoint share its channel.
+            return service.CreateClient<SkeletonService.SkeletonServiceClient>();
         }
 
         private async Task<EntityDetectionState> GetDetectionState()
@@ -188,6 +189,11 @@ namespace OBDALIO.Mocap
             async void SetEntityDisplayNameHandler(string entityId, MessageBoxEventArgs args, string entityDisplayName)
             {
                 var client = GetClient();
+                if (client == null)
+                {
+                    this.LogError("Failed to rename the entity, server is not connected.");
+                    return;
+                }
                 var newEntityDisplayName = args.InputFieldValue; //  MessageBoxEventArgs e => inputFieldValue
                 await client.UpdateEntityRegistryAsync(new EntityMessage { Id = entityId, DisplayName = newEntityDisplayName }, cancellationToken: _cts.Token);
                 this.Log($"Entity id: {entityId} was renamed from {entityDisplayName} to {newEntityDisplayName}");
@@ -206,6 +212,11 @@ namespace OBDALIO.Mocap
             async void ForgetEntityHandler(string entityId, string entityDisplayName)
             {
                 var client = GetClient();
+                if (client == null)
+                {
+                    this.LogError("Failed to forget the entity, server is not connected.");
+                    return;
+                }
                 // Only the ID is sent, because the display name is not needed to delete the entry.
                 await client.DeleteEntityRegistryAsync(new EntityMessage { Id = entityId }, cancellationToken: _cts.Token);
                 this.Log($"Entity id: {entityId} Display Name: {entityDisplayName} was deleted.");
@@ -217,6 +228,11 @@ namespace OBDALIO.Mocap
             MessageBox.Show("Forget All Entities", $"Are you sure you want to delete all entities?\n\nThis action is irreversible and cannot be undone.", async args =>
             {
                 var client = GetClient();
+                if (client == null)
+                {
+                    this.LogError("Failed to forget all entities, server is not connected.");
+                    return;
+                }
                 await client.ClearEntityRegistryAsync(new Empty(), cancellationToken: _cts.Token);
                 this.Log($"All Entities were deleted.");
             }, null, "", false, "Forget All", "Cancel", "", null, "", MessageBox.Icons.Warning);
@@ -263,7 +279,7 @@ namespace OBDALIO.Mocap
                 currentState = await GetDetectionState();
                 if (currentState == desiredState)
                 {
-                    this.Log($"Device calibration {action}, Mode: {currentState.ToString()}");
+                    this.Log($"Entity registration {action}, Mode: {currentState.ToString()}");
                 }
                 else
                 {

@@ -81,9 +81,9 @@ namespace OBDALIO.Mocap
 
         private IEnumerator OngoingRecordingUI()
         {
-            // Runs one frame after recording starts. The current animation must already have a
-            // view in _viewByAnimation; otherwise the indexer throws.
-            var view = _viewByAnimation[RecorderManager.Instance.CurrentAnimation];
+            // Runs one frame after recording starts, once the current animation has its view.
+            if (!_viewByAnimation.TryGetValue(RecorderManager.Instance.CurrentAnimation, out var view))
+                yield break;
             while (IsRecording) {
                 view.RefreshNameUI();
                 yield return null;
@@ -169,7 +169,7 @@ namespace OBDALIO.Mocap
             if (task.IsFaulted)
                 MessageBox.ShowError("Post-Processing Recording Failed!", "Failed in post-process.\nError: " + task.Exception.Message);
 
-            onProgress?.Invoke("nPostprocessing Completed!", 1.0f);
+            onProgress?.Invoke("\nPostprocessing Completed!", 1.0f);
 
             // A yield break above leaves the flag unchanged, but those exits come before it is
             // modified.
@@ -261,10 +261,9 @@ namespace OBDALIO.Mocap
             this.Log($"Starting export animation to {filename}...");
 
             var supportedFormats = AssimpExporter.GetSupportedExportFormats();
-            // The path must carry an extension: Substring(1) drops the leading dot, and an empty
-            // extension throws here.
+            // The leading dot is dropped; a path without an extension is reported as not supported.
             fileExtension = Path.GetExtension(filename)
-                .Substring(1);
+                .TrimStart('.');
             format = null;
             if (supportedFormats.TryGetValue(fileExtension, out format))
             {
@@ -356,6 +355,7 @@ namespace OBDALIO.Mocap
             {
                 new ExtensionFilter("C3D Points", new string[] { "c3d" }),
                 new ExtensionFilter("Comma-Separated Values", new string[] { "csv" }),
+                new ExtensionFilter("NumPy Archive", new string[] { "npz" }),
                 new ExtensionFilter("SMPLX", new string[] { "SMPLX" })
             }).ToArray();
 
@@ -500,9 +500,7 @@ namespace OBDALIO.Mocap
                 return;
             }
 
-            // Starting selects every mobile device, while stopping skips local ones, so a local
-            // mobile device is started but never stopped here.
-            var devices = ServiceManager.Server.Devices.Where(d => !d.IsLocalDevice && d.IsMobileDevice).ToArray();
+            var devices = ServiceManager.Server.Devices.Where(d => d.IsMobileDevice).ToArray();
             foreach (var device in devices)
             {
                 device.CameraClient.StopRecordingAsync(new Core.Empty());
@@ -671,9 +669,7 @@ namespace OBDALIO.Mocap
                 return;
             }
 
-            // Server is not null-checked here. A stop from Update after a disconnect can reach
-            // this line while Server is null.
-            ServiceManager.Server.SkeletonClient.StopRecordingAsync();
+            ServiceManager.Server?.SkeletonClient.StopRecordingAsync();
 
             if (RecordVideoToggle.IsOn)
             {

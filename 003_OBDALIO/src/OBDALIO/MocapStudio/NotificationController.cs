@@ -100,7 +100,7 @@ namespace OBDALIO.MocapStudio
 				Duration = duration
 			};
 
-			_instance._queue.Enqueue(notificationData);
+			lock (_instance._queue) _instance._queue.Enqueue(notificationData);
 			_instance.TryShowNext();
 		}
 
@@ -137,7 +137,8 @@ namespace OBDALIO.MocapStudio
 				return;
 			}
 
-			NotificationData notificationData = _queue.Dequeue();
+			NotificationData notificationData;
+			lock (_queue) notificationData = _queue.Dequeue();
 
 			int repeatedIndex = -1;
 			// Collapsing applies only once more than the threshold are showing, e.g. from the

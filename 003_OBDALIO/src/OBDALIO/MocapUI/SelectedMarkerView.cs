@@ -1,5 +1,5 @@
 using OBDALIO.Unity.SDK;
-using OBDALIO.Unity.SDK.ObjectDetectionConsumer;
+using static OBDALIO.Unity.SDK.ObjectDetectionConsumer;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -22,7 +22,7 @@ namespace OBDALIO.MocapUI
 
             ColorImage.color = marker.Color;
             // Positions are shown with two decimals.
-            Label.text = $"{marker.Id}: {marker.Position.x:N2}, {marker.Position.y:N2}, {marker.Position.z:N2})";
+            Label.text = $"{marker.Id}: ({marker.Position.x:N2}, {marker.Position.y:N2}, {marker.Position.z:N2})";
         }
         
         # region Unity Lifecycle

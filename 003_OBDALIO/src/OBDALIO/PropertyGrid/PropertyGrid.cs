@@ -149,7 +149,8 @@ namespace OBDALIO.PropertyGrid
             // Stops any running scroll animation so two animations never fight over the position.
             StopAllCoroutines();
             float offset = _scrollRect.ComputeElementVisibilityScrollOffset(propertyInfoUI.transform as RectTransform);
-            if (offset != 0)
+            // A hidden grid (e.g. while a preset loads from another tab) has nothing to scroll.
+            if (offset != 0 && isActiveAndEnabled)
             {
                 StartCoroutine(AnimateScroll(_scrollRect.verticalNormalizedPosition + offset));
             }

@@ -83,6 +83,11 @@ namespace OBDALIO.Mocap.Menus
         void Start()
         {
             _fileMenuController = FindObjectOfType<FileMenuView>();
+            if (_fileMenuController == null)
+            {
+                Debug.LogError($"{nameof(ShortcutsHandler)} found no {nameof(FileMenuView)} in the scene.");
+                return;
+            }
 
             _shortcuts.Add(new Shortcut()
             {
@@ -104,6 +109,12 @@ namespace OBDALIO.Mocap.Menus
                 Key = KeyCode.Q,
                 Command = _fileMenuController.Exit
             });
+        }
+
+        void Update()
+        {
+            foreach (var shortcut in _shortcuts)
+                shortcut.Evaluate();
         }
 
         List<Shortcut> _shortcuts = new List<Shortcut>();

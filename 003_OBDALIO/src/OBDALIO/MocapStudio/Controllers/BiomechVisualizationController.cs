@@ -157,7 +157,7 @@ namespace OBDALIO.MocapStudio.Controllers
             _deletionCandidates.Clear();
             _deletionCandidates.UnionWith(_instances.Keys);
 
-            foreach (var person in SkeletonConsumer.Instance.Persons)
+            foreach (var person in SkeletonConsumer.Instance ? SkeletonConsumer.Instance.Persons : new Person[0])
             {
                 if (!_instances.TryGetValue(person, out var node))
                 {

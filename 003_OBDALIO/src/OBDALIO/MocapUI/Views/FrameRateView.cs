@@ -19,15 +19,13 @@ namespace OBDALIO.MocapUI.Views
         {
             _frameCount++;
             _dt += Time.deltaTime;
-            // Averages over windows of about 1/UpdateRate seconds. Subtracting the window instead
-            // of zeroing carries the overshoot into the next window; with UpdateRate 4, a _dt of
-            // 0.27 leaves 0.02.
+            // Averages over windows of about 1/UpdateRate seconds; frames and time restart together.
             if (_dt > 1.0 / UpdateRate)
             {
                 this.FrameRate = _frameCount / _dt;
                 this.FrameRateLabel.text = $"fps: {FrameRate:00}";
                 _frameCount = 0;
-                _dt -= 1 / UpdateRate;
+                _dt = 0.0f;
             }
         }
     }

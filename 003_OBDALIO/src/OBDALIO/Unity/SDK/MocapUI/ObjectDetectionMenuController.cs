@@ -386,7 +386,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
 
                 // Status is read after awaiting. A non-OK status normally throws RpcException from
                 // the await, so the else branch is reached only if the await returns.
-                if (call.GetStatus().StatusCode == Grpc.Core.StatusCode.OK)
+                if (call.GetStatus().StatusCode == global::Grpc.Core.StatusCode.OK)
                     trackedObjects = reply.Objects.ToArray();
                 else
                     this.LogError($"Could not get tracked object from object detection service. Status: {call.GetStatus().Detail}");
@@ -410,7 +410,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
                 var call = client.AddObjectAsync(request, cancellationToken: _cts.Token);
                 await call;
 
-                if (call.GetStatus().StatusCode == Grpc.Core.StatusCode.OK)
+                if (call.GetStatus().StatusCode == global::Grpc.Core.StatusCode.OK)
                 {
                     var names = string.Join(", ", objects.Select(o => o.Name));
                     // Picks "were" for more than one object and "was" otherwise, including when
@@ -442,7 +442,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
                     cancellationToken: _cts.Token);
                 await call;
 
-                if (call.GetStatus().StatusCode == Grpc.Core.StatusCode.OK)
+                if (call.GetStatus().StatusCode == global::Grpc.Core.StatusCode.OK)
                 {
                     var msg = $"{trackedObject.Name} was successfully updated.";
 
@@ -467,7 +467,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
                     cancellationToken: _cts.Token);
                 await call;
 
-                if (call.GetStatus().StatusCode == Grpc.Core.StatusCode.OK)
+                if (call.GetStatus().StatusCode == global::Grpc.Core.StatusCode.OK)
                 {
                     var msg = $"{trackedObject.Name} was successfully deleted.";
 
@@ -490,7 +490,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
                     cancellationToken: _cts.Token);
                 await call;
 
-                if (call.GetStatus().StatusCode == Grpc.Core.StatusCode.OK)
+                if (call.GetStatus().StatusCode == global::Grpc.Core.StatusCode.OK)
                 {
                     var msg = "All tracked objects were successfully deleted.";
 

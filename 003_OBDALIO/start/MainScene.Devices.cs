@@ -1,0 +1,113 @@
+using OBDALIO.MocapStudio;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The devices: the phones' recording panel (clock sync, recording at a resolution, exposure presets, download
+// and delete of the videos; its toolbar shows while a phone is registered) and the servers' watchdog panel
+// (a row per watchdog, polled every 5 s, with Kill, Revive, Run and Stop per row and for all).
+public static partial class MainScene
+{
+    public static MobileVideoRecorderController MobileVideoRecorder { get; private set; }
+    public static WatchdogController Watchdog { get; private set; }
+
+    static partial void BuildDevices()
+    {
+        MobileVideoRecorder = BuildMobileVideoRecorder();
+        Watchdog = BuildWatchdog();
+    }
+
+    static MobileVideoRecorderController BuildMobileVideoRecorder()
+    {
+        // Built inactive and woken at once, as a loaded scene is, so that OnEnable finds its fields set.
+        var panel = Panel("Phone Recording");
+        panel.gameObject.SetActive(false);
+        var recorder = panel.gameObject.AddComponent<MobileVideoRecorderController>();
+
+        var toolbar = Panel("Toolbar", panel);
+        recorder.Toolbar = toolbar.gameObject;
+        recorder.StartTimeSyncButton = DeviceScene.Button("Sync Clocks", toolbar);
+        recorder.MobileVideoResolutionDropdown = Ui<Dropdown>("Resolution", toolbar);
+        recorder.MobileVideoResolutionDropdown.AddOptions(new System.Collections.Generic.List<string> { "3840x2160@60", "1920x1080@60", "1280x720@30" });
+        recorder.DownloadLatestFilesButton = DeviceScene.Button("Download Latest", toolbar);
+        recorder.DownloadAllFilesButton = DeviceScene.Button("Download All", toolbar);
+        recorder.DeleteLatestFilesButton = DeviceScene.Button("Delete Latest", toolbar);
+        recorder.DeleteAllFilesButton = DeviceScene.Button("Delete All", toolbar);
+        recorder.ExposureInputField = Ui<InputField>("Exposure (ms)", toolbar);
+        recorder.ExposureButton = DeviceScene.Button("Exposure", toolbar);
+        recorder.LowExposureButton = DeviceScene.Button("Low Exposure", toolbar);
+        recorder.HighExposureButton = DeviceScene.Button("High Exposure", toolbar);
+
+        recorder.ToggleRecordingButton = DeviceScene.Button("Record", toolbar);
+        var indicator = recorder.ToggleRecordingButton.gameObject.AddComponent<ServiceIndicator>();
+        indicator.ToggleButton = recorder.ToggleRecordingButton;
+        recorder.StartRecordingSprite = new Sprite { name = "Start Recording" };
+        recorder.StopRecordingSprite = new Sprite { name = "Stop Recording" };
+
+        // The progress bar fades in and out with the canvas group above it.
+        var progress = Panel("Progress", panel);
+        progress.gameObject.AddComponent<CanvasGroup>();
+        recorder.ProgressStatus = Ui<Text>("Status", progress);
+        recorder.ProgressBar = Ui<ProgressBarView>("Bar", progress);
+        recorder.ProgressBar.ProgressBar = Panel("Fill", recorder.ProgressBar.transform);
+
+        panel.gameObject.SetActive(true);
+        return recorder;
+    }
+
+    static WatchdogController BuildWatchdog()
+    {
+        var panel = Panel("Watchdog");
+        panel.gameObject.SetActive(false);
+        var watchdog = panel.gameObject.AddComponent<WatchdogController>();
+        watchdog.ContentRoot = Panel("Servers", panel);
+        watchdog.KillButton = DeviceScene.Button("Kill All", panel);
+        watchdog.ReviveButton = DeviceScene.Button("Revive All", panel);
+        watchdog.RunButton = DeviceScene.Button("Run All", panel);
+        watchdog.StopButton = DeviceScene.Button("Stop All", panel);
+
+        // A row: the server's name and endpoint, its status lamp, and its four actions.
+        var row = DeviceScene.Prefab("Watchdog Row");
+        var view = row.gameObject.AddComponent<WatchdogView>();
+        view.NameText = Ui<Text>("Name", row);
+        view.IPText = Ui<Text>("Endpoint", row);
+        view.StatusText = Ui<Text>("Status", row);
+        view.StatusImage = Ui<Image>("Lamp", row);
+        view.KillButton = DeviceScene.Button("Kill", row);
+        view.ReviveButton = DeviceScene.Button("Revive", row);
+        view.RunButton = DeviceScene.Button("Run", row);
+        view.StopButton = DeviceScene.Button("Stop", row);
+        watchdog.WatchdogViewPrefab = view;
+
+        panel.gameObject.SetActive(true);
+        return watchdog;
+    }
+}
+
+// Scene-building helpers of the devices.
+file static class DeviceScene
+{
+    static Transform s_Prefabs;
+
+    // A button with its image and label.
+    public static Button Button(string name, Transform parent)
+    {
+        var button = MainScene.Ui<Button>(name, parent);
+        button.gameObject.AddComponent<Image>();
+        MainScene.Ui<Text>("Label", button.transform).text = name;
+        return button;
+    }
+
+    // A prefab: an active template under an inactive root, so it wakes only in its copies.
+    public static RectTransform Prefab(string name)
+    {
+        if (!s_Prefabs)
+        {
+            var root = new GameObject("Device Prefabs");
+            root.SetActive(false);
+            s_Prefabs = root.transform;
+        }
+        var rect = new GameObject(name).AddComponent<RectTransform>();
+        rect.SetParent(s_Prefabs, false);
+        return rect;
+    }
+}

@@ -1,0 +1,176 @@
+// Stand-in for a camera vision server (CVS): serves the camera feed and calibration services of the cameras a settings file names, and registers them with the registration server it finds by UDP discovery, as long as it runs; on 127.0.0.1 unless told otherwise.
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Google.Protobuf;
+using Grpc.Core;
+using OBDALIO.GRPC.CVS;
+using OBDALIO.GRPC.OMS;
+
+namespace Servers
+{
+    // CvsServer --settings <file> [--address 127.0.0.1] [--port 0] [--discovery-port 60666] [--parent <pid>]
+    // --port 0 takes a free port, which the registration names; with --parent it exits when that process does.
+    static class CvsServer
+    {
+        static int Main(string[] args)
+        {
+            var settingsPath = Option(args, "--settings", null);
+            if (settingsPath == null)
+            {
+                Console.Error.WriteLine("Usage: CvsServer --settings <file> [--address 127.0.0.1] [--port 0] [--discovery-port 60666] [--parent <pid>]");
+                return 2;
+            }
+            var address = IPAddress.Parse(Option(args, "--address", "127.0.0.1"));
+            var port = int.Parse(Option(args, "--port", "0"));
+            var discoveryPort = int.Parse(Option(args, "--discovery-port", "60666"));
+            var parent = Option(args, "--parent", null);
+
+            CvsSettings settings;
+            CvsCamera[] cameras;
+            try
+            {
+                settings = CvsSettings.Load(settingsPath);
+                cameras = settings.Cameras.Select(c => new CvsCamera(c, settings.FramePaths(c))).ToArray();
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is System.Text.Json.JsonException || e is InvalidOperationException || e is RpcException)
+            {
+                Console.Error.WriteLine($"Cannot read the settings {settingsPath}: {e.Message}");
+                return 1;
+            }
+
+            var stopping = new CancellationTokenSource();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stopping.Cancel(); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => stopping.Cancel();
+
+            var server = new Server
+            {
+                Services =
+                {
+                    CameraFeedService.BindService(new CameraFeedServiceImpl(cameras, new AutoTuner(settings.AutoTuneSteps, settings.AutoTuneStepMs), stopping.Token)),
+                    Calibration.BindService(new CalibrationServiceImpl(cameras, settings, stopping.Token)),
+                },
+                Ports = { new ServerPort(address.ToString(), port, ServerCredentials.Insecure) },
+            };
+            server.Start();
+            var boundPort = server.Ports.First().BoundPort;
+            Console.WriteLine($"Camera vision server {settings.Id} on {address}:{boundPort}: {string.Join(", ", cameras.Select(c => $"{c.Id} ({c.FrameCount} frames)"))}.");
+
+            if (parent != null)
+            {
+                WatchParent(int.Parse(parent), stopping);
+            }
+
+            var descriptor = new ComponentDescriptor
+            {
+                Id = settings.Id,
+                Name = settings.Name,
+                Ip = address.ToString(),
+                Port = boundPort,
+                Type = ComponentType.Dvs,
+                Services = { "CameraFeedService", "CalibrationService" },
+            };
+            try
+            {
+                RegisterLoopAsync(descriptor, new IPEndPoint(address, discoveryPort), stopping.Token).Wait();
+            }
+            catch (AggregateException)
+            {
+            }
+            server.KillAsync().Wait();
+            return 0;
+        }
+
+        static string Option(string[] args, string name, string fallback)
+        {
+            var i = Array.IndexOf(args, name);
+            return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
+        }
+
+        static void WatchParent(int pid, CancellationTokenSource stopping)
+        {
+            Process process;
+            try
+            {
+                process = Process.GetProcessById(pid);
+            }
+            catch (ArgumentException)
+            {
+                stopping.Cancel();
+                return;
+            }
+            process.EnableRaisingEvents = true;
+            process.Exited += (s, e) => stopping.Cancel();
+            if (process.HasExited)
+            {
+                stopping.Cancel();
+            }
+        }
+
+        // Finds the registration server, registers, and when the registration ends (the server went away
+        // or dropped it) looks for a server again, until stopped.
+        static async Task RegisterLoopAsync(ComponentDescriptor descriptor, IPEndPoint discovery, CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                var endpoint = await DiscoverAsync(descriptor, discovery, token);
+                var channel = new Channel(endpoint.ToString(), ChannelCredentials.Insecure);
+                try
+                {
+                    var client = new RegistrationService.RegistrationServiceClient(channel);
+                    using var call = client.Register(descriptor, cancellationToken: token);
+                    while (await call.ResponseStream.MoveNext(token))
+                    {
+                        var reply = call.ResponseStream.Current;
+                        Console.WriteLine(reply.Accepted ? $"Registered at {endpoint}." : $"Registration refused at {endpoint}: {reply.Message}");
+                    }
+                    Console.WriteLine($"Registration at {endpoint} ended.");
+                }
+                catch (RpcException e) when (!token.IsCancellationRequested)
+                {
+                    Console.WriteLine($"Registration at {endpoint} lost: {e.Status.Detail}");
+                }
+                catch (Exception e) when (e is RpcException || e is OperationCanceledException)
+                {
+                }
+                finally
+                {
+                    await channel.ShutdownAsync();
+                }
+                await Task.Delay(1000, token);
+            }
+        }
+
+        // Asks every second until a registration server answers with its endpoint.
+        static async Task<IPEndPoint> DiscoverAsync(ComponentDescriptor descriptor, IPEndPoint discovery, CancellationToken token)
+        {
+            var request = new DiscoveryRequest { Type = descriptor.Type, PlatformId = descriptor.PlatformId }.ToByteArray();
+            using var udp = new UdpClient(discovery.AddressFamily);
+            while (true)
+            {
+                token.ThrowIfCancellationRequested();
+                using var wait = CancellationTokenSource.CreateLinkedTokenSource(token);
+                wait.CancelAfter(1000);
+                try
+                {
+                    await udp.SendAsync(request, request.Length, discovery);
+                    var result = await udp.ReceiveAsync(wait.Token);
+                    var reply = DiscoveryReply.Parser.ParseFrom(result.Buffer);
+                    var ip = string.IsNullOrEmpty(reply.Ip) ? result.RemoteEndPoint.Address : IPAddress.Parse(reply.Ip);
+                    return new IPEndPoint(ip, reply.Port);
+                }
+                catch (OperationCanceledException) when (!token.IsCancellationRequested)
+                {
+                }
+                catch (Exception e) when (e is SocketException || e is InvalidProtocolBufferException || e is FormatException)
+                {
+                    await Task.Delay(1000, token);
+                }
+            }
+        }
+    }
+}
