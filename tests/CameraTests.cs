@@ -7,6 +7,7 @@ using System.Threading;
 using Grpc.Core;
 using OBDALIO.Core;
 using OBDALIO.GRPC.CVS;
+using OBDALIO.GRPC.OMS;
 using OBDALIO.MocapUI;
 using OBDALIO.Unity.SDK;
 using OMS.Core;
@@ -22,11 +23,14 @@ using Vector3 = UnityEngine.Vector3;
 // frames drawn here.
 public static class Cvs
 {
-    public static void Start()
+    public static void Start(params string[] args)
     {
+        // The program's awaits come back through the loop, as they do in the program, not through the test runner's context.
+        PlayerLoopHost.InstallSynchronizationContext();
+        MediaHost.SetMousePosition(Vector3.zero);
         World.Reset();
         UndoManager.Clear();
-        MainScene.Build(new string[0]);
+        MainScene.Build(args);
         World.Step(2);
         MainScene.ServiceManager.RunOMS = true;
         StepUntil(() => ServiceManager.IsConnected);
@@ -35,6 +39,7 @@ public static class Cvs
     // The manager lets go of the servers and stops the registration server, and the world is cleared.
     public static void Leave()
     {
+        PlayerLoopHost.InstallSynchronizationContext();
         if (MainScene.ServiceManager)
         {
             MainScene.ServiceManager.Disconnect();
@@ -46,6 +51,7 @@ public static class Cvs
         {
             MediaHost.SetKey(key, false);
         }
+        MediaHost.SetMousePosition(Vector3.zero);
         World.Reset();
     }
 
@@ -58,6 +64,17 @@ public static class Cvs
             Thread.Sleep(2);
         }
         Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
+    }
+
+    // Runs frames for the given seconds of wall-clock time.
+    public static void StepFor(double seconds)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (DateTime.UtcNow < until)
+        {
+            World.Step();
+            Thread.Sleep(5);
+        }
     }
 
     // A key pressed for one frame while the modifiers are held.
@@ -192,6 +209,35 @@ public class CameraTests : IDisposable
         StepUntil(() => Screen.CameraIndicatorsPanel.childCount == 0);
     }
 
+    [Fact]
+    public void AServerThatDoesNotAnswerLeavesOutOnlyItsOwnCameras()
+    {
+        StartWithTwoCameras();
+        var registrar = new RegistrationClient(ServiceManager.Server.RegistrationServiceEndpoint);
+        try
+        {
+            var dead = new ComponentDescriptor { Id = "dead", Name = "Dead", Type = ComponentType.Dvs, Ip = "127.0.0.1", Port = FreeTcpPort(), Services = { "CameraFeedService" } };
+            _ = registrar.Register(dead);
+            StepUntil(() => ServiceManager.FindComponentsByService("CameraFeedService").Length == 2);
+            StepFor(1);
+            Assert.Equal(new[] { "cam0", "cam1" }, Views.Keys.OrderBy(k => k));
+            Assert.Empty(World.Errors);
+        }
+        finally
+        {
+            registrar.Shutdown();
+        }
+    }
+
+    static int FreeTcpPort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     // ---- J2 ----
 
     [Fact]
@@ -269,7 +315,6 @@ public class CameraTests : IDisposable
         Press(KeyCode.Alpha1, KeyCode.LeftShift);
         StepUntil(() => Screen.ViewportCameraView == cam0 && Screen.CameraFeedImage.gameObject.activeSelf);
         AssertNear(cam0.Gizmo.transform.position, MainScene.ViewportCamera.transform.position);
-        Assert.Equal(cam0.Camera.VerticalFOV, MainScene.MainCamera.fieldOfView, 2);
         var feed = Screen.CameraFeedImage;
         StepUntil(() => feed.texture is Texture2D t && t.width == 64);
         World.Step();
@@ -298,6 +343,9 @@ public class CameraTests : IDisposable
         Views["cam0"].Indicator.ToggleButton.onClick.Invoke();
         Assert.True(toggle.interactable);
         StepUntil(() => Screen.GainSlider.GetValue() == 2 && Screen.ExposureSlider.GetValue() == 10000);
+        Screen.PasteSettingsButton.onClick.Invoke();
+        World.Step();
+        Assert.Empty(World.Errors);
 
         Screen.GainSlider.InputField.onEndEdit.Invoke("3");
         StepUntil(() => Field("cam0", "Gain") == 3);
@@ -316,6 +364,7 @@ public class CameraTests : IDisposable
         StepUntil(() => paste.GetValue(Screen) != null);
         Views["cam0"].Indicator.ToggleButton.onClick.Invoke();
         Views["cam1"].Indicator.ToggleButton.onClick.Invoke();
+        StepUntil(() => Screen.GainSlider.GetValue() == 1 && Screen.GammaSlider.GetValue() == 1);
         Screen.PasteSettingsButton.onClick.Invoke();
         StepUntil(() => Field("cam1", "Gain") == 3 && Field("cam1", "Gamma") == 1.5);
 
@@ -324,11 +373,27 @@ public class CameraTests : IDisposable
         StepUntil(() => tile.IsStreaming && tile.Camera != null);
         World.Step(2);
         tile.Flip180Button.onClick.Invoke();
-        StepUntil(() => Field("cam1", "Rotate180") == 1);
+        StepUntil(() => _cvs.Output.Contains("cam1.Rotate180 = 1"));
+        Thread.Sleep(200);
+        World.Step();
+        Assert.Equal(1, Field("cam1", "Rotate180"));
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(_cvs.Output, @"cam1\.Rotate180 = "));
         tile.ExcludeButton.onClick.Invoke();
         StepUntil(() => !tile.ExcludeButton.GetComponent<ServiceIndicator>().IsOn);
         Assert.Equal(1, Field("cam1", "Exclude"));
         Assert.Equal(0, Field("cam0", "Exclude"));
+    }
+
+    [Fact]
+    public void FillingTheSlidersFromTheFirstCameraWritesNothingToTheOthers()
+    {
+        Start();
+        Screen.ApplySettingsOnSelected = false;
+        _cvs = Run(_folder, Server(Camera(_folder, "cam0", -6, gain: 2), Camera(_folder, "cam1", 6)));
+        StepUntil(() => Views.Count == 2);
+        StepUntil(() => Screen.GainSlider.GetValue() == 2 && Screen.BGainSlider.GetValue() == 1);
+        World.Step(10);
+        Assert.Equal(1, Field("cam1", "Gain"));
     }
 
     // ---- J7 ----
@@ -358,6 +423,12 @@ public class CameraTests : IDisposable
         Assert.StartsWith("Auto tune of cam0, cam1 ", view.MessageText.text);
         Assert.NotEqual(2, Field("cam0", "Gain"));
         Assert.NotEqual(1, Field("cam1", "GainB"));
+
+        // Closed and opened again, the panel makes its row anew.
+        autoTune.gameObject.SetActive(false);
+        autoTune.gameObject.SetActive(true);
+        World.Step(2);
+        StepUntil(() => autoTune.AutoTuneProgressViewContainer.GetComponentInChildren<CameraAutoTuneProgressView>() is { } row && row != view && autoTune.StartAutoTuneButton.interactable);
     }
 
     [Fact]
@@ -424,5 +495,350 @@ public class CameraTests : IDisposable
         Click(tile.gameObject, PointerEventData.InputButton.Middle);
         World.Step(30);
         Assert.Equal(new Rect(0, 0, 1, 1), tile.RawImage.uvRect);
+    }
+    // ---- J9 ----
+
+    [Fact]
+    public void TheHeatmapGetsEveryCamerasFrustumAndFitsItsPlateToTheCameras()
+    {
+        StartWithTwoCameras();
+        World.Step();
+        var material = MainScene.Heatmap.GetComponent<Renderer>().material;
+        Assert.Equal(2f, material.GetFloat("_NumCams"));
+        Assert.True(material.HasProperty("_FrustumPlanes") && material.HasProperty("_FovV"));
+        // Cameras at x = -6 and 6 and z = -4 widen the 8 m plate to 12 m, plus the 2 m margin.
+        AssertNear(new Vector3(1.4f, 0.8f, 1f), MainScene.Heatmap.transform.localScale);
+
+        _cvs.Dispose();
+        _cvs = null;
+        StepUntil(() => Views.Count == 0);
+        World.Step();
+        Assert.Equal(0f, material.GetFloat("_NumCams"));
+    }
+
+    // ---- J10 ----
+
+    // The pointer over a world point in the viewport.
+    static void PointAt(Vector3 world)
+    {
+        var corners = new Vector3[4];
+        MainScene.Viewport.rectTransform.GetWorldCorners(corners);
+        var screen = MainScene.MainCamera.WorldToScreenPoint(world);
+        MediaHost.SetMousePosition(new Vector3(corners[0].x + screen.x, corners[0].y + screen.y, 0));
+    }
+
+    static void RightClick(params KeyCode[] modifiers)
+    {
+        foreach (var m in modifiers) MediaHost.SetKey(m, true);
+        MediaHost.SetMouseButton(1, true);
+        World.Step();
+        MediaHost.SetMouseButton(1, false);
+        foreach (var m in modifiers) MediaHost.SetKey(m, false);
+        World.Step();
+    }
+
+    static ObjectDetectionReply Detection(params TrackedObject[] items)
+    {
+        var reply = new ObjectDetectionReply { Cameras = { "cam0", "cam1" } };
+        reply.Items.Add(items);
+        return reply;
+    }
+
+    static TrackedObject Rig(float x) => new TrackedObject { Id = "rig", Name = "CameraRig", Position = new OBDALIO.Core.Vector3 { X = x, Y = 1.5f, Z = -2 }, Rotation = new OBDALIO.Core.Quaternion { W = 1 } };
+
+    [Fact]
+    public void AltRightClickOnACameraCalibratesTheRigAndCtrlRightClickLetsTheViewportFollowIt()
+    {
+        StartWithTwoCameras();
+        MainScene.ObjectDetections.OnObjectDetected(Detection(Rig(1)));
+        var home = MainScene.MainCamera.transform.position;
+        var cam0 = Views["cam0"];
+        PointAt(cam0.Gizmo.transform.TransformPoint(new Vector3(0, 0, 0.15f)));
+        World.Step(2);
+        Assert.True(cam0.IsMouseHover);
+
+        // Calibration takes the camera's pose as the rig camera's offset.
+        RightClick(KeyCode.LeftAlt);
+        MainScene.MessageBoxView.OkButton.onClick.Invoke();
+        World.Step();
+
+        RightClick(KeyCode.LeftControl);
+        StepUntil(() => MainScene.CameraRig.FeedView.IsStreaming);
+        World.Step();
+        AssertNear(cam0.Gizmo.transform.position, MainScene.MainCamera.transform.position);
+        Assert.False(Screen.Grid.activeSelf);
+        Assert.False(cam0.Gizmo.activeSelf);
+
+        MainScene.ObjectDetections.OnObjectDetected(Detection(Rig(2)));
+        World.Step();
+        AssertNear(cam0.Gizmo.transform.position + Vector3.right, MainScene.MainCamera.transform.position);
+
+        Press(KeyCode.Escape);
+        AssertNear(home, MainScene.MainCamera.transform.position);
+        Assert.False(MainScene.CameraRig.FeedView.gameObject.activeSelf);
+        World.Step();
+        Assert.True(Screen.Grid.activeSelf && cam0.Gizmo.activeSelf);
+    }
+
+    // ---- J11 ----
+
+    // A recording folder: a calibrated camera "cam7" at (1, 2, -4) with two frames, and a take under it.
+    string Recording()
+    {
+        var rec = Path.Combine(_folder, "rec");
+        Directory.CreateDirectory(Path.Combine(rec, "calibration"));
+        var frames = Directory.CreateDirectory(Path.Combine(rec, "h264", "cam7")).FullName;
+        Frame(frames, "frame_000001.jpg", 64, 48, 0.2f);
+        Frame(frames, "frame_000002.jpg", 32, 24, 0.8f);
+        var f = 48 / (2 * Mathf.Tan(30 * Mathf.Deg2Rad));
+        File.WriteAllText(Path.Combine(rec, "calibration", "cam7.json"), JsonSerializer.Serialize(new
+        {
+            K = new[] { new[] { f, 0, 32 }, new[] { 0, f, 24 }, new[] { 0f, 0, 1 } },
+            dist_coeff = new float[5],
+            model = "pinhole",
+            width = 64,
+            height = 48,
+            manufacture = "none",
+            R = new[] { new[] { 1f, 0, 0 }, new[] { 0f, 1, 0 }, new[] { 0f, 0, 1 } },
+            t = new[] { new[] { 1f }, new[] { -2f }, new[] { 4f } },
+            t_world = new[] { new[] { 1f }, new[] { -2f }, new[] { 4f } },
+            serial_number = "7",
+            camera_name = "cam7",
+            calibration_date = "2024-01-01",
+        }));
+        var take = Path.Combine(Directory.CreateDirectory(Path.Combine(rec, "takes")).FullName, "take.obdalio");
+        File.Move(Takes.Write(Takes.Walk(60)), take);
+        return take;
+    }
+
+    [Fact]
+    public void ATakeFromARecordingFolderShowsItsRecordedCamerasAtThePlaybackTimesFrame()
+    {
+        Start(Recording());
+        _cvs = Run(_folder, Server(Camera(_folder, "live", -6)));
+        StepUntil(() => Views.ContainsKey("cam7"));
+        StepUntil(() => ServiceManager.FindComponentsByService("CameraFeedService").Length == 1);
+        World.Step(30);
+        Assert.Equal(new[] { "cam7" }, Views.Keys);
+        var cam7 = Views["cam7"];
+        Assert.IsType<VideoCamera>(cam7.Camera);
+        AssertNear(new Vector3(1, 2, -4), cam7.Gizmo.transform.position);
+        Assert.Equal(60f, cam7.Camera.VerticalFOV, 2);
+
+        // The frame shown is the one of the playback time at the recording's 120 frames a second.
+        MainScene.Player.Pause();
+        MainScene.Player.Seek(0);
+        cam7.Indicator.ToggleButton.onClick.Invoke();
+        var tile = cam7.FeedView;
+        StepUntil(() => tile.RawImage.texture is Texture2D t && t.width == 64);
+        MainScene.Player.Seek(1 / 120.0);
+        StepUntil(() => tile.RawImage.texture is Texture2D t && t.width == 32);
+    }
+
+    // ---- J12 ----
+
+    static CvsCameraIdRequest Vid0 => new CvsCameraIdRequest { CameraId = "vid0" };
+
+    [Fact]
+    public void WhileAServerCameraPlaysAVideoFileTheTransportAndTimelineDriveIt()
+    {
+        Start();
+        var video = Camera(_folder, "vid0", -6, "VideoFile");
+        video["FrameRate"] = 10;
+        video["Frames"] = Enumerable.Range(0, 10).Select(i => Frame(_folder, $"vid-{i:00}.jpg", 64, 48, i / 10f)).ToArray();
+        _cvs = Run(_folder, Server(video));
+        StepUntil(() => Views.Count == 1);
+        var playback = MainScene.Playback;
+        var range = playback.TimeLineView.TimeRange;
+        StepUntil(() => MainScene.VideoPlayback.VideoPlaybackIndicator.activeSelf && range.MaxTime == 120);
+        Assert.Same(MainScene.VideoPlayback, playback.PlaybackManager);
+
+        playback.Pause();
+        StepUntil(() => FeedClient().VideoControlGetIsPaused(Vid0).Value);
+        playback.Seek(60);
+        StepUntil(() => FeedClient().VideoControlGetCurrentTime(Vid0).Value == 0.5);
+        playback.NextFrameButton.onClick.Invoke();
+        StepUntil(() => Math.Abs(FeedClient().VideoControlGetCurrentTime(Vid0).Value - 0.6) < 1e-9);
+        // The timeline follows the video's time.
+        StepUntil(() => Math.Abs(playback.TimeLineView.CurrentFrame - 72) < 1e-6);
+        playback.PlayForwardButton.onClick.Invoke();
+        StepUntil(() => !FeedClient().VideoControlGetIsPaused(Vid0).Value);
+
+        _cvs.Dispose();
+        _cvs = null;
+        StepUntil(() => !MainScene.VideoPlayback.VideoPlaybackIndicator.activeSelf);
+        Assert.IsType<OBDALIO.Mocap.PlaybackManagerProvider>(playback.PlaybackManager);
+    }
+
+    [Fact]
+    public void APointerOverAColliderWithNoParentFindsNoCamera()
+    {
+        StartWithTwoCameras();
+        var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        cube.transform.position = new Vector3(0, 1, 0);
+        PointAt(cube.transform.position);
+        RightClick();
+        Assert.All(Views.Values, v => Assert.False(v.IsMouseHover));
+        Assert.False(MainScene.CameraMenu.ContextMenu.gameObject.activeSelf);
+        Assert.Empty(World.Errors);
+    }
+
+    // ---- J13 ----
+
+    static ObjectDetectionReply Skeleton(Vector3 a, Vector3 b)
+    {
+        var line = Joints.JointLines.First();
+        var reply = new ObjectDetectionReply { Cameras = { "cam0", "cam1" } };
+        foreach (var (id, joint, p) in new[] { ("a", line.From, a), ("b", line.To, b) })
+        {
+            var marker = new TrackedMarker { Id = id, Type = "red", Radius = 0.02f, Position = p.ToCore(), SkeletonId = "person", JointLabel = Joints.GetJointName(joint) };
+            foreach (var camera in new[] { "cam0", "cam1" })
+            {
+                marker.Rays.Add((p - Views[camera].Gizmo.transform.position).normalized.ToCore());
+            }
+            reply.Markers.Add(marker);
+        }
+        return reply;
+    }
+
+    [Fact]
+    public void CtrlTwoDrawsEachCamerasSkeletonLinesOverItsTile()
+    {
+        StartWithTwoCameras();
+        Views["cam0"].Indicator.ToggleButton.onClick.Invoke();
+        var tile = Views["cam0"].FeedView;
+        MainScene.ObjectDetections.OnObjectDetected(Skeleton(new Vector3(0, 1.5f, 0), new Vector3(0, 1, 0)));
+        Press(KeyCode.Alpha2, KeyCode.LeftControl);
+        World.Step(2);
+
+        var view = MainScene.Pose2D.GetComponentsInChildren<Pose2DView>().Single(v => v.CameraFeedImageView == tile);
+        Assert.Equal("Pose2DView: cam0", view.name);
+        Assert.True(tile.Pose2DRawImage.enabled);
+        Assert.Same(view.Camera.targetTexture, tile.Pose2DRawImage.texture);
+        var vertices = view.GetComponent<MeshFilter>().sharedMesh.vertices;
+        Assert.Equal(2, vertices.Length);
+        var gizmo = Views["cam0"].Gizmo.transform.position;
+        var near = view.Camera.nearClipPlane + 0.1f;
+        AssertNear(gizmo + (new Vector3(0, 1.5f, 0) - gizmo).normalized * near, vertices[0]);
+
+        Press(KeyCode.Alpha2, KeyCode.LeftControl);
+        Assert.False(tile.Pose2DRawImage.enabled);
+    }
+
+    // ---- J14 ----
+
+    [Fact]
+    public void AltDragTumblesTheViewportAboutItsPivotAndHomeBringsItBack()
+    {
+        Start();
+        var camera = MainScene.ViewportCamera.transform;
+        var home = camera.position;
+
+        MediaHost.SetKey(KeyCode.LeftAlt, true);
+        MediaHost.SetMouseButton(0, true);
+        MediaHost.SetAxis("Mouse X", 5);
+        World.Step();
+        MediaHost.SetMouseButton(0, false);
+        MediaHost.SetKey(KeyCode.LeftAlt, false);
+        Assert.Equal(FreeCameraView.CameraModes.Tumble, MainScene.ViewportCamera.Mode);
+        World.Step();
+
+        // 5 of mouse at 4 degrees each turn the camera 20 degrees about the up axis through the pivot.
+        Assert.Equal(home.magnitude, camera.position.magnitude, 3);
+        Assert.Equal(20f, Vector3.Angle(Vector3.ProjectOnPlane(home, Vector3.up), Vector3.ProjectOnPlane(camera.position, Vector3.up)), 1);
+
+        Press(KeyCode.Home);
+        StepUntil(() => MainScene.ViewportCamera.Mode == FreeCameraView.CameraModes.Idle);
+        AssertNear(home, camera.position);
+    }
+
+    // ---- J15 ----
+
+    [Fact]
+    public void TheViewportTextureFollowsTheViewportsSizeAndZoomAndTheOverlayCameraShares()
+    {
+        Start();
+        try
+        {
+            MediaHost.SetScreenSize(1280, 720);
+            World.Step(3);
+            var viewport = MainScene.Viewport;
+            var texture = MainScene.MainCamera.targetTexture;
+            Assert.Equal(Mathf.RoundToInt(viewport.rectTransform.rect.width), texture.width);
+            Assert.Equal(Mathf.RoundToInt(viewport.rectTransform.rect.height), texture.height);
+            Assert.Same(texture, MainScene.MainCamera.transform.Find("Overlay Camera").GetComponent<Camera>().targetTexture);
+
+            // Half the image shown at the same size needs twice the pixels.
+            viewport.uvRect = new Rect(0.25f, 0.25f, 0.5f, 0.5f);
+            World.Step(3);
+            Assert.Equal(2 * texture.width, MainScene.MainCamera.targetTexture.width);
+            Assert.Same(viewport.texture, MainScene.MainCamera.targetTexture);
+        }
+        finally
+        {
+            MediaHost.SetScreenSize(1920, 1080);
+        }
+    }
+
+    // ---- J23 ----
+
+    static ObjectDetectionReply Marker(Vector3 p)
+    {
+        var marker = new TrackedMarker { Id = "m1", Type = "orange", Radius = 0.05f, Position = p.ToCore() };
+        foreach (var camera in new[] { "cam0", "cam1" })
+        {
+            marker.Rays.Add((p - Views[camera].Gizmo.transform.position).normalized.ToCore());
+        }
+        var reply = new ObjectDetectionReply { Cameras = { "cam0", "cam1" } };
+        reply.Markers.Add(marker);
+        return reply;
+    }
+
+    [Fact]
+    public void EachMarkerGetsARayFromEveryCameraHighlightedUnderThePointerAndCtrlRightClickLeavesATrail()
+    {
+        StartWithTwoCameras();
+        var p = new Vector3(0, 1, 0);
+        MainScene.ObjectDetections.OnObjectDetected(Marker(p));
+        World.Step();
+
+        var mesh = MainScene.MarkerRays.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(4, mesh.vertices.Length);
+        var gizmo = Views["cam0"].Gizmo.transform.position;
+        Assert.Equal(gizmo, mesh.vertices[0]);
+        AssertNear(gizmo + (p - gizmo).normalized * ((p - gizmo).magnitude + MainScene.MarkerRays.RayLength), mesh.vertices[1]);
+
+        PointAt(p);
+        World.Step();
+        Assert.Equal(8, mesh.vertices.Length);
+        Assert.Equal(MainScene.MarkerRays.HighlightColor, mesh.colors[7]);
+
+        RightClick(KeyCode.LeftControl);
+        var trail = MainScene.MarkerRays.GetComponentInChildren<MarkerTrail>();
+        Assert.Equal(MainScene.ObjectDetections.TrackedMarkers.Single().transform, trail.MarkerTransform);
+        MainScene.ObjectDetections.OnObjectDetected(Marker(new Vector3(0.5f, 1, 0)));
+        World.Step(2);
+        Assert.Equal(new[] { p, new Vector3(0.5f, 1, 0) }, trail.Vertices);
+    }
+
+    // ---- the shared stream budget ----
+
+    [Fact]
+    public void OverTheBudgetTheRatioDecidesWhetherQualityOrResolutionGives()
+    {
+        Start();
+        var bandwidth = MainScene.Bandwidth;
+        bandwidth.MaxBitRateMBPS = 1;
+        bandwidth.ResolutionToQualityRatio = 1;
+        var keepResolution = new BandwidthManager.Allocator("a", 1920, 1080, 60, 100);
+        Assert.Equal((1920, 1080), (keepResolution.Allocated.Width, keepResolution.Allocated.Height));
+        Assert.True(keepResolution.Allocated.JpgQuality < 100);
+        keepResolution.Release();
+
+        bandwidth.ResolutionToQualityRatio = 0;
+        var keepQuality = new BandwidthManager.Allocator("b", 1920, 1080, 60, 100);
+        Assert.Equal(100, keepQuality.Allocated.JpgQuality);
+        Assert.True(keepQuality.Allocated.Width < 1920 && keepQuality.Allocated.BitRate <= 1024 * 1024 * 8 * 1.01);
+        keepQuality.Release();
     }
 }

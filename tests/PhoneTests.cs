@@ -177,6 +177,31 @@ public class PhoneTests : IDisposable
         Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
     }
 
+    // ---- J38, the phones' part ----
+
+    [Fact]
+    public void ATakeRecordedWithThePhoneSwitchOnRecords4K60OnEachPhoneUnderTheTakesName()
+    {
+        var folder = Start(new[] { "Phone" })[0];
+        MainScene.Recording.RecordMobileVideoToggle.IsOn = true;
+
+        Click(MainScene.Recording.ToggleRecordingButton);
+        Answer("Walk");
+        StepUntil(() => MainScene.Recorder.IsRecording);
+        var video = Path.Combine(folder, $"Phone_{MainScene.Recorder.CurrentAnimation.Name}.mp4");
+        Assert.Contains("Phone_Walk_", video);
+        Assert.True(File.Exists(video));
+        Click(MainScene.Recording.ToggleRecordingButton);
+        StepUntil(() => Video(video).ContainsKey("stop"));
+
+        var take = Video(video);
+        Assert.Equal("3840x2160", take["size"]);
+        Assert.Equal("60", take["frame-rate"]);
+        Assert.Equal("12582912", take["bit-rate"]);
+        Assert.Equal("100000", take["max-duration-ms"]);
+        Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
+    }
+
     // ---- rules ----
 
     [Fact]

@@ -50,6 +50,184 @@ public class PlaybackTests : IDisposable
         World.Step(3);
         Assert.Single(MainScene.Skeletons.Persons);
         Assert.Equal(path, MainScene.Playback.PlaybackNameIndicator.text);
-        //NoErrors();
+        NoErrors();
+    }
+
+    [Fact]
+    public void SeveralRecordingsAreMergedEachPlacedByItsSource()
+    {
+        var a = Write(Walk(10, start: 100), ".gr51");
+        var b = Write(Walk(10, start: 200), ".gr51");
+        Build();
+        var origin = new GameObject("Origin B").transform;
+        origin.position = new Vector3(0, 0, 5);
+        MainScene.FileMenuController.Sources = new[]
+        {
+            new OBDALIO.Mocap.PlaybackController.KeyframeSource { Prefix = "A:" },
+            new OBDALIO.Mocap.PlaybackController.KeyframeSource { Prefix = "B:", TimeOffset = -99.99, Origin = origin },
+        };
+        SFB.StandaloneFileBrowser.NextAnswer = new[] { a, b };
+        MainScene.FileMenuController.ImportButton.onClick.Invoke();
+        StepUntil(() => MainScene.Player._isPlaying);
+
+        // B's frames fall between A's, ordered by capture time, its ids prefixed and its walker moved 5 m.
+        var frames = MainScene.Recorder.Animations.Single().Frames;
+        Assert.Equal(20, frames.Count);
+        Assert.Equal(new[] { "A:1", "B:1", "A:1", "B:1" }, frames.Take(4).Select(f => f.SkeletonFrame[0].Id));
+        Assert.Equal(100 + 1 / 30.0, frames[2].CaptureTime, 6);
+        Assert.Equal(5f, frames[1].SkeletonFrame[0].Positions[8].Z, 4);
+        Assert.Equal(new[] { b, a }, RecentFilesManager.GetRecentFiles().Take(2).Reverse());
+        NoErrors();
+    }
+
+    [Fact]
+    public void MissingMixedAndUnreadableFilesAreNotImported()
+    {
+        Build();
+        var box = MainScene.MessageBoxView;
+
+        MainScene.FileMenuController.Import(new[] { "/no/such/take.obdalio" });
+        Assert.Equal("Import Failed", box.CaptionText.text);
+        Assert.True(box.MessageText.text.Contains("/no/such/take.obdalio"), box.MessageText.text);
+        box.OkButton.onClick.Invoke();
+        World.Step();
+
+        MainScene.FileMenuController.Import(new[] { Write(Walk(3)), Write(Walk(3), ".gr51") });
+        Assert.True(box.gameObject.activeSelf);
+        Assert.Contains(".gr51", box.MessageText.text);
+        box.OkButton.onClick.Invoke();
+        World.Step();
+
+        var broken = Write(Walk(3));
+        File.AppendAllText(broken, "{ not a frame\n");
+        MainScene.FileMenuController.Import(new[] { broken });
+        StepUntil(() => World.Errors.Any(e => e.Contains("Could not load")));
+        World.Step(2);
+        Assert.Contains("line 4", World.Errors.Single(e => e.Contains("Could not load")));
+        Assert.Empty(MainScene.Recorder.Animations);
+        Assert.False(MainScene.Player._isPlaying);
+        Assert.False(MainScene.ProgressDialog.IsVisible);
+    }
+
+    [Fact]
+    public void TheRecentFilesSubmenuReopensAFileAndCanBeCleared()
+    {
+        Build();
+        var menu = MainScene.FileMenuController;
+        menu.ClearRecentFilesButton.onClick.Invoke();
+        Assert.False(menu.ImportRecentButton.interactable);
+        var path = Write(Walk(5));
+        SFB.StandaloneFileBrowser.NextAnswer = new[] { path };
+        menu.ImportButton.onClick.Invoke();
+        StepUntil(() => MainScene.Player._isPlaying);
+        Assert.True(menu.ImportRecentButton.interactable);
+
+        ExecuteEvents.Execute(menu.ImportRecentButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+        var item = menu.ImportRecentSubMenuContainer.GetComponentsInChildren<Button>().Single();
+        Assert.Equal("1. " + path, item.GetComponentInChildren<Text>().text);
+        item.onClick.Invoke();
+        StepUntil(() => MainScene.Recorder.Animations.Count() == 2 && MainScene.Player._isPlaying);
+        Assert.Equal(new[] { path }, RecentFilesManager.GetRecentFiles());
+    }
+
+    // ---- J44 ----
+
+    static void Press(KeyCode key)
+    {
+        MediaHost.SetKey(key, true);
+        World.Step();
+        MediaHost.SetKey(key, false);
+        World.Step();
+    }
+
+    [Fact]
+    public void TheTransportPlaysPausesStepsAndSeeksAndTheTimelineFollows()
+    {
+        Build(Write(Walk(61)));
+        StepUntil(() => MainScene.Player._isPlaying);
+        var player = MainScene.Player;
+        var start = player._timeSeconds;
+        World.Step(30);
+        Assert.Equal(start + 0.5, player._timeSeconds, 3);
+        // The timeline shows the time of the frame before (the controller may run first).
+        Assert.InRange(MainScene.TimeLine.CurrentFrame, player._timeSeconds * 120 - 2.01, player._timeSeconds * 120);
+
+        MainScene.Playback.PlaybackSpeedDropdown.value = 3;
+        Assert.Equal(2, player.speed);
+        World.Step(15);
+        Assert.Equal(start + 1.0, player._timeSeconds, 3);
+
+        Press(KeyCode.Space);
+        Assert.True(player._isPaused);
+        var paused = player._timeSeconds;
+        World.Step(10);
+        Assert.Equal(paused, player._timeSeconds);
+
+        Press(KeyCode.RightArrow);
+        Assert.Equal(Math.Floor(paused * 30 + 1e-6) / 30 + 1 / 30.0, player._timeSeconds, 6);
+
+        Press(KeyCode.UpArrow);
+        Assert.Equal(2.0, player._timeSeconds, 6);
+        World.Step();
+        Assert.Equal(2.0f, Walker.Character.Animator.GetBoneTransform(HumanBodyBones.Hips).position.x, 2);
+        Assert.Equal(240, MainScene.TimeLine.TimeRange.MaxTime);
+        NoErrors();
+    }
+
+    [Fact]
+    public void PlaybackWrapsAroundItsRangeOrStopsAtItsEnd()
+    {
+        Build();
+        var take = MainScene.Recorder.AddFileRecording("take", Walk(31));
+        var player = MainScene.Player;
+        player.Play(take, true);
+        player.MinRange = -5;
+        player.MaxRange = 0.5;
+        Assert.Equal(0, player.MinRange);
+        player.Seek(0.49);
+        World.Step(2);
+        Assert.InRange(player._timeSeconds, 0, 0.1);
+
+        player.Play(take, false);
+        player.speed = -1;
+        World.Step(2);
+        Assert.True(player._isPaused);
+        Assert.Equal(0, player._timeSeconds);
+
+        Assert.True(player.Stop());
+        Assert.Null(player.CurrentAnimation);
+        Assert.False(player.Seek(0.5));
+        Assert.False(player.Stop());
+    }
+
+    // ---- J49 ----
+
+    [Fact]
+    public void ThePlayedTakeIsFilteredAndDrawnAsTrails()
+    {
+        // A walker whose ankles jitter 2 cm from frame to frame.
+        var frames = Walk(60);
+        for (int i = 0; i < frames.Count; i++)
+        {
+            frames[i].SkeletonFrame[0].Positions[14].Y += i % 2 == 0 ? 0.02f : -0.02f;
+        }
+        Build(Write(frames));
+        var analysis = MainScene.PlaybackAnalysis;
+        analysis.GaussianKernelSize = 5;
+        analysis.GaussianSigma = 2;
+        analysis.IsOverrideAnimation = true;
+        StepUntil(() => MainScene.Player._isPlaying);
+        World.Step(2);
+
+        var trails = analysis.GetComponentsInChildren<MarkerTrail>();
+        var raw = trails.Single(t => t.name == "LAnkle_1").Vertices;
+        var filtered = trails.Single(t => t.name == "FilteredLAnkle_1").Vertices;
+        Assert.Contains(trails, t => t.name == "ButterworthRAnkle_1");
+        Assert.Equal(60, raw.Length);
+        float Jitter(Vector3[] v) => Enumerable.Range(1, v.Length - 2).Max(i => Math.Abs(v[i].y - v[i - 1].y));
+        Assert.True(Jitter(filtered) < Jitter(raw) / 4, $"{Jitter(filtered)} vs {Jitter(raw)}");
+        // The filtered positions replace the played skeletons'.
+        Assert.Equal(filtered[30].y, MainScene.Player.CurrentAnimation.PlaybackKeyeframes[30].Skeletons[0].skeletonReply.Positions[14].Y, 4);
+        NoErrors();
     }
 }

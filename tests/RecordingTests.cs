@@ -58,6 +58,43 @@ public class RecordingTests : IDisposable
         Assert.InRange(take.Duration, 0.8, 1.01);
         Assert.Equal(2, MainScene.Recording.AnimationPanel.GetComponentsInChildren<AnimationView>().Length);
         Assert.True(MainScene.Recording.ToggleRecordingButton.interactable);
+        NoErrors();
+    }
+
+    [Fact]
+    public void LiveSkeletonsAreKeptAsFramesOfTheirCaptureTimeAndPosedIntoCurves()
+    {
+        World.Reset();
+        MainScene.Build(new string[0]);
+        World.Step(2);
+        // Without a server or a playback the recording panel would stop the take at once.
+        MainScene.Recording.enabled = false;
+        var recorder = MainScene.Recorder;
+        recorder.StartRecording("live");
+        recorder.StartRecording("again");
+        Assert.Contains(World.Errors, e => e.Contains("Cannot start recording again"));
+
+        foreach (var time in new[] { 5.0, 5.5 })
+        {
+            MainScene.Skeletons.OnSkeleton(new OBDALIO.Unity.SDK.Skeleton(Reply("1", time, Vector3.zero)));
+            MainScene.Skeletons.OnSkeleton(new OBDALIO.Unity.SDK.Skeleton(Reply("2", time, new Vector3(2, 0, 0))));
+            World.Step();
+        }
+        recorder.StopRecording();
+
+        var take = recorder.CurrentAnimation;
+        Assert.Equal(new[] { 2, 2 }, take.Frames.Select(f => f.SkeletonFrame.Count));
+        Assert.Equal(new[] { 0, 0.5 }, take.PlaybackKeyeframes.Select(k => k.Time));
+        Assert.Equal(5.0, take.ServerStartTimestamp);
+        var hips = take.AnimationCurvesByPersonId["2"][(int)HumanBodyBones.Hips];
+        Assert.Equal(new[] { 0, 0.5 }, hips.Positions.Select(k => k.Time));
+        Assert.Equal(2f, hips.Positions[0].Value.x, 3);
+
+        // Deleting the take being recorded stops the recording first.
+        recorder.StartRecording("deleted");
+        recorder.Delete(recorder.CurrentAnimation);
+        Assert.False(recorder.IsRecording);
+        Assert.Equal(new[] { "live" }, recorder.Animations.Select(a => a.Name));
     }
 
     // ---- J47 ----
@@ -66,6 +103,8 @@ public class RecordingTests : IDisposable
     public void TheGraphPlotsTheEulerAnglesOfTheChosenCurve()
     {
         var take = RecordPlayback();
+        MainScene.GraphPanel.gameObject.SetActive(true);
+        World.Step();
         var graph = MainScene.Graphs;
         graph.AnimationDropdown.value = graph.AnimationDropdown.options.FindIndex(o => o.text == take.Name);
         var curve = take.AnimationCurves.Values.First(c => c.ShortPath.EndsWith("/Hips/Spine"));
@@ -77,6 +116,7 @@ public class RecordingTests : IDisposable
         var mesh = graphs[0].GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(curve.LocalRotations.Count, mesh.vertexCount);
         Assert.Equal(curve.LocalRotations.Last().Time, mesh.vertices.Last().x, 4);
+        NoErrors();
     }
 
     // ---- rules of the curves ----
@@ -106,7 +146,7 @@ public class RecordingTests : IDisposable
         Assert.All(sampled.AnimationCurves.Values, c => Assert.Equal(5, c.Positions.Count));
         // Before its first key a curve holds the first value, after its last the last one.
         Assert.Equal(new[] { 0f, 0f, 0.5f, 1f, 1f }, a.Positions.Select(k => k.Value.x));
-        Assert.Equal(new[] { 0, 0.25, 0.5, 0.75, 1 }, a.Positions.Select(k => k.Time));
+        Assert.Equal(new[] { 0, 0.25, 0.5, 0.75, 1.0 }, a.Positions.Select(k => k.Time));
         Assert.Equal(45f, a.LocalRotations[2].Value.eulerAngles.y, 3);
         Assert.Throws<ArgumentOutOfRangeException>(() => take.Interpolate(0));
     }
@@ -117,7 +157,7 @@ public class RecordingTests : IDisposable
         // A straight run to x = 1 at t = 1, then back: only the ends and the corner stay.
         var keys = Enumerable.Range(0, 21).Select(i => (i / 10f, new Vector3(i <= 10 ? i / 10f : 2 - i / 10f, 0, 0), 0f)).ToArray();
         var reduced = Curve(keys).Reduce();
-        Assert.Equal(new[] { 0, 1, 2 }, reduced.Positions.Select(k => Math.Round(k.Time, 3)));
+        Assert.Equal(new[] { 0.0, 1.0, 2.0 }, reduced.Positions.Select(k => Math.Round(k.Time, 3)));
 
         // A key is kept at least every MaxReducedSpan keys, so a long constant run still has keys.
         var constant = Curve(Enumerable.Range(0, 100).Select(i => (i / 100f, Vector3.zero, 0f)).ToArray()).Reduce();

@@ -45,8 +45,9 @@ public static class Takes
         return reply;
     }
 
-    // `count` frames at `rate` per second from capture time `start`: person "1" walks 1 m/s along x.
-    public static List<FrameMessage> Walk(int count, double rate = 30, double start = 1000, string entityId = "", string entityName = "")
+    // `count` frames at `rate` per second from capture time `start`: person "1" walks 1 m/s along x; with
+    // `torch`, tracked item "T1" (a Torch) is carried 1 m above the walker's path.
+    public static List<FrameMessage> Walk(int count, double rate = 30, double start = 1000, string entityId = "", string entityName = "", bool torch = false)
     {
         return Enumerable.Range(0, count).Select(i =>
         {
@@ -54,7 +55,13 @@ public static class Takes
             var reply = Reply("1", time, new Vector3((float)(i / rate), 0, 0));
             reply.EntityId = entityId;
             reply.EntityDisplayName = entityName;
-            return new FrameMessage { CaptureTime = time, SkeletonFrame = { reply } };
+            var frame = new FrameMessage { CaptureTime = time, SkeletonFrame = { reply } };
+            if (torch)
+            {
+                var item = new TrackedObject { Id = "T1", Name = "Torch", Position = new Vector3((float)(i / rate), 1, 0).ToCore(), Rotation = new OBDALIO.Core.Quaternion { W = 1 } };
+                frame.ObjectDetectionFrame.Add(new ObjectDetectionReply { CaptureTime = time, Items = { item } });
+            }
+            return frame;
         }).ToList();
     }
 

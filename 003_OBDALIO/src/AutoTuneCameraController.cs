@@ -229,7 +229,7 @@ public class AutoTuneCameraController : MonoBehaviour
     {
         StartAutoTuneButton.interactable = false;
         CancelAutoTuneButton.interactable = false;
-        // Clears old views left in the container.
+        // Clears old views left in the container, and their entries, so that they are made anew.
         AutoTuneProgressViewContainer.DestroyChildren();
         StartCoroutine(OnEnableCoroutine());
     }

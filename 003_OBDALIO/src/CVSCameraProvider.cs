@@ -89,7 +89,17 @@ public class CVSCameraProvider : ICameraProvider
             var client = GetClient(component.GetEndpoint());
             var getCamerasCall = client.Client.GetAvailableCamerasAsync(new OBDALIO.Core.Empty()
                 , cancellationToken: cancellationToken);
-            var getCamerasResponse = await getCamerasCall;
+            CvsCameraInfoList getCamerasResponse;
+            try
+            {
+                getCamerasResponse = await getCamerasCall;
+            }
+            catch (RpcException e) when (e.StatusCode == (StatusCode)999)
+            {
+                // An unreachable service leaves out only its own cameras.
+                this.LogWarning($"Could not get the cameras of {component.Name}@{component.GetEndpoint()}: {e.Status.Detail}");
+                continue;
+            }
 
             // Cameras from a component whose call did not return OK are skipped.
             if (getCamerasCall.GetStatus().StatusCode == StatusCode.OK)

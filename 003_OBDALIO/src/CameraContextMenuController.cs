@@ -34,7 +34,7 @@ public class CameraContextMenuController : ContextMenuController
         _selectedCameraView = null;
 
         return CameraVisController.CameraViewByGizmo.TryGetValue(hitTest.collider.gameObject, out _selectedCameraView) ||
-               CameraVisController.CameraViewByGizmo.TryGetValue(hitTest.collider.transform.parent.gameObject, out _selectedCameraView);
+               hitTest.collider.transform.parent && CameraVisController.CameraViewByGizmo.TryGetValue(hitTest.collider.transform.parent.gameObject, out _selectedCameraView);
     }
 
     void SetLookThroughButton(Button button, string cameraId, string prefix = "")

@@ -108,6 +108,9 @@ public class CameraFeedImageView : MonoBehaviour
 
     private void Start()
     {
+        // The streaming coroutine may have run it already; the listeners are added once.
+        if (_rawImage)
+            return;
         if (!this.AreFieldsAssigned(nameof(CameraIdText), nameof(ResolutionText), nameof(CameraIpText), nameof(Flip180Button), nameof(ExcludeButton), nameof(UploadBounds2DFrame)))
             return;
         _rawImage = GetComponent<RawImage>();

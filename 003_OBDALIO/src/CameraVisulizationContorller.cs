@@ -219,7 +219,7 @@ public class CameraVisulizationContorller : MonoBehaviour {
   /// <summary>
   /// Fills the sliders from the first selected camera, or from the first camera when
   /// ApplySettingsOnSelected is false. The reads are awaited one after another, so each slider
-  /// updates as its value arrives.
+  /// updates as its value arrives; filling a slider writes nothing back to the cameras.
   /// </summary>
   private async Task RetrieveCameraSettings() {
     var cameraView = ( ApplySettingsOnSelected ? GetSelectedCameraViews() : GetAllCameraViews() ).FirstOrDefault();
@@ -227,14 +227,14 @@ public class CameraVisulizationContorller : MonoBehaviour {
       return;
     }
 
-    ExposureSlider.SetValue( ( float )( await GetFieldValue( cameraView, "ExposureTime" ) ) );
-    GammaSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Gamma" ) ) );
-    GainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Gain" ) ) );
-    ContrastSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Contrast" ) ) );
-    SaturationSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Saturation" ) ) );
-    RGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainR" ) ) );
-    GGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainG" ) ) );
-    BGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainB" ) ) );
+    ExposureSlider.SetValue( ( float )( await GetFieldValue( cameraView, "ExposureTime" ) ), invokeEvent: false );
+    GammaSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Gamma" ) ), invokeEvent: false );
+    GainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Gain" ) ), invokeEvent: false );
+    ContrastSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Contrast" ) ), invokeEvent: false );
+    SaturationSlider.SetValue( ( float )( await GetFieldValue( cameraView, "Saturation" ) ), invokeEvent: false );
+    RGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainR" ) ), invokeEvent: false );
+    GGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainG" ) ), invokeEvent: false );
+    BGainSlider.SetValue( ( float )( await GetFieldValue( cameraView, "GainB" ) ), invokeEvent: false );
   }
 
   /// <summary>
@@ -308,6 +308,11 @@ public class CameraVisulizationContorller : MonoBehaviour {
   private async Task OnPasteSettingsButton_Click() {
     if ( GetAllCameraViews().Any() == false ) {
       this.Log( "Cannot paste, noting is selected." );
+      return;
+    }
+
+    if ( _pasteAction == null ) {
+      this.Log( "Cannot paste, nothing was copied." );
       return;
     }
 
@@ -822,7 +827,7 @@ public class CameraVisulizationContorller : MonoBehaviour {
 
     if ( OBDALIO.MocapStudio.Extension.Raycast( Viewport, ViewportCamera.Camera, out var hit ) ) {
       if ( _cameraViewByGizmo.TryGetValue( hit.collider.gameObject, out var cameraView ) ||
-           _cameraViewByGizmo.TryGetValue( hit.collider.transform.parent.gameObject, out cameraView ) ) {
+           hit.collider.transform.parent && _cameraViewByGizmo.TryGetValue( hit.collider.transform.parent.gameObject, out cameraView ) ) {
         cameraView.GizmoColor   = GizmoHighlightColor;
         cameraView.IsMouseHover = true;
       }

@@ -659,8 +659,10 @@ public class ObjectDetectionRegistrationToolbarController : MonoBehaviour
     {
         _isDragSelect = true;
         _dragSelectInitPos = localPoint;
-        // The box stays hidden until the first drag frame, so a plain click does not flash it.
+        // The box stays hidden until the first drag frame, so a plain click does not flash it, and it
+        // starts empty, so a click with no drag frame counts as a click.
         SelectionBox.SetGameObjectActive(false);
+        SelectionBox.sizeDelta = Vector2.zero;
     }
 
     /// <summary>
@@ -955,7 +957,7 @@ public class ObjectDetectionRegistrationToolbarController : MonoBehaviour
             Destroy(_selectedMarkerPropertyGridCategory.gameObject);
         }
 
-        PropertyGrid.Items = _propertyGridItems;
+        PropertyGrid.Items = _propertyGridItems ?? PropertyGrid.Items;
 
         // Materials are removed but the list is not cleared. OnEnable clears it next time.
         foreach(var selectedMarker in _selectedMarkers)

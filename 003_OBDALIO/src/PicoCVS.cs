@@ -54,7 +54,7 @@ public class PicoCVS
 
     /// <summary>
     /// This waits until a server is found or the token is cancelled; on failure _registrationClient
-    /// keeps its earlier value.
+    /// is null.
     /// </summary>
     private async Task DiscoverOMS()
     {
@@ -66,10 +66,7 @@ public class PicoCVS
             Port = OmsSettings.DiscoveryPort,
         };
         (bool success, RegistrationClient registrationClient) = await DiscoveryClient.DiscoverOmsAsyncContinous(1000, componentPreferences, _cancellationTokenSource);
-        if (success)
-        {
-            _registrationClient = registrationClient;
-        }
+        _registrationClient = success ? registrationClient : null;
     }
 
     private async Task RegisterAndKeepAlive()
@@ -80,7 +77,15 @@ public class PicoCVS
         // alive.
         var registration = _registrationClient.Register(_registeredComponent);
         this.Log($"Registration completed.");
-        await registration;
+        IsConnected = true;
+        try
+        {
+            await registration;
+        }
+        finally
+        {
+            IsConnected = false;
+        }
     }
 
     private async Task ConnectToOMS()
@@ -89,7 +94,7 @@ public class PicoCVS
         
         // Discovery can return because the token was cancelled during shutdown; returning here
         // keeps a stopped host from registering itself again.
-        if (_cancellationTokenSource?.IsCancellationRequested == true)
+        if (_cancellationTokenSource?.IsCancellationRequested == true || _registrationClient == null)
         {
             return;
         }
@@ -133,6 +138,7 @@ public class PicoCVS
         _registeredComponent.Port = _port;
         _registeredComponent.Name = $"{SystemInfo.deviceName}PicoCVS";
         _registeredComponent.Platform = PlatformType.Unknown;
+        _registeredComponent.Services.Clear();
         _registeredComponent.Services.Add("SkeletonService");
         _registeredComponent.Services.Add("6DofService");
         _registeredComponent.MacAddress = NetworkUtils.GetMacAddress();

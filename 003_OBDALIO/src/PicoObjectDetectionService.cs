@@ -84,9 +84,8 @@ public class PicoObjectDetectionService
                 });
             }
 
-            // Add throws on a duplicate key; the generated names "EmulatorItem0", "EmulatorItem1",
-            // ... are distinct, but calling this a second time on the same instance would throw.
-            _trackedObjectDefinitionByName.Add(definition.Name, definition);
+            // A restart seeds the same names again, replacing the earlier definitions.
+            _trackedObjectDefinitionByName[definition.Name] = definition;
         }
     }
 
@@ -225,6 +224,16 @@ public class PicoObjectDetectionService
                     Position = new OBDALIO.Core.Vector3 { X = x, Y = 0f, Z = z }
                 });
                 id++;
+            }
+        }
+
+        // One ray per camera, in the cameras' order; the emulated cameras have no place, so each
+        // ray is the zero ray of a camera that did not see the marker.
+        foreach (var marker in reply.Markers)
+        {
+            foreach (var camera in reply.Cameras)
+            {
+                marker.Rays.Add(new OBDALIO.Core.Vector3());
             }
         }
 
@@ -402,7 +411,8 @@ public class PicoObjectDetectionService
     public override Task<MarkersMessage> GetMarkers(EmptyMessage request, ServerCallContext context)
     {
         var markers = new MarkersMessage();
-        markers.Markers.Add(_markers);
+        if (_markers != null)
+            markers.Markers.Add(_markers);
         return Task.FromResult(markers);
     }
     

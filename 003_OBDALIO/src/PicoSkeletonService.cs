@@ -168,8 +168,8 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
       }
     }
     catch (Exception ex) when (
-        ex is RpcException { Status.StatusCode: StatusCode.Cancelled } ||
-        ex is OperationCanceledException { CancellationToken.IsCancellationRequested: true })
+        ex is RpcException { Status: { StatusCode: StatusCode.Cancelled } } ||
+        ex is OperationCanceledException { CancellationToken: { IsCancellationRequested: true } })
     {
       this.LogWarning("Cancelled: " + ex.Message);
     }

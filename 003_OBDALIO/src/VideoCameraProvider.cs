@@ -302,7 +302,9 @@ public class VideoCameraProvider : MonoBehaviour, ICameraProvider
 
     void OnDestroy()
     {
-        PlaybackManager.Instance.OnAnimationChanged -= OnAnimationChanged;
+        // The manager may be gone first when the scene closes.
+        if (PlaybackManager.Instance)
+            PlaybackManager.Instance.OnAnimationChanged -= OnAnimationChanged;
     }
 
     private bool IsRecordingFolder(string path)

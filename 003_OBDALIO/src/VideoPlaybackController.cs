@@ -18,6 +18,7 @@ using UnityEngine;
 public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
 {
     readonly CancellationTokenSource _cts = new CancellationTokenSource();
+    readonly Dictionary<string, Channel> _channelByEndpoint = new Dictionary<string, Channel>();
 
     double _currentTime;
     double _seekTime;
@@ -61,7 +62,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
 
     /// <summary>
     /// Returns false only for a null view; a true result means a client object was built, not that
-    /// the endpoint answered. A new channel is opened on every call.
+    /// the endpoint answered. Clients of one endpoint share its channel.
     /// </summary>
     bool TryGetClient(CameraView cameraView, out CameraFeedService.CameraFeedServiceClient client, out string cameraId)
     {
@@ -73,7 +74,11 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
         if (cameraView != null)
         {
             cameraId = cameraView.Camera.Id;
-            client = new CameraFeedService.CameraFeedServiceClient(new Channel(cameraView.Camera.Endpoint, ChannelCredentials.Insecure));
+            if (!_channelByEndpoint.TryGetValue(cameraView.Camera.Endpoint, out var channel))
+            {
+                _channelByEndpoint[cameraView.Camera.Endpoint] = channel = new Channel(cameraView.Camera.Endpoint, ChannelCredentials.Insecure);
+            }
+            client = new CameraFeedService.CameraFeedServiceClient(channel);
             isConnectedClient = true;
         }
 
@@ -239,11 +244,16 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
     #endregion
 
     /// <summary>
-    /// Cancels any RPCs still in flight so they do not complete after the object is gone.
+    /// Cancels any RPCs still in flight so they do not complete after the object is gone, and
+    /// closes the channels.
     /// </summary>
     void OnDestroy()
     {
         _cts?.Cancel();
+        foreach (var channel in _channelByEndpoint.Values)
+        {
+            channel.ShutdownAsync();
+        }
     }
 
     void Start()

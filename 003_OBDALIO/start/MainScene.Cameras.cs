@@ -10,9 +10,10 @@ using Object = UnityEngine.Object;
 
 // The cameras and their calibration: the camera screen (a gizmo in the viewport and an indicator per camera of
 // the camera vision servers, live feed tiles beside the viewport, the look-through feed over the viewport, the
-// remote camera settings), the stream bandwidth they share, auto tune, the coverage heatmap, the tracked camera
-// rig, the 2D pose overlays, the marker rays, the camera context menu, and the calibration menu with its
-// progress display, progress dialog and point clouds.
+// remote camera settings), the stream bandwidth they share, auto tune, the recorded cameras of a take and the
+// video-file control of a server's cameras, the coverage heatmap, the tracked camera rig, the 2D pose overlays,
+// the marker rays, the camera context menu, the calibration menu with its progress display, progress dialog
+// and point clouds, and the colour markers' calibration with its mask preview on the feeds.
 public static partial class MainScene
 {
     public static CameraVisulizationContorller Cameras { get; private set; }
@@ -25,7 +26,12 @@ public static partial class MainScene
     public static CameraContextMenuController CameraMenu { get; private set; }
     public static CalibMenuController CalibrationMenu { get; private set; }
     public static CalibrationVisualizationController CalibrationProgress { get; private set; }
+    public static MarkerCalibrationController MarkerCalibration { get; private set; }
+    public static ServiceIndicator MarkerCalibrationToggle { get; private set; }
     public static ProgressDialog ProgressDialog { get; private set; }
+
+    public static VideoCameraProvider RecordedCameras { get; private set; }
+    public static VideoPlaybackController VideoPlayback { get; private set; }
 
     /// <summary>On while the cameras' video is recorded; the camera gizmos take its colour.</summary>
     public static ServiceIndicator VideoRecordingIndicator { get; private set; }
@@ -71,9 +77,20 @@ public static partial class MainScene
         var hideCameras = root.AddComponent<ToggleShowCameras>();
         hideCameras.enabled = false;
 
+        // A take played from a recording folder brings its recorded cameras in place of the live ones.
+        RecordedCameras = root.AddComponent<VideoCameraProvider>().Set("_cameraVisualizationController", Cameras);
+
+        // While a server's camera plays a video file, the transport and the timeline drive that video.
+        VideoPlayback = CameraScene.Child("Video Playback", root.transform).AddComponent<VideoPlaybackController>();
+        VideoPlayback.PlaybackController = Playback;
+        VideoPlayback.CameraVisulizationContorller = Cameras;
+        VideoPlayback.VideoPlaybackIndicator = Ui<Image>("Video Playback", Playback.transform).gameObject;
+        VideoPlayback.VideoPlaybackIndicator.SetActive(false);
+
         CameraMenu = BuildCameraMenu();
         CalibrationMenu = BuildCalibrationMenu(ui);
         CalibrationProgress = BuildCalibrationProgress(root.transform, ui);
+        MarkerCalibration = BuildMarkerCalibration(ui);
 
         root.SetActive(true);
         ui.gameObject.SetActive(true);
@@ -231,6 +248,51 @@ public static partial class MainScene
         return progress;
     }
 
+    // The colour markers' thresholds on the object detection service: a colour and a threshold picked, its hue
+    // on a vertical slider and its saturation and value on a square (or on three range sliders), the marker's
+    // radius and switch, and the mask preview on the feeds.
+    static MarkerCalibrationController BuildMarkerCalibration(RectTransform ui)
+    {
+        var panel = CameraScene.Stretch(Panel("Marker Calibration", ui), 0, 0, 1, 0.35f);
+        panel.gameObject.SetActive(false);
+        var content = CameraScene.Stretch(Panel("Settings", panel), 0, 0, 1, 0.9f);
+        var markers = panel.gameObject.AddComponent<MarkerCalibrationController>();
+        markers.MarkerCalibrationPanel = content.gameObject;
+        markers.WarningPanel = Ui<Text>("No Object Detection Service", panel).gameObject;
+
+        var colors = new[] { "Red", "Green", "Blue", "Yellow", "Pink", "Orange" }.Select(n => CameraScene.Choice(n, content)).ToArray();
+        (markers.Red, markers.Green, markers.Blue, markers.Yellow, markers.Pink, markers.Orange) = (colors[0], colors[1], colors[2], colors[3], colors[4], colors[5]);
+        markers.MarkerColorToggleGroup = CameraScene.Group("Colors", content, colors);
+        markers.IsEnabledToggle = Ui<Toggle>("Enabled", content);
+        markers.RadiusInputField = Ui<InputField>("Radius", content);
+        var thresholds = new[] { "Soft", "Soft2", "Hard" }.Select(n => CameraScene.Choice(n, content)).ToArray();
+        (markers.Soft, markers.Soft2, markers.Hard) = (thresholds[0], thresholds[1], thresholds[2]);
+        markers.ThresholdToggleGroup = CameraScene.Group("Thresholds", content, thresholds);
+
+        markers.HueSlider = CameraScene.Handle("Hue", Panel("Hue Track", content), false);
+        markers.SaturationValueBackgroundImage = Ui<Image>("Saturation Value", content);
+        markers.SaturationValueBackgroundImage.material = CameraScene.HsvMaterial();
+        markers.SaturationValueSlider = CameraScene.Handle("Saturation Value Range", markers.SaturationValueBackgroundImage.transform, true);
+        // Hue runs to twice the circle, so a red range can reach past its top.
+        markers.HueRangeSlider = CameraScene.RangeSlider("Hue", content, 2, out var hueBackground);
+        markers.SaturationRangeSlider = CameraScene.RangeSlider("Saturation", content, 1, out var saturationBackground);
+        markers.ValueRangeSlider = CameraScene.RangeSlider("Value", content, 1, out var valueBackground);
+        markers.Set("_hueRangeSliderBackground", hueBackground)
+            .Set("_saturationRangeSliderBackground", saturationBackground)
+            .Set("_valueRangeSliderBackground", valueBackground);
+
+        markers.CameraVisualizationController = Cameras;
+        markers.MaskPresetRed = CameraScene.MaskPreset("Red Mask", Color.red, new Color(0, 0, 0, 1));
+        markers.MaskPresetBlackAndWhite = CameraScene.MaskPreset("Black And White Mask", Color.white, new Color(0, 0, 0, 1));
+        var masks = new[] { "No Mask", "Red Mask", "Black And White Mask" }.Select(n => CameraScene.Choice(n, panel)).ToArray();
+        (markers.NoMaskToggle, markers.PresetMaskToggleRed, markers.PresetMaskToggleBlackAndWhite) = (masks[0], masks[1], masks[2]);
+        CameraScene.Group("Preview Mask", panel, masks);
+
+        // A window of its own, opened from the camera bar; it asks the service only while open.
+        MarkerCalibrationToggle = CameraScene.Toggle("Marker Calibration", ui.Find("Camera Bar"), false, panel.gameObject);
+        return markers;
+    }
+
     // The progress dialog of long tasks (a calibration, an import or export): title, message, bar and cancel.
     static ProgressDialog BuildProgressDialog()
     {
@@ -328,6 +390,66 @@ file static class CameraScene
         indicator.ActivateWhenOn = shown;
         indicator.Set("_isOn", isOn);
         return indicator;
+    }
+
+    // One of a group's choices: the group, not the button itself, turns it on.
+    public static ServiceIndicator Choice(string name, Transform parent)
+    {
+        return Button(name, parent).gameObject.AddComponent<ServiceIndicator>();
+    }
+
+    public static ToggleGroup Group(string name, Transform parent, ServiceIndicator[] choices)
+    {
+        return MainScene.Panel(name + " Group", parent).gameObject.AddComponent<ToggleGroup>().Set("_toggles", choices);
+    }
+
+    // A handle whose anchors in its track are the value; it moves up and down, and sideways too if asked.
+    public static AnchorResizer Handle(string name, Transform track, bool isHorizontal)
+    {
+        var handle = MainScene.Ui<Image>(name, track).gameObject.AddComponent<AnchorResizer>();
+        handle.EnableHorizontal = isHorizontal;
+        Stretch((RectTransform)handle.transform, 0, 0, 1, 1);
+        return handle;
+    }
+
+    public static RangeSliderInput RangeSlider(string title, Transform parent, float multiplier, out Image background)
+    {
+        var row = MainScene.Panel(title, parent);
+        var slider = row.gameObject.AddComponent<RangeSliderInput>();
+        slider.Title = title;
+        slider.Multiplier = multiplier;
+        slider.Label = MainScene.Ui<Text>("Label", row);
+        slider.Label.text = title;
+        slider.MinInputField = MainScene.Ui<InputField>("Min", row);
+        slider.MaxInputField = MainScene.Ui<InputField>("Max", row);
+        background = MainScene.Ui<Image>("Background", row);
+        background.material = HsvMaterial();
+        slider.Slider = Handle("Range", background.transform, true);
+        return slider;
+    }
+
+    // The colour ramp a slider's background shows for the picked hue, saturation and value.
+    public static Material HsvMaterial()
+    {
+        var material = Material("OBDALIO/HSV");
+        material.SetFloat("_Hue", 0);
+        material.SetFloat("_Saturation", 1);
+        material.SetFloat("_Value", 1);
+        return material;
+    }
+
+    // How the mask preview paints the pixels inside the colour range and those outside it.
+    public static Material MaskPreset(string name, Color mask, Color background)
+    {
+        var material = Material("OBDALIO/HSVMask");
+        material.name = name;
+        material.SetColor("_MaskTint", mask);
+        material.SetColor("_MaskColor", mask);
+        material.SetFloat("_MaskChecker", 0);
+        material.SetColor("_BackgroundTint", background);
+        material.SetColor("_BackgroundColor", background);
+        material.SetFloat("_BackgroundChecker", 1);
+        return material;
     }
 
     public static ProgressBarView ProgressBar(string name, Transform parent)

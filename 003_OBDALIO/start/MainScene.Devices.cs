@@ -14,6 +14,10 @@ public static partial class MainScene
     {
         MobileVideoRecorder = BuildMobileVideoRecorder();
         Watchdog = BuildWatchdog();
+        if (Recording)
+        {
+            Recording.MobileVideoRecorderController = MobileVideoRecorder;
+        }
     }
 
     static MobileVideoRecorderController BuildMobileVideoRecorder()

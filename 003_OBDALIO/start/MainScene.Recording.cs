@@ -42,8 +42,8 @@ public static partial class MainScene
         PlaybackAnalysis = new GameObject("Playback Analysis").AddComponent<PlaybackVisualizationController>();
         PlaybackAnalysis.TrailInfos = new[]
         {
-            new PlaybackVisualizationController.TrailInfo(Joints.LAnkle, Color.cyan, 1) { EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
-            new PlaybackVisualizationController.TrailInfo(Joints.RAnkle, Color.magenta, 1) { EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
+            new PlaybackVisualizationController.TrailInfo(Joints.LAnkle, Color.cyan, 1) { EnabledButterworthFilter = true, EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
+            new PlaybackVisualizationController.TrailInfo(Joints.RAnkle, Color.magenta, 1) { EnabledButterworthFilter = true, EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
         };
 
         recording.SetActive(true);
@@ -140,7 +140,7 @@ public static partial class MainScene
         controller.ExitButton = RecordingScene.Button("Exit", items);
         controller.ImportRecentSubMenuPanel = Panel("Recent Files", items);
         controller.ImportRecentSubMenuContainer = Panel("Files", controller.ImportRecentSubMenuPanel);
-        RecordingScene.Button("Recent File", controller.ImportRecentSubMenuContainer).gameObject.SetActive(false);
+        RecordingScene.Button("Recent File", controller.ImportRecentSubMenuContainer);
         controller.Sources = new PlaybackController.KeyframeSource[0];
         controller.PlaybackManager = Player;
         controller.PlaybackController = Playback;

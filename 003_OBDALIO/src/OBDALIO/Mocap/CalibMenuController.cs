@@ -43,6 +43,7 @@ namespace OBDALIO.Mocap
             GetCaptureBoundsButton.onClick.AddListener(GetCaptureBounds);
             SetCaptureBoundsButton.onClick.AddListener(SetCaptureBounds);
             ToggleCameraCalibrationButton.onClick.AddListener(ToggleCameraCalibration);
+            StopDeviceCalibrationButton.onClick.AddListener(async () => await StopDeviceCalibration());
             CalibrationMenuItemButton.onClick.AddListener(OnCalibrationMenuItem_Open);
         }
 

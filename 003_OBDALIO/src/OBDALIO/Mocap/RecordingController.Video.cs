@@ -21,6 +21,10 @@ namespace OBDALIO.Mocap
             StopRecordingVideo();
             if (!CameraVisController)
             {
+                CameraVisController = FindObjectOfType<CameraVisulizationContorller>();
+            }
+            if (!CameraVisController)
+            {
                 this.LogWarning("There is no camera view, so no CVS video is recorded.");
                 return;
             }

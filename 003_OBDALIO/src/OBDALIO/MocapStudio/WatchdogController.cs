@@ -288,7 +288,7 @@ namespace OBDALIO.MocapStudio
 		}
 		public static void SetAllTexts(this RectTransform rect, string text)
 		{
-			foreach (var textElement in rect.GetComponentsInChildren<Text>())
+			foreach (var textElement in rect.GetComponentsInChildren<Text>(true))
 			{
 				textElement.text = text;
 			}

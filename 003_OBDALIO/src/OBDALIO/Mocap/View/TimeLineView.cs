@@ -260,11 +260,6 @@ namespace OBDALIO.Mocap.View
             };
         }
 
-        private void Update()
-        {
-            LateUpdate();
-        }
-
         private void LateUpdate()
         {
             if (!TimeRange) return;

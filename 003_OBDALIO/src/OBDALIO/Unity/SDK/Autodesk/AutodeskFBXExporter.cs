@@ -257,9 +257,9 @@ namespace OBDALIO.Unity.SDK.Autodesk
                 // Each axis is filtered against the previous key's angle to keep the curve
                 // continuous across wraparounds before smoothing; the first key is compared with
                 // zero.
-                euler.X.EulerFilter(prev.X);
-                euler.Y.EulerFilter(prev.Y);
-                euler.Z.EulerFilter(prev.Z);
+                euler.X = euler.X.EulerFilter(prev.X);
+                euler.Y = euler.Y.EulerFilter(prev.Y);
+                euler.Z = euler.Z.EulerFilter(prev.Z);
                 eulerFilter.Add(new VectorKey(time, euler));
                 prev = euler;
             }

@@ -405,6 +405,10 @@ namespace OBDALIO.Unity.SDK.Exporters
 			{
 				var left = character.Animator.GetBoneTransform(idPair.Item1);
 				var right = character.Animator.GetBoneTransform(idPair.Item2);
+				if (!left || !right)
+				{
+					continue;
+				}
 
 				// Mismatched children are only logged; pairing continues over the smaller child
 				// count by child index.
@@ -554,7 +558,9 @@ namespace OBDALIO.Unity.SDK.Exporters
 				Name = animation.Name,
 				DurationInTicks = FrameRate * _animChannelByTransform.Values
 					.Where(v => v.RotationKeyCount > 0)
-					.Max(v => v.RotationKeys.Max(vv => vv.Time)),
+					.Select(v => v.RotationKeys.Max(vv => vv.Time))
+					.DefaultIfEmpty(0)
+					.Max(),
 				TicksPerSecond = FrameRate,
 			};
 			anim.NodeAnimationChannels.AddRange(_animChannelByTransform.Values);

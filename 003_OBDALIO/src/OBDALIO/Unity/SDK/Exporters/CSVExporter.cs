@@ -106,8 +106,8 @@ namespace OBDALIO.Unity.SDK.Exporters
         {
             using (StreamWriter item = File.CreateText(filename))
             {
-                item.Write($"ServerTime{separator}Time{separator}Pos X{separator}Pos Y{separator}Pos Z{separator}Euler X{separator}Euler Y{separator}EulerZ");
-                item.Write($"{separator}Pivot Pos X{separator}Pivot Pos Y{separator}Pivot Pos Z{separator}Pivot Euler X{separator}Pivot Euler Y{separator}Pivot EulerZ");
+                item.Write($"ServerTime{separator}Time{separator}Pos X{separator}Pos Y{separator}Pos Z{separator}Euler X{separator}Euler Y{separator}Euler Z");
+                item.Write($"{separator}Pivot Pos X{separator}Pivot Pos Y{separator}Pivot Pos Z{separator}Pivot Euler X{separator}Pivot Euler Y{separator}Pivot Euler Z");
                 item.WriteLine();
 
                 // Resamples the curve at the whole-number frame rate, so row i is at time i /
@@ -177,7 +177,6 @@ namespace OBDALIO.Unity.SDK.Exporters
                     item.Write(eulerAngles.y);
                     item.Write(separator);
                     item.Write(eulerAngles.z);
-                    item.Write(separator);
 
                     item.WriteLine();
                 }
@@ -370,8 +369,6 @@ namespace OBDALIO.Unity.SDK.Exporters
                 csv.Write(separator);
 
                 var headers = WriteBioMechanicsHeader(csv, separator);
-
-                csv.WriteLine();
 
                 var count = humanBoneCurves.Max(c => c?.Positions.Count ?? 0);
                 estimator.Frame = 0;

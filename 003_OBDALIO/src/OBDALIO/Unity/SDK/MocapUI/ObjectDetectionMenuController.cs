@@ -6,8 +6,6 @@ using OBDALIO.GRPC.CVS;
 using OBDALIO.GRPC.OMS;
 using OBDALIO.MocapStudio;
 using OBDALIO.MocapUI;
-using OBDALIO.SceneManagement;
-using OBDALIO.Utilities;
 using Battlehub.RTSaveLoad2.Interface;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,7 +13,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using Extension = OBDALIO.MocapStudio.Extension;
-using Utils = OBDALIO.Utilities.Utilities;
 
 namespace OBDALIO.Unity.SDK.MocapUI
 {

@@ -110,7 +110,7 @@ namespace OBDALIO.Unity.SDK.Playback
             }
             if (task.IsFaulted)
             {
-                this.LogError($"Could not load {names}: {task.Exception.GetBaseException().Message}");
+                this.LogError($"Could not load {names}: {task.Exception.InnerException?.Message}");
                 cts.Cancel();
                 yield break;
             }
@@ -364,7 +364,7 @@ namespace OBDALIO.Unity.SDK.Playback
                     {
                         frame = Parser.Parse<FrameMessage>(line);
                     }
-                    catch (InvalidProtocolBufferException e)
+                    catch (Exception e) when (e is InvalidProtocolBufferException || e is IOException)
                     {
                         throw new InvalidDataException($"line {number} of {file.Name} is no frame: {e.Message}", e);
                     }

@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using NumSharp;
+using OBDALIO.MocapUI.Views;
+using OMS.Core;
+using SFB;
+using UnityEngine;
+using Xunit;
+using static Takes;
+
+// Jobs J39-J43: a take opened from a file is exported from its row in the recording panel; the take is
+// first solved (replayed through the characters) and post-processed into a scene, then written by the
+// exporter the chosen file's extension picks.
+public class ExportTests : IDisposable
+{
+    public ExportTests()
+    {
+        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+    }
+
+    public void Dispose() => World.Reset();
+
+    // Exports a one-second take of a walker to a file named take.<extension>; returns its path.
+    static string Export(string extension, string waitFor = null, bool torch = false)
+    {
+        World.Reset();
+        MainScene.Build(new[] { Write(Walk(31, torch: torch)) });
+        StepUntil(() => MainScene.Player._isPlaying);
+        var path = Path.Combine(Directory.CreateTempSubdirectory("export").FullName, "take." + extension);
+        var take = MainScene.Recorder.Animations.Single();
+        StandaloneFileBrowser.NextAnswer = new[] { path };
+        MainScene.Recording.AnimationPanel.GetComponentsInChildren<AnimationView>().Single(v => v.Animation == take).ExportButton.onClick.Invoke();
+        var file = Path.Combine(Path.GetDirectoryName(path), waitFor ?? Path.GetFileName(path));
+        StepUntil(() => File.Exists(file) && !MainScene.ProgressDialog.IsVisible, 30);
+        World.Step(2);
+        Assert.Single(take.AnimationCurvesByPersonId);
+        // The exported file's folder is then opened in the system's file browser, which this host lacks.
+        lock (World.Errors) Assert.True(World.Errors.All(e => e.StartsWith("FileBrowserUtility: Cannot open folder " + Path.GetDirectoryName(path))), string.Join("\n", World.Errors));
+        return path;
+    }
+
+    static string[] Lines(string path) => File.ReadAllLines(path);
+
+    // ---- J39: the Assimp formats ----
+
+    [Fact]
+    public void AnAssimpFormatWritesTheSceneOfTheSolvedTake()
+    {
+        var text = File.ReadAllText(Export("scenetxt"));
+        Assert.Contains("Hips", text);
+        Assert.Contains("take.obdalio", text);
+    }
+
+    // ---- J40 ----
+
+    [Fact]
+    public void FbxHoldsTheCharactersNodesAndTheirAnimationCurves()
+    {
+        var text = File.ReadAllText(Export("fbx"));
+        Assert.Contains("Hips", text);
+        Assert.Contains("AnimationCurve", text);
+    }
+
+    // ---- J22: an exported FBX comes back through the model store ----
+
+    [Fact]
+    public void TheModelStoreKeepsAnFbxAndImportsItAsObjects()
+    {
+        var fbx = Export("fbx");
+        var stored = PersistentModelStore.SaveFbx(fbx);
+        Assert.Equal(Path.Combine(Application.persistentDataPath, "FBX", "take.fbx"), stored);
+        File.WriteAllText(Path.Combine(PersistentModelStore.GetStoragePath(), "broken.fbx"), "not an fbx");
+
+        var models = PersistentModelStore.LoadAllFbxModels();
+
+        // The broken file is reported and skipped; the take comes back with the character's bones.
+        var model = Assert.Single(models);
+        Assert.Equal("take", model.name);
+        Assert.Contains(model.GetComponentsInChildren<Transform>(), t => t.name.Contains("Hips"));
+        Assert.Contains("FBX Import failed!", World.Errors);
+        Assert.Null(PersistentModelStore.SaveFbx("/no/such/model.fbx"));
+        File.Delete(stored);
+        File.Delete(Path.Combine(PersistentModelStore.GetStoragePath(), "broken.fbx"));
+    }
+
+    // ---- J41 ----
+
+    [Fact]
+    public void CsvWritesEachPersonsJointPositionsAndBiomechanicalAngles()
+    {
+        var path = Export("csv", "take_1_bio.csv", torch: true);
+        var torch = Lines(Path.ChangeExtension(path, null) + "_T1.csv");
+        Assert.Equal("ServerTime,Time,Pos X,Pos Y,Pos Z,Euler X,Euler Y,Euler Z,Pivot Pos X,Pivot Pos Y,Pivot Pos Z,Pivot Euler X,Pivot Euler Y,Pivot Euler Z", torch[0]);
+        Assert.All(torch.Skip(1), l => Assert.Equal(14, l.Split(',').Length));
+        Assert.Equal(1f, float.Parse(torch[1].Split(',')[3]), 3);
+        var positions = Lines(Path.ChangeExtension(path, null) + "_1_positions.csv");
+        Assert.StartsWith("ServerTime,Time,Hips Pos X,Hips Pos Y,Hips Pos Z,LeftHip Pos X", positions[0]);
+        // One row per frame at 120 fps over the take's second.
+        Assert.InRange(positions.Length - 1, 118, 122);
+        var hipsX = positions.Skip(1).Select(l => float.Parse(l.Split(',')[2])).ToArray();
+        Assert.InRange(hipsX.Last() - hipsX.First(), 0.8f, 1.01f);
+        var bio = Lines(Path.ChangeExtension(path, null) + "_1_bio.csv");
+        Assert.StartsWith("ServerTime,Time,", bio[0]);
+        Assert.True(bio[0].Split(',').Length > 10, bio[0]);
+    }
+
+    // ---- J42 ----
+
+    [Fact]
+    public void C3dWritesTheJointsAsMarkerTracks()
+    {
+        var bytes = File.ReadAllBytes(Export("c3d"));
+        // The header block: the parameter block's number, the C3D key, then the point count.
+        Assert.Equal(0x50, bytes[1]);
+        Assert.True(BitConverter.ToInt16(bytes, 2) > 10);
+    }
+
+    // ---- J43 ----
+
+    [Fact]
+    public void NpzHoldsTheMarkerTracksAsArrays()
+    {
+        var npz = np.load_npz(File.ReadAllBytes(Export("npz")), false, 100000);
+        var labels = npz["labels"];
+        var positions = npz["positions"];
+        Assert.Equal(labels.size, positions.shape[1]);
+        Assert.Equal(3, positions.shape[2]);
+        Assert.InRange(positions.shape[0], 118, 122);
+        Assert.Equal(120f, npz["frame_rate"].GetSingle(0));
+    }
+
+    [Fact]
+    public void SmplxWritesTheBodyParametersOfEachPerson()
+    {
+        var path = Export("SMPLX", "take_1.npz");
+        var npz = np.load_npz(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(path), "take_1.npz")), false, 100000);
+        Assert.Equal(63, npz["pose_body"].shape[1]);
+        Assert.Equal(npz["trans"].shape[0], npz["root_orient"].shape[0]);
+        // The hips go 1 m along the engine's x, which is -x in SMPL-X's right-handed frame.
+        var trans = npz["trans"];
+        Assert.InRange(trans.GetSingle(0, 0) - trans.GetSingle(trans.shape[0] - 1, 0), 0.8f, 1.01f);
+    }
+}
