@@ -231,6 +231,7 @@ public class AutoTuneCameraController : MonoBehaviour
         CancelAutoTuneButton.interactable = false;
         // Clears old views left in the container, and their entries, so that they are made anew.
         AutoTuneProgressViewContainer.DestroyChildren();
+        _viewByComponentUniqueId.Clear();
         StartCoroutine(OnEnableCoroutine());
     }
 

@@ -94,7 +94,7 @@ public class CVSCameraProvider : ICameraProvider
             {
                 getCamerasResponse = await getCamerasCall;
             }
-            catch (RpcException e) when (e.StatusCode == (StatusCode)999)
+            catch (RpcException e) when (e.StatusCode != StatusCode.Cancelled)
             {
                 // An unreachable service leaves out only its own cameras.
                 this.LogWarning($"Could not get the cameras of {component.Name}@{component.GetEndpoint()}: {e.Status.Detail}");

@@ -73,7 +73,7 @@ public static partial class MainScene
         MarkerRays.ViewportCamera = MainCamera;
         MarkerRays.Viewport = Viewport.rectTransform;
 
-        // The View menu's camera switch: while on, the gizmos are hidden.
+        // Hides the camera gizmos while enabled; off at start.
         var hideCameras = root.AddComponent<ToggleShowCameras>();
         hideCameras.enabled = false;
 
