@@ -25,6 +25,17 @@ static class ApplicationDataFolder
 // message box they all answer through, run in the main scene.
 public class DialogsTests
 {
+    // The product's name as the update check's installer pattern writes it.
+    static readonly string Product = ProductName();
+
+    static string ProductName()
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "Program.sln"))) dir = Path.GetDirectoryName(dir);
+        string source = File.ReadAllText(Path.Combine(dir, "003_OBDALIO", "src", "UpdateChecker.cs"));
+        return System.Text.RegularExpressions.Regex.Match(source, "@\"([^\"]+?) Windows \\(").Groups[1].Value;
+    }
+
     static MessageBoxView Box => MainScene.MessageBoxView;
 
     static void Click(Button button)
@@ -257,7 +268,7 @@ public class DialogsTests
     {
         WithUpdateSite(folder =>
         {
-            var installer = Path.Combine(Path.GetTempPath(), "Mocap Studio 2.5.0.0 Installer.exe");
+            var installer = Path.Combine(Path.GetTempPath(), Product + " 2.5.0.0 Installer.exe");
             File.Delete(installer);
             try
             {
@@ -272,7 +283,7 @@ public class DialogsTests
                 StepUntil(() => checker.DownloadStatusText.text == "Download Complete. Installing...");
                 Assert.True(checker.DownloadPanel.gameObject.activeSelf);
                 Assert.Equal(1f, checker.DownloadProgressBar.Progress);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "Mocap Studio Windows 2.5.0.0.exe")), File.ReadAllBytes(installer));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(folder, Product + " Windows 2.5.0.0.exe")), File.ReadAllBytes(installer));
                 // The downloaded Windows installer can't be run on this host.
                 Assert.Contains("Failed to start installer", Assert.Single(World.Errors));
 
@@ -283,7 +294,7 @@ public class DialogsTests
             {
                 File.Delete(installer);
             }
-        }, "Mocap Studio Windows 2.1.0.0.exe", "Mocap Studio Windows 2.5.0.0.exe", "Mocap Studio Windows 1.9.0.0.exe", "Other Tool 9.0.0.0.exe");
+        }, Product + " Windows 2.1.0.0.exe", Product + " Windows 2.5.0.0.exe", Product + " Windows 1.9.0.0.exe", "Other Tool 9.0.0.0.exe");
     }
 
     [Fact]
@@ -311,24 +322,24 @@ public class DialogsTests
             }
             Assert.False(Box.gameObject.activeSelf);
             Assert.Empty(World.Errors);
-        }, "Mocap Studio Windows 2.5.0.0.exe");
+        }, Product + " Windows 2.5.0.0.exe");
     }
 
     [Fact]
     public void TheListingGivesTheNewestVersionedInstallerOnTheListingsHost()
     {
         World.Reset();
-        const string listing = "\uFEFF<?xml version=\"1.0\"?><EnumerationResults><Blobs>" +
-            "<Blob><Name>Mocap Studio Windows 1.10.0.0R.exe</Name></Blob>" +
-            "<Blob><Name>Mocap Studio Windows 1.9.5.0.exe</Name></Blob>" +
-            "<Blob><Name>Mocap Studio Windows latest.exe</Name></Blob>" +
+        string listing = "\uFEFF<?xml version=\"1.0\"?><EnumerationResults><Blobs>" +
+            "<Blob><Name>" + Product + " Windows 1.10.0.0R.exe</Name></Blob>" +
+            "<Blob><Name>" + Product + " Windows 1.9.5.0.exe</Name></Blob>" +
+            "<Blob><Name>" + Product + " Windows latest.exe</Name></Blob>" +
             "<Blob><Name>Other Windows 7.0.0.0.exe</Name></Blob>" +
             "</Blobs></EnumerationResults>";
 
         var latest = InstallerVersionInfo.ExtractLatestVersion(listing, "http://127.0.0.1:8123/files?restype=container&comp=list");
 
         Assert.Equal(new Version(1, 10, 0, 0), latest.Version);
-        Assert.Equal("http://127.0.0.1:8123/files/Mocap Studio Windows 1.10.0.0R.exe", latest.Url);
+        Assert.Equal("http://127.0.0.1:8123/files/" + Product + " Windows 1.10.0.0R.exe", latest.Url);
         Assert.Empty(World.Errors);
 
         Assert.Null(InstallerVersionInfo.ExtractLatestVersion(" ", "http://127.0.0.1:8123/files"));

@@ -23,35 +23,14 @@ public class EmulatorTests : IDisposable
 {
     public EmulatorTests()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        World.UseOwnDiscoveryPort();
     }
 
     // The emulator and the registration server are stopped, so that none is left for the next test's world.
     public void Dispose()
     {
-        var bar = MainScene.ServicesBar;
-        if (bar && ServiceManager.IsCvsConnected)
-        {
-            DoubleClick(bar.CvsIndicator);
-            MainScene.MessageBoxView.OkButton.onClick.Invoke();
-            StepUntil(() => !ServiceManager.IsCvsConnected);
-        }
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            Thread.Sleep(50);
-            World.Step(2);
-        }
-        World.Reset();
-    }
-
-    static void DoubleClick(ServiceIndicator indicator)
-    {
-        ExecuteEvents.Execute(indicator.gameObject, new PointerEventData(EventSystem.current) { clickCount = 2 }, ExecuteEvents.pointerClickHandler);
-        World.Step();
+        World.StopEmulator();
+        World.StopServices();
     }
 
     static void Confirm(string caption)
@@ -67,7 +46,7 @@ public class EmulatorTests : IDisposable
         World.Reset();
         MainScene.Build(new[] { Write(Walk(61, entityId: "E1", entityName: "Ann")) });
         StepUntil(() => MainScene.Player._isPlaying);
-        DoubleClick(MainScene.ServicesBar.CvsIndicator);
+        World.DoubleClick(MainScene.ServicesBar.CvsIndicator);
         Confirm("Run Local CVS");
         StepUntil(() => ServiceManager.IsCvsConnected);
     }
@@ -85,7 +64,7 @@ public class EmulatorTests : IDisposable
         Assert.False(bar.OmsIndicator.IsOn);
         Assert.StartsWith("Searching", address.text);
 
-        DoubleClick(bar.OmsIndicator);
+        World.DoubleClick(bar.OmsIndicator);
         Confirm("Run Local OMS");
         StepUntil(() => bar.OmsIndicator.IsOn);
         World.Step();

@@ -22,35 +22,14 @@ public class ObjectsTests : IDisposable
 
     public ObjectsTests()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        World.UseOwnDiscoveryPort();
     }
 
     // The emulator and the registration server are stopped, so that none is left for the next test's world.
     public void Dispose()
     {
-        var bar = MainScene.ServicesBar;
-        if (bar && ServiceManager.IsCvsConnected)
-        {
-            DoubleClick(bar.CvsIndicator);
-            MainScene.MessageBoxView.OkButton.onClick.Invoke();
-            StepUntil(() => !ServiceManager.IsCvsConnected);
-        }
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            Thread.Sleep(50);
-            World.Step(2);
-        }
-        World.Reset();
-    }
-
-    static void DoubleClick(ServiceIndicator indicator)
-    {
-        ExecuteEvents.Execute(indicator.gameObject, new PointerEventData(EventSystem.current) { clickCount = 2 }, ExecuteEvents.pointerClickHandler);
-        World.Step();
+        World.StopEmulator();
+        World.StopServices();
     }
 
     static void Confirm(string caption)
@@ -304,7 +283,7 @@ public class ObjectsTests : IDisposable
 
         // The emulator, run from the services bar, serves its three objects and shows its registration markers.
         MainScene.ServicesBar.GetComponent<EmulatorSettings>().EmulateObjectDetectionRegistration = true;
-        DoubleClick(MainScene.ServicesBar.CvsIndicator);
+        World.DoubleClick(MainScene.ServicesBar.CvsIndicator);
         Confirm("Run Local CVS");
         StepUntil(() => ServiceManager.FindComponentByService("6DofService") != null);
         Assert.Equal(new[] { "Edit EmulatorItem0", "Edit EmulatorItem1", "Edit EmulatorItem2" }, OpenMenu(3));

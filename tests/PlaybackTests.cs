@@ -18,8 +18,7 @@ public class PlaybackTests : IDisposable
 {
     public PlaybackTests()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        World.UseOwnDiscoveryPort();
     }
 
     public void Dispose() => World.Reset();

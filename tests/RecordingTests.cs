@@ -19,8 +19,7 @@ public class RecordingTests : IDisposable
 {
     public RecordingTests()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        World.UseOwnDiscoveryPort();
     }
 
     public void Dispose() => World.Reset();

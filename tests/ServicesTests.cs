@@ -29,15 +29,7 @@ public class ServicesTests : IDisposable
     // the work its last change queued, so that none is left for the next test's world.
     public void Dispose()
     {
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            Thread.Sleep(50);
-            World.Step(2);
-        }
-        World.Reset();
+        World.StopServices();
     }
 
     static int FreeUdpPort()

@@ -30,21 +30,12 @@ public class TrackingTests : IDisposable
 
     public TrackingTests()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        World.UseOwnDiscoveryPort();
     }
 
     public void Dispose()
     {
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            Thread.Sleep(50);
-            World.Step(2);
-        }
-        World.Reset();
+        World.StopServices();
     }
 
     static void StepUntil(Func<bool> done, double seconds = 15)

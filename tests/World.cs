@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using OBDALIO.Unity.SDK;
+using OMS.Core;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 // Test helper: a fresh engine world for each test, frames stepped as the program's loop steps them,
 // and the errors logged meanwhile.
@@ -30,5 +36,45 @@ public static class World
     public static void Step(int frames = 1)
     {
         for (int i = 0; i < frames; i++) PlayerLoopHost.Step();
+    }
+
+    // The registration server is sought on a discovery port of the test's own.
+    public static void UseOwnDiscoveryPort()
+    {
+        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+    }
+
+    public static void DoubleClick(ServiceIndicator indicator)
+    {
+        ExecuteEvents.Execute(indicator.gameObject, new PointerEventData(EventSystem.current) { clickCount = 2 }, ExecuteEvents.pointerClickHandler);
+        Step();
+    }
+
+    // The emulator run from the services bar is stopped.
+    public static void StopEmulator()
+    {
+        var bar = MainScene.ServicesBar;
+        if (bar && ServiceManager.IsCvsConnected)
+        {
+            DoubleClick(bar.CvsIndicator);
+            MainScene.MessageBoxView.OkButton.onClick.Invoke();
+            Takes.StepUntil(() => !ServiceManager.IsCvsConnected);
+        }
+    }
+
+    // The manager lets go of the registration server and stops the one it started, the frames run the work
+    // its last change queued, and the world is reset, so that none is left for the next test's world.
+    public static void StopServices()
+    {
+        if (MainScene.ServiceManager)
+        {
+            MainScene.ServiceManager.Disconnect();
+            MainScene.ServiceManager.RunOMS = false;
+            Takes.StepUntil(() => !ServiceManager.IsConnected);
+            Thread.Sleep(50);
+            Step(2);
+        }
+        Reset();
     }
 }

@@ -41,7 +41,7 @@ public static partial class MainScene
         // Built inactive and woken at once, as a loaded scene is, so that each Awake finds its fields set.
         var root = new GameObject("Cameras");
         root.SetActive(false);
-        var ui = CameraScene.Stretch(Panel("Camera Panel"), 0.75f, 0, 1, 1);
+        var ui = MainScene.Stretch(Panel("Camera Panel"), 0.75f, 0, 1, 1);
         ui.gameObject.SetActive(false);
 
         Bandwidth = root.AddComponent<BandwidthManager>();
@@ -104,7 +104,7 @@ public static partial class MainScene
         controller.CameraIndicatorPrefab = CameraScene.IndicatorPrefab();
         controller.CameraFeedImagePrefab = CameraScene.FeedPrefab();
 
-        var bar = CameraScene.Stretch(Panel("Camera Bar", ui), 0, 0.9f, 1, 1);
+        var bar = MainScene.Stretch(Panel("Camera Bar", ui), 0, 0.9f, 1, 1);
         controller.SearchBarInput = Ui<InputField>("Search Cameras", bar);
         controller.ShowAllButton = CameraScene.Button("Show All", bar);
         controller.HideAllButton = CameraScene.Button("Hide All", bar);
@@ -112,16 +112,16 @@ public static partial class MainScene
         controller.UndistortToggleButton = CameraScene.Toggle("Undistort", bar, true);
         VideoRecordingIndicator = CameraScene.Toggle("Video Recording", bar, false);
         controller.RecordingIndicator = VideoRecordingIndicator;
-        controller.CameraIndicatorsPanel = CameraScene.Stretch(Panel("Camera Indicators", ui), 0, 0.5f, 1, 0.9f);
+        controller.CameraIndicatorsPanel = MainScene.Stretch(Panel("Camera Indicators", ui), 0, 0.5f, 1, 0.9f);
         controller.CameraIndicatorsPanel.gameObject.AddComponent<VerticalLayoutGroup>();
 
         // The tiles sit beside the viewport: a grid of slots, and the tiles themselves that fly to their slot,
         // or to the full-screen frame over a blur when clicked.
-        controller.CameraFeedPanel = CameraScene.Stretch(Panel("Feed Grid", FeedPanel), 0, 0, 1, 1);
+        controller.CameraFeedPanel = MainScene.Stretch(Panel("Feed Grid", FeedPanel), 0, 0, 1, 1);
         controller.CameraFeedPanel.gameObject.AddComponent<DynamicGrid>();
         controller.FullScreenImage = Panel("Full Screen Feed");
         controller.BlurFullScreenImage = Ui<Image>("Blur", FeedPanel);
-        CameraScene.Stretch(controller.BlurFullScreenImage.rectTransform, 0, 0, 1, 1);
+        MainScene.Stretch(controller.BlurFullScreenImage.rectTransform, 0, 0, 1, 1);
         var blur = CameraScene.Material("OBDALIO/Blur");
         blur.SetFloat("_Radius", 1);
         blur.SetColor("_TintColor", new Color(0.6f, 0.6f, 0.6f, 1));
@@ -133,17 +133,17 @@ public static partial class MainScene
         controller.Viewport = Viewport.rectTransform;
         CameraScene.Zoom(Viewport);
         controller.Grid = Object.FindObjectOfType<LineGrid>().gameObject;
-        var feedCanvas = CameraScene.Stretch(Panel("Viewport Feed Canvas", Viewport.transform), 0, 0, 1, 1);
+        var feedCanvas = MainScene.Stretch(Panel("Viewport Feed Canvas", Viewport.transform), 0, 0, 1, 1);
         var canvas = feedCanvas.gameObject.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceCamera;
         canvas.worldCamera = MainCamera;
-        controller.CameraFeedViewport = CameraScene.Stretch(Panel("Camera Feed Viewport", feedCanvas), 0, 0, 1, 1);
+        controller.CameraFeedViewport = MainScene.Stretch(Panel("Camera Feed Viewport", feedCanvas), 0, 0, 1, 1);
         controller.CameraFeedImage = Ui<RawImage>("Camera Feed", controller.CameraFeedViewport);
-        CameraScene.Stretch(controller.CameraFeedImage.rectTransform, 0, 0, 1, 1);
+        MainScene.Stretch(controller.CameraFeedImage.rectTransform, 0, 0, 1, 1);
         CameraScene.FeedView(controller.CameraFeedImage);
 
         // The remote settings of the selected cameras, shown by their toggle once a camera is selected.
-        var settings = CameraScene.Stretch(Panel("Camera Settings", ui), 0, 0, 1, 0.5f);
+        var settings = MainScene.Stretch(Panel("Camera Settings", ui), 0, 0, 1, 0.5f);
         controller.CameraSettingsPanelToggle = CameraScene.Toggle("Camera Settings", bar, false, settings.gameObject);
         settings.gameObject.SetActive(false);
         settings.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -163,7 +163,7 @@ public static partial class MainScene
     // Auto tune: start and cancel, and one progress row per camera feed service.
     static AutoTuneCameraController BuildAutoTune(RectTransform ui)
     {
-        var panel = CameraScene.Stretch(Panel("Auto Tune", ui), 0, 0.45f, 1, 0.5f);
+        var panel = MainScene.Stretch(Panel("Auto Tune", ui), 0, 0.45f, 1, 0.5f);
         var autoTune = panel.gameObject.AddComponent<AutoTuneCameraController>();
         autoTune.StartAutoTuneButton = CameraScene.Button("Start Auto Tune", panel);
         autoTune.CancelAutoTuneButton = CameraScene.Button("Cancel Auto Tune", panel);
@@ -208,7 +208,7 @@ public static partial class MainScene
     // The Calibration menu: the capture volume, the camera calibration, and a device's calibration.
     static CalibMenuController BuildCalibrationMenu(RectTransform ui)
     {
-        var menu = CameraScene.Stretch(Panel("Calibration Menu", ui), 0, 0.4f, 1, 0.45f);
+        var menu = MainScene.Stretch(Panel("Calibration Menu", ui), 0, 0.4f, 1, 0.45f);
         menu.gameObject.AddComponent<VerticalLayoutGroup>();
         var calibration = menu.gameObject.AddComponent<CalibMenuController>();
         calibration.MinimumCaptureBoundsVolume = 1;
@@ -228,7 +228,7 @@ public static partial class MainScene
     // The calibration's progress: the bars and texts of the panel, and the point clouds in the scene.
     static CalibrationVisualizationController BuildCalibrationProgress(Transform root, RectTransform ui)
     {
-        var panel = CameraScene.Stretch(Panel("Calibration Progress", ui), 0, 0.35f, 1, 0.4f);
+        var panel = MainScene.Stretch(Panel("Calibration Progress", ui), 0, 0.35f, 1, 0.4f);
         var progress = CameraScene.Child("Calibration Visualization", root).AddComponent<CalibrationVisualizationController>();
         progress.Indicator = Ui<Image>("Calibrating", panel).gameObject;
         progress.CalibrationText = Ui<Text>("Calibration", panel);
@@ -253,9 +253,9 @@ public static partial class MainScene
     // radius and switch, and the mask preview on the feeds.
     static MarkerCalibrationController BuildMarkerCalibration(RectTransform ui)
     {
-        var panel = CameraScene.Stretch(Panel("Marker Calibration", ui), 0, 0, 1, 0.35f);
+        var panel = MainScene.Stretch(Panel("Marker Calibration", ui), 0, 0, 1, 0.35f);
         panel.gameObject.SetActive(false);
-        var content = CameraScene.Stretch(Panel("Settings", panel), 0, 0, 1, 0.9f);
+        var content = MainScene.Stretch(Panel("Settings", panel), 0, 0, 1, 0.9f);
         var markers = panel.gameObject.AddComponent<MarkerCalibrationController>();
         markers.MarkerCalibrationPanel = content.gameObject;
         markers.WarningPanel = Ui<Text>("No Object Detection Service", panel).gameObject;
@@ -298,9 +298,9 @@ public static partial class MainScene
     {
         var dialog = Panel("Progress Dialog");
         dialog.gameObject.SetActive(false);
-        var window = CameraScene.Stretch(Panel("ProgressDialogPanel", dialog), 0.3f, 0.4f, 0.7f, 0.6f);
-        var bar = CameraScene.Stretch(Panel("Bar", window), 0.05f, 0.3f, 0.95f, 0.4f);
-        var fill = CameraScene.Stretch(Panel("Progress", bar), 0, 0, 0, 1);
+        var window = MainScene.Stretch(Panel("ProgressDialogPanel", dialog), 0.3f, 0.4f, 0.7f, 0.6f);
+        var bar = MainScene.Stretch(Panel("Bar", window), 0.05f, 0.3f, 0.95f, 0.4f);
+        var fill = MainScene.Stretch(Panel("Progress", bar), 0, 0, 0, 1);
         var progress = dialog.gameObject.AddComponent<ProgressDialog>()
             .Set("_progresDialogWindow", window)
             .Set("_progres", fill)
@@ -330,30 +330,6 @@ file static class CameraScene
             }
             return s_Prefabs;
         }
-    }
-
-    // Sets a serialized field, public or private, as loading the scene file does.
-    public static T Set<T>(this T target, string field, object value) where T : Component
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    public static RectTransform Stretch(RectTransform rect, float xMin, float yMin, float xMax, float yMax)
-    {
-        rect.anchorMin = new Vector2(xMin, yMin);
-        rect.anchorMax = new Vector2(xMax, yMax);
-        rect.sizeDelta = Vector2.zero;
-        rect.anchoredPosition = Vector2.zero;
-        return rect;
     }
 
     public static GameObject Child(string name, Transform parent)
@@ -408,7 +384,7 @@ file static class CameraScene
     {
         var handle = MainScene.Ui<Image>(name, track).gameObject.AddComponent<AnchorResizer>();
         handle.EnableHorizontal = isHorizontal;
-        Stretch((RectTransform)handle.transform, 0, 0, 1, 1);
+        MainScene.Stretch((RectTransform)handle.transform, 0, 0, 1, 1);
         return handle;
     }
 
@@ -456,7 +432,7 @@ file static class CameraScene
     {
         var bar = MainScene.Panel(name, parent);
         var view = bar.gameObject.AddComponent<ProgressBarView>();
-        view.ProgressBar = Stretch(MainScene.Panel("Fill", bar), 0, 0, 0, 1);
+        view.ProgressBar = MainScene.Stretch(MainScene.Panel("Fill", bar), 0, 0, 0, 1);
         return view;
     }
 
@@ -531,7 +507,7 @@ file static class CameraScene
         var parent = image.transform;
         var view = image.gameObject.AddComponent<CameraFeedImageView>();
         view.Pose2DRawImage = MainScene.Ui<RawImage>("Pose 2D", parent);
-        Stretch(view.Pose2DRawImage.rectTransform, 0, 0, 1, 1);
+        MainScene.Stretch(view.Pose2DRawImage.rectTransform, 0, 0, 1, 1);
         view.Pose2DRawImage.enabled = false;
         view.UploadBounds2DFrame = MainScene.Panel("Upload Bounds", parent);
         view.UploadBounds2DFrame.gameObject.SetActive(false);

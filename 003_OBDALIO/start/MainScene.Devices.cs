@@ -29,19 +29,19 @@ public static partial class MainScene
 
         var toolbar = Panel("Toolbar", panel);
         recorder.Toolbar = toolbar.gameObject;
-        recorder.StartTimeSyncButton = DeviceScene.Button("Sync Clocks", toolbar);
+        recorder.StartTimeSyncButton = MainScene.Button("Sync Clocks", toolbar);
         recorder.MobileVideoResolutionDropdown = Ui<Dropdown>("Resolution", toolbar);
         recorder.MobileVideoResolutionDropdown.AddOptions(new System.Collections.Generic.List<string> { "3840x2160@60", "1920x1080@60", "1280x720@30" });
-        recorder.DownloadLatestFilesButton = DeviceScene.Button("Download Latest", toolbar);
-        recorder.DownloadAllFilesButton = DeviceScene.Button("Download All", toolbar);
-        recorder.DeleteLatestFilesButton = DeviceScene.Button("Delete Latest", toolbar);
-        recorder.DeleteAllFilesButton = DeviceScene.Button("Delete All", toolbar);
+        recorder.DownloadLatestFilesButton = MainScene.Button("Download Latest", toolbar);
+        recorder.DownloadAllFilesButton = MainScene.Button("Download All", toolbar);
+        recorder.DeleteLatestFilesButton = MainScene.Button("Delete Latest", toolbar);
+        recorder.DeleteAllFilesButton = MainScene.Button("Delete All", toolbar);
         recorder.ExposureInputField = Ui<InputField>("Exposure (ms)", toolbar);
-        recorder.ExposureButton = DeviceScene.Button("Exposure", toolbar);
-        recorder.LowExposureButton = DeviceScene.Button("Low Exposure", toolbar);
-        recorder.HighExposureButton = DeviceScene.Button("High Exposure", toolbar);
+        recorder.ExposureButton = MainScene.Button("Exposure", toolbar);
+        recorder.LowExposureButton = MainScene.Button("Low Exposure", toolbar);
+        recorder.HighExposureButton = MainScene.Button("High Exposure", toolbar);
 
-        recorder.ToggleRecordingButton = DeviceScene.Button("Record", toolbar);
+        recorder.ToggleRecordingButton = MainScene.Button("Record", toolbar);
         var indicator = recorder.ToggleRecordingButton.gameObject.AddComponent<ServiceIndicator>();
         indicator.ToggleButton = recorder.ToggleRecordingButton;
         recorder.StartRecordingSprite = new Sprite { name = "Start Recording" };
@@ -64,10 +64,10 @@ public static partial class MainScene
         panel.gameObject.SetActive(false);
         var watchdog = panel.gameObject.AddComponent<WatchdogController>();
         watchdog.ContentRoot = Panel("Servers", panel);
-        watchdog.KillButton = DeviceScene.Button("Kill All", panel);
-        watchdog.ReviveButton = DeviceScene.Button("Revive All", panel);
-        watchdog.RunButton = DeviceScene.Button("Run All", panel);
-        watchdog.StopButton = DeviceScene.Button("Stop All", panel);
+        watchdog.KillButton = MainScene.Button("Kill All", panel);
+        watchdog.ReviveButton = MainScene.Button("Revive All", panel);
+        watchdog.RunButton = MainScene.Button("Run All", panel);
+        watchdog.StopButton = MainScene.Button("Stop All", panel);
 
         // A row: the server's name and endpoint, its status lamp, and its four actions.
         var row = DeviceScene.Prefab("Watchdog Row");
@@ -76,10 +76,10 @@ public static partial class MainScene
         view.IPText = Ui<Text>("Endpoint", row);
         view.StatusText = Ui<Text>("Status", row);
         view.StatusImage = Ui<Image>("Lamp", row);
-        view.KillButton = DeviceScene.Button("Kill", row);
-        view.ReviveButton = DeviceScene.Button("Revive", row);
-        view.RunButton = DeviceScene.Button("Run", row);
-        view.StopButton = DeviceScene.Button("Stop", row);
+        view.KillButton = MainScene.Button("Kill", row);
+        view.ReviveButton = MainScene.Button("Revive", row);
+        view.RunButton = MainScene.Button("Run", row);
+        view.StopButton = MainScene.Button("Stop", row);
         watchdog.WatchdogViewPrefab = view;
 
         panel.gameObject.SetActive(true);
@@ -91,15 +91,6 @@ public static partial class MainScene
 file static class DeviceScene
 {
     static Transform s_Prefabs;
-
-    // A button with its image and label.
-    public static Button Button(string name, Transform parent)
-    {
-        var button = MainScene.Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        MainScene.Ui<Text>("Label", button.transform).text = name;
-        return button;
-    }
 
     // A prefab: an active template under an inactive root, so it wakes only in its copies.
     public static RectTransform Prefab(string name)

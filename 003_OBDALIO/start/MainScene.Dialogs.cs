@@ -24,14 +24,14 @@ public static partial class MainScene
     static partial void BuildDialogs()
     {
         // Built inactive and woken at once, as a loaded scene is, so that each Awake finds its fields set.
-        var dialogs = DialogScene.Stretch(Panel("Dialogs"), 0, 0, 1, 1);
+        var dialogs = MainScene.Stretch(Panel("Dialogs"), 0, 0, 1, 1);
         dialogs.gameObject.SetActive(false);
 
         MessageBoxView = BuildMessageBox(dialogs);
         Notifications = BuildNotifications(dialogs);
 
         HelpMenu = Panel("Help Menu", dialogs).gameObject.AddComponent<HelpMenuController>();
-        HelpMenu.AboutButton = DialogScene.Button("About", HelpMenu.transform);
+        HelpMenu.AboutButton = MainScene.Button("About", HelpMenu.transform);
 
         UpdateChecker = BuildUpdateChecker(dialogs);
 
@@ -45,16 +45,16 @@ public static partial class MainScene
 
     static MessageBoxView BuildMessageBox(RectTransform parent)
     {
-        var box = DialogScene.Stretch(Panel("Message Box", parent), 0.3f, 0.35f, 0.7f, 0.65f);
+        var box = MainScene.Stretch(Panel("Message Box", parent), 0.3f, 0.35f, 0.7f, 0.65f);
         box.gameObject.AddComponent<Image>();
         var view = box.gameObject.AddComponent<MessageBoxView>();
         view.CaptionText = Ui<Text>("Caption", box);
         view.MessageText = Ui<Text>("Message", box);
         view.IconImage = Ui<Image>("Icon", box);
         view.InputField = Ui<InputField>("Input", box);
-        view.OkButton = DialogScene.Button("OK", box);
-        view.CancelButton = DialogScene.Button("Cancel", box);
-        view.ApplyButton = DialogScene.Button("Apply", box);
+        view.OkButton = MainScene.Button("OK", box);
+        view.CancelButton = MainScene.Button("Cancel", box);
+        view.ApplyButton = MainScene.Button("Apply", box);
         view.TriggerToggle = Ui<Toggle>("Don't Show Again", box);
         Ui<Text>("Label", view.TriggerToggle.transform);
         return view;
@@ -74,10 +74,10 @@ public static partial class MainScene
             .Set("_iconImage", Ui<Image>("Icon", popup))
             .Set("_titleText", Ui<Text>("Title", popup))
             .Set("_messageText", Ui<Text>("Message", popup))
-            .Set("_closeButton", DialogScene.Button("Close", popup))
+            .Set("_closeButton", MainScene.Button("Close", popup))
             .Set("_canvasGroup", popup.gameObject.AddComponent<CanvasGroup>())
             .Set("_rectTransform", popup);
-        var action = DialogScene.Button("Action", popup);
+        var action = MainScene.Button("Action", popup);
         view.Set("_actionButton", action).Set("_actionButtonText", action.GetComponentInChildren<Text>(true));
         var repeats = Panel("Repeats", popup);
         Ui<Text>("Count", repeats);
@@ -102,11 +102,11 @@ public static partial class MainScene
     {
         var presets = Panel("Presets Manager", parent).gameObject.AddComponent<PropertyGridPresetsManager>();
         presets.PropertyGrid = PropertyGrid;
-        presets.PresetMenuItem = DialogScene.Button("Load Preset", PresetsPanel);
-        presets.SavePresetButton = DialogScene.Button("Save Preset", PresetsPanel);
-        presets.SavePresetToFileButton = DialogScene.Button("Save to File", PresetsPanel);
-        presets.LoadPresetFromFileButton = DialogScene.Button("Load from File", PresetsPanel);
-        presets.DeleteAllPresetsButton = DialogScene.Button("Delete All", PresetsPanel);
+        presets.PresetMenuItem = MainScene.Button("Load Preset", PresetsPanel);
+        presets.SavePresetButton = MainScene.Button("Save Preset", PresetsPanel);
+        presets.SavePresetToFileButton = MainScene.Button("Save to File", PresetsPanel);
+        presets.LoadPresetFromFileButton = MainScene.Button("Load from File", PresetsPanel);
+        presets.DeleteAllPresetsButton = MainScene.Button("Delete All", PresetsPanel);
         presets.PresetPanel = Panel("Preset List", PresetsPanel);
         presets.PresetContainer = Panel("Content", presets.PresetPanel);
         presets.PresetPanel.gameObject.SetActive(false);
@@ -127,12 +127,12 @@ public static partial class MainScene
     {
         // The checker hides its download panel, so it lives beside it.
         var checker = Panel("Update Checker", parent).gameObject.AddComponent<UpdateChecker>();
-        var panel = DialogScene.Stretch(Panel("Download", parent), 0.3f, 0, 0.7f, 0.1f);
+        var panel = MainScene.Stretch(Panel("Download", parent), 0.3f, 0, 0.7f, 0.1f);
         checker.DownloadPanel = panel;
         checker.DownloadStatusText = Ui<Text>("Status", panel);
         checker.DownloadProgressBar = Ui<ProgressBarView>("Progress", panel);
-        checker.DownloadProgressBar.ProgressBar = DialogScene.Stretch(Panel("Bar", checker.DownloadProgressBar.transform), 0, 0, 0, 1);
-        checker.CancelDownloadButton = DialogScene.Button("Cancel Download", panel);
+        checker.DownloadProgressBar.ProgressBar = MainScene.Stretch(Panel("Bar", checker.DownloadProgressBar.transform), 0, 0, 0, 1);
+        checker.CancelDownloadButton = MainScene.Button("Cancel Download", panel);
 
         // The listing comes from the host's setting (a server on this machine); without one there is nothing to check.
         var url = Environment.GetEnvironmentVariable(UpdateListingUrlSetting);
@@ -148,39 +148,6 @@ public static partial class MainScene
 file static class DialogScene
 {
     static Transform s_Prefabs;
-
-    // Sets a serialized field, public or private, as loading the scene file does.
-    public static T Set<T>(this T target, string field, object value) where T : Component
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    public static RectTransform Stretch(RectTransform rect, float xMin, float yMin, float xMax, float yMax)
-    {
-        rect.anchorMin = new Vector2(xMin, yMin);
-        rect.anchorMax = new Vector2(xMax, yMax);
-        rect.sizeDelta = Vector2.zero;
-        rect.anchoredPosition = Vector2.zero;
-        return rect;
-    }
-
-    // A button with its label.
-    public static Button Button(string name, Transform parent)
-    {
-        var button = MainScene.Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        MainScene.Ui<Text>("Label", button.transform).text = name;
-        return button;
-    }
 
     // A notification icon with blank placeholder art.
     public static IconTexture Icon(NotificationIcon icon, Color background) =>

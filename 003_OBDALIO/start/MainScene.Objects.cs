@@ -52,7 +52,7 @@ public static partial class MainScene
         registration.ImportedFbxPrefabParent = ObjectScene.Child("Imported Models", root);
         registration.PropertyGrid = PropertyGrid;
 
-        registration.NameButton = ObjectScene.Button("Name", toolbar);
+        registration.NameButton = MainScene.Button("Name", toolbar);
         registration.NameButton.gameObject.AddComponent<Tooltip>();
         registration.NameInputField = Ui<InputField>("Name Field", toolbar);
         registration.EnabledToggle = Ui<Toggle>("Enabled", toolbar);
@@ -68,9 +68,9 @@ public static partial class MainScene
 
         registration.ModelDropdown = Ui<Dropdown>("Model", toolbar);
         registration.ModelDropdown.captionText = Ui<Text>("Label", registration.ModelDropdown.transform);
-        registration.ImportFbxButton = ObjectScene.Button("Import FBX", toolbar);
-        registration.OkButton = ObjectScene.Button("OK", toolbar);
-        registration.CancelButton = ObjectScene.Button("Cancel", toolbar);
+        registration.ImportFbxButton = MainScene.Button("Import FBX", toolbar);
+        registration.OkButton = MainScene.Button("OK", toolbar);
+        registration.CancelButton = MainScene.Button("Cancel", toolbar);
 
         // The selection: the box dragged over the viewport, and a row per selected marker in the property grid.
         registration.SelectionBox = Ui<Image>("Selection Box", Viewport.transform).rectTransform;
@@ -90,17 +90,17 @@ public static partial class MainScene
         var menu = Panel("Tracked Objects Menu");
         menu.gameObject.SetActive(false);
         var controller = menu.gameObject.AddComponent<ObjectDetectionMenuController>();
-        controller.ObjectDetectionMenuItem = ObjectScene.Button("Tracked Objects", menu);
+        controller.ObjectDetectionMenuItem = MainScene.Button("Tracked Objects", menu);
         controller.ToolbarController = ObjectRegistration;
-        controller.AddTrackedObjectMenuItem = ObjectScene.Button("Add Tracked Object", menu);
-        controller.EditTrackedObjectMenuItem = ObjectScene.Button("Edit Tracked Object", menu);
+        controller.AddTrackedObjectMenuItem = MainScene.Button("Add Tracked Object", menu);
+        controller.EditTrackedObjectMenuItem = MainScene.Button("Edit Tracked Object", menu);
         controller.EditTrackedObjectMenuItem.gameObject.AddComponent<EventTrigger>();
         controller.EditTrackedObjectContainer = ObjectScene.List("Objects", controller.EditTrackedObjectMenuItem.transform);
-        controller.DeleteTrackedObjectMenuItem = ObjectScene.Button("Delete Tracked Object", menu);
+        controller.DeleteTrackedObjectMenuItem = MainScene.Button("Delete Tracked Object", menu);
         controller.DeleteTrackedObjectMenuItem.gameObject.AddComponent<EventTrigger>();
         controller.DeleteTrackedObjectContainer = ObjectScene.List("Objects", controller.DeleteTrackedObjectMenuItem.transform);
-        controller.ClearAllTrackedObjectsMenuItem = ObjectScene.Button("Clear All Tracked Objects", menu);
-        controller.MenuItemPrefab = ObjectScene.Button("Menu Item", Panel("Menu Item", prefabs));
+        controller.ClearAllTrackedObjectsMenuItem = MainScene.Button("Clear All Tracked Objects", menu);
+        controller.MenuItemPrefab = MainScene.Button("Menu Item", Panel("Menu Item", prefabs));
         menu.gameObject.SetActive(true);
         return controller;
     }
@@ -109,34 +109,11 @@ public static partial class MainScene
 // Scene-building helpers of the tracked objects.
 file static class ObjectScene
 {
-    // Sets a serialized field, public or private, as loading the scene file does.
-    public static T Set<T>(this T target, string field, object value) where T : Component
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
     public static GameObject Child(string name, Transform parent)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
         return go;
-    }
-
-    public static Button Button(string name, Transform parent)
-    {
-        var button = MainScene.Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        MainScene.Ui<Text>("Label", button.transform).text = name;
-        return button;
     }
 
     public static RectTransform List(string name, Transform parent)
@@ -149,7 +126,7 @@ file static class ObjectScene
     // A transform tool: its button, with a mark the group's indicator shows while the tool is on.
     public static ServiceIndicator Tool(string name, Transform parent)
     {
-        var button = Button(name, parent);
+        var button = MainScene.Button(name, parent);
         var indicator = button.gameObject.AddComponent<ServiceIndicator>();
         indicator.ActivateWhenOn = new[] { MainScene.Ui<Image>("Selected", button.transform).gameObject };
         return indicator;
@@ -164,7 +141,7 @@ file static class ObjectScene
         var view = row.gameObject.AddComponent<SelectedMarkerView>();
         view.ColorImage = MainScene.Ui<Image>("Color", row);
         view.Label = MainScene.Ui<Text>("Label", row);
-        view.DeselectButton = Button("Deselect", row);
+        view.DeselectButton = MainScene.Button("Deselect", row);
         row.gameObject.AddComponent<HoverHandler>().Set("rect", row);
         return view;
     }

@@ -56,7 +56,7 @@ public static partial class MainScene
     {
         var panel = Panel("Recording Panel", parent);
         var controller = panel.gameObject.AddComponent<RecordingController>();
-        controller.ToggleRecordingButton = RecordingScene.Button("Record", panel);
+        controller.ToggleRecordingButton = MainScene.Button("Record", panel);
         controller.RecordVideoToggle = RecordingScene.Switch("Record CVS Video", panel);
         controller.RecordMobileVideoToggle = RecordingScene.Switch("Record Phone Video", panel);
         controller.RecordingIndicator = Panel("Recording Indicator", panel);
@@ -64,7 +64,7 @@ public static partial class MainScene
         controller.RecordingDelayViz.SetActive(false);
         controller.AnimationPanel = Panel("Takes", panel);
         controller.AnimationPanel.gameObject.AddComponent<VerticalLayoutGroup>();
-        controller.ClearAllButton = RecordingScene.Button("Delete All", panel);
+        controller.ClearAllButton = MainScene.Button("Delete All", panel);
         controller.CvsVideoPath = System.IO.Path.Combine(Application.persistentDataPath, "Videos");
 
         // A take's row: its name (a field while renamed), play or stop, rename, export, delete.
@@ -72,10 +72,10 @@ public static partial class MainScene
         view.gameObject.AddComponent<Image>();
         view.NameText = Ui<Text>("Name", view.transform);
         view.NameField = Ui<InputField>("Name Field", view.transform);
-        view.TogglePlaybackButton = RecordingScene.Button("Play", view.transform);
-        view.RenameButton = RecordingScene.Button("Rename", view.transform);
-        view.ExportButton = RecordingScene.Button("Export", view.transform);
-        view.DeleteButton = RecordingScene.Button("Delete", view.transform);
+        view.TogglePlaybackButton = MainScene.Button("Play", view.transform);
+        view.RenameButton = MainScene.Button("Rename", view.transform);
+        view.ExportButton = MainScene.Button("Export", view.transform);
+        view.DeleteButton = MainScene.Button("Delete", view.transform);
         view.PlaySprite = new Sprite { name = "Play" };
         view.StopSprite = new Sprite { name = "Stop" };
         view.PlayColor = new Color(0.2f, 0.5f, 0.2f);
@@ -87,8 +87,8 @@ public static partial class MainScene
     // The transport (play backward and forward, steps, ends, speed) above the timeline and its range slider.
     static void BuildTimeline(RectTransform panel)
     {
-        var range = RecordingScene.Stretch(Panel("Time Range", panel), 0, 0, 1, 0.3f).gameObject.AddComponent<TimeRangeView>();
-        range.Background = RecordingScene.Stretch(Panel("Background", range.transform), 0, 0, 1, 1);
+        var range = MainScene.Stretch(Panel("Time Range", panel), 0, 0, 1, 0.3f).gameObject.AddComponent<TimeRangeView>();
+        range.Background = MainScene.Stretch(Panel("Background", range.transform), 0, 0, 1, 1);
         range.Range = Panel("Range", range.Background);
         range.MinRangeLabel = Ui<Text>("Min Range", range.Range);
         range.MaxRangeLabel = Ui<Text>("Max Range", range.Range);
@@ -97,10 +97,10 @@ public static partial class MainScene
         range.MinRangeInput = Ui<InputField>("Min Range Input", range.transform);
         range.MaxRangeInput = Ui<InputField>("Max Range Input", range.transform);
 
-        TimeLine = RecordingScene.Stretch(Panel("Time Line", panel), 0, 0.3f, 1, 0.8f).gameObject.AddComponent<TimeLineView>();
+        TimeLine = MainScene.Stretch(Panel("Time Line", panel), 0, 0.3f, 1, 0.8f).gameObject.AddComponent<TimeLineView>();
         TimeLine.TimeRange = range;
-        TimeLine.Background = RecordingScene.Stretch(Panel("Background", TimeLine.transform), 0, 0, 1, 1);
-        TimeLine.TicksContainer = RecordingScene.Stretch(Panel("Ticks", TimeLine.transform), 0, 0, 1, 1);
+        TimeLine.Background = MainScene.Stretch(Panel("Background", TimeLine.transform), 0, 0, 1, 1);
+        TimeLine.TicksContainer = MainScene.Stretch(Panel("Ticks", TimeLine.transform), 0, 0, 1, 1);
         for (int i = 0; i < 12; i++)
         {
             Ui<Text>("Label", Panel("Tick " + i, TimeLine.TicksContainer));
@@ -110,15 +110,15 @@ public static partial class MainScene
         TimeLine.CurrenTimeInput = Ui<InputField>("Current Frame", panel);
         TimeLine.CurrentTimeLabel = Ui<Text>("Current Time", panel);
 
-        var transport = RecordingScene.Stretch(Panel("Transport", panel), 0, 0.8f, 1, 1);
+        var transport = MainScene.Stretch(Panel("Transport", panel), 0, 0.8f, 1, 1);
         Playback = transport.gameObject.AddComponent<PlaybackController>();
         Playback.TimeLineView = TimeLine;
-        Playback.PlayBackwardButton = RecordingScene.Button("Play Backward", transport);
-        Playback.PlayForwardButton = RecordingScene.Button("Play Forward", transport);
-        Playback.PrevFrameButton = RecordingScene.Button("Previous Frame", transport);
-        Playback.NextFrameButton = RecordingScene.Button("Next Frame", transport);
-        Playback.GoToStartButton = RecordingScene.Button("Go To Start", transport);
-        Playback.GoToEndButton = RecordingScene.Button("Go To End", transport);
+        Playback.PlayBackwardButton = MainScene.Button("Play Backward", transport);
+        Playback.PlayForwardButton = MainScene.Button("Play Forward", transport);
+        Playback.PrevFrameButton = MainScene.Button("Previous Frame", transport);
+        Playback.NextFrameButton = MainScene.Button("Next Frame", transport);
+        Playback.GoToStartButton = MainScene.Button("Go To Start", transport);
+        Playback.GoToEndButton = MainScene.Button("Go To End", transport);
         Playback.PlaybackIndicator = Panel("Playback Indicator", transport);
         Playback.PlaybackNameIndicator = Ui<Text>("Playback Name", Playback.PlaybackIndicator);
         Playback.PlaybackSpeedDropdown = Ui<Dropdown>("Playback Speed", transport);
@@ -133,14 +133,14 @@ public static partial class MainScene
         var controller = menu.gameObject.AddComponent<FileMenuController>();
         menu.gameObject.AddComponent<AudioSource>();
         var items = Panel("Items", menu);
-        controller.ImportButton = RecordingScene.Button("Import", items);
-        controller.ImportRecentButton = RecordingScene.Button("Import Recent", items);
-        controller.ClearRecentFilesButton = RecordingScene.Button("Clear Recent Files", items);
-        controller.ExportButton = RecordingScene.Button("Export", items);
-        controller.ExitButton = RecordingScene.Button("Exit", items);
+        controller.ImportButton = MainScene.Button("Import", items);
+        controller.ImportRecentButton = MainScene.Button("Import Recent", items);
+        controller.ClearRecentFilesButton = MainScene.Button("Clear Recent Files", items);
+        controller.ExportButton = MainScene.Button("Export", items);
+        controller.ExitButton = MainScene.Button("Exit", items);
         controller.ImportRecentSubMenuPanel = Panel("Recent Files", items);
         controller.ImportRecentSubMenuContainer = Panel("Files", controller.ImportRecentSubMenuPanel);
-        RecordingScene.Button("Recent File", controller.ImportRecentSubMenuContainer);
+        MainScene.Button("Recent File", controller.ImportRecentSubMenuContainer);
         controller.Sources = new PlaybackController.KeyframeSource[0];
         controller.PlaybackManager = Player;
         controller.PlaybackController = Playback;
@@ -160,10 +160,10 @@ public static partial class MainScene
         var cursor = new GameObject("Current Time Line");
         cursor.transform.SetParent(world.transform, false);
 
-        var bar = RecordingScene.Stretch(Panel("Graph Bar", panel), 0, 0.9f, 1, 1);
+        var bar = MainScene.Stretch(Panel("Graph Bar", panel), 0, 0.9f, 1, 1);
         var controller = panel.gameObject.AddComponent<GraphViewController>();
         controller.GraphFreeCamera = graphCamera;
-        controller.GraphViewport = RecordingScene.Stretch(Ui<RawImage>("Graph Viewport", panel).rectTransform, 0, 0, 1, 0.9f);
+        controller.GraphViewport = MainScene.Stretch(Ui<RawImage>("Graph Viewport", panel).rectTransform, 0, 0, 1, 0.9f);
         controller.FreeCamera = MainCamera;
         controller.Viewport = Viewport.transform;
         controller.CurrentTimeLine = cursor.transform;
@@ -180,28 +180,10 @@ file static class RecordingScene
 {
     static Transform s_Prefabs;
 
-    public static RectTransform Stretch(RectTransform rect, float xMin, float yMin, float xMax, float yMax)
-    {
-        rect.anchorMin = new Vector2(xMin, yMin);
-        rect.anchorMax = new Vector2(xMax, yMax);
-        rect.sizeDelta = Vector2.zero;
-        rect.anchoredPosition = Vector2.zero;
-        return rect;
-    }
-
-    // A button with its label.
-    public static Button Button(string name, Transform parent)
-    {
-        var button = MainScene.Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        MainScene.Ui<Text>("Label", button.transform).text = name;
-        return button;
-    }
-
     // A switch: a button whose indicator turns on and off with each click, off at first.
     public static ServiceIndicator Switch(string name, Transform parent)
     {
-        var button = Button(name, parent);
+        var button = MainScene.Button(name, parent);
         var indicator = button.gameObject.AddComponent<ServiceIndicator>();
         indicator.ToggleButton = button;
         var on = MainScene.Panel("On", button.transform).gameObject;

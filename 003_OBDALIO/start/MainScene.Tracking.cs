@@ -32,7 +32,7 @@ public static partial class MainScene
         tracking.SetActive(false);
         var prefabs = new GameObject("Tracking Prefabs");
         prefabs.SetActive(false);
-        var labels = TrackingScene.Stretch(Panel("Person Labels", Viewport.transform), 0, 0, 1, 1);
+        var labels = MainScene.Stretch(Panel("Person Labels", Viewport.transform), 0, 0, 1, 1);
 
         Characters = new[]
         {
@@ -117,19 +117,19 @@ public static partial class MainScene
         var menu = Panel("Identification Menu");
         menu.gameObject.SetActive(false);
         var identification = menu.gameObject.AddComponent<IdentificationController>();
-        identification.IdentificationMenuItemButton = TrackingScene.Button("Identification", menu);
-        identification.ToggleRegistrationButton = TrackingScene.Button("Start Registration", menu);
-        identification.SetDisplayNameButton = TrackingScene.Button("Set Display Name", menu);
+        identification.IdentificationMenuItemButton = MainScene.Button("Identification", menu);
+        identification.ToggleRegistrationButton = MainScene.Button("Start Registration", menu);
+        identification.SetDisplayNameButton = MainScene.Button("Set Display Name", menu);
         identification.SetDisplayNameButton.gameObject.AddComponent<EventTrigger>();
         identification.SetDisplayNameContainer = Panel("Display Names", identification.SetDisplayNameButton.transform);
-        identification.ForgetEntityButton = TrackingScene.Button("Forget Entity", menu);
+        identification.ForgetEntityButton = MainScene.Button("Forget Entity", menu);
         identification.ForgetEntityButton.gameObject.AddComponent<EventTrigger>();
         identification.ForgetEntityContainer = Panel("Entities", identification.ForgetEntityButton.transform);
-        identification.ForgetAllEntitiesButton = TrackingScene.Button("Forget All Entities", menu);
+        identification.ForgetAllEntitiesButton = MainScene.Button("Forget All Entities", menu);
         identification.EntityRegistrationIndicator = Ui<Image>("Registering", menu).gameObject;
         identification.EntityRegistrationIndicator.SetActive(false);
         var item = Panel("Menu Item", prefabs);
-        identification.MenuItemPrefab = TrackingScene.Button("Menu Item", item);
+        identification.MenuItemPrefab = MainScene.Button("Menu Item", item);
         menu.gameObject.SetActive(true);
         return identification;
     }
@@ -147,9 +147,9 @@ public static partial class MainScene
         controller.ViewportCamera = MainCamera;
         controller.Viewport = Viewport.rectTransform;
         controller.IdentificationController = Identification;
-        controller.RenameEntityDisplayNameButton = TrackingScene.Button("Rename Entity", list);
-        controller.DeleteEntityButton = TrackingScene.Button("Forget Entity", list);
-        TrackingScene.Button("Character", list);
+        controller.RenameEntityDisplayNameButton = MainScene.Button("Rename Entity", list);
+        controller.DeleteEntityButton = MainScene.Button("Forget Entity", list);
+        MainScene.Button("Character", list);
         menu.gameObject.SetActive(true);
         return controller;
     }
@@ -256,20 +256,6 @@ file static class TrackingScene
         ("RightToes", "RightFoot", new Vector3(0.09f, 0.02f, 0.14f)),
     };
 
-    public static T Set<T>(this T target, string field, object value) where T : Component
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var f = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
-    }
-
     public static GameObject Child(string name, Transform parent)
     {
         var go = new GameObject(name);
@@ -277,27 +263,10 @@ file static class TrackingScene
         return go;
     }
 
-    public static RectTransform Stretch(RectTransform rect, float xMin, float yMin, float xMax, float yMax)
-    {
-        rect.anchorMin = new Vector2(xMin, yMin);
-        rect.anchorMax = new Vector2(xMax, yMax);
-        rect.sizeDelta = Vector2.zero;
-        rect.anchoredPosition = Vector2.zero;
-        return rect;
-    }
-
-    public static Button Button(string name, Transform parent)
-    {
-        var button = MainScene.Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        MainScene.Ui<Text>("Label", button.transform).text = name;
-        return button;
-    }
-
     // A toggle of the View menu; while on, it shows the given objects.
     public static ServiceIndicator Indicator(string name, Transform parent, params GameObject[] shown)
     {
-        var button = Button(name, parent);
+        var button = MainScene.Button(name, parent);
         var indicator = button.gameObject.AddComponent<ServiceIndicator>();
         indicator.ToggleButton = button;
         indicator.ActivateWhenOn = shown;

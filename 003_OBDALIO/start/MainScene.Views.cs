@@ -32,13 +32,13 @@ public static partial class MainScene
         BuildViewportCamera();
 
         // Built inactive and woken at once, as a loaded scene is, so that each Awake finds its fields set.
-        var main = ViewScene.Stretch(Panel("Main"), 0, 0, 1, 1);
+        var main = MainScene.Stretch(Panel("Main"), 0, 0, 1, 1);
         main.gameObject.SetActive(false);
 
-        var workspace = ViewScene.Stretch(Panel("Workspace", main), 0, 0, 0.75f, 1);
-        var splitter = ViewScene.Stretch(Panel("Splitter", main), 0.75f, 0, 0.75f, 1);
+        var workspace = MainScene.Stretch(Panel("Workspace", main), 0, 0, 0.75f, 1);
+        var splitter = MainScene.Stretch(Panel("Splitter", main), 0.75f, 0, 0.75f, 1);
         splitter.sizeDelta = new Vector2(6, 0);
-        var inspector = ViewScene.Stretch(Panel("Inspector", main), 0.75f, 0, 1, 1);
+        var inspector = MainScene.Stretch(Panel("Inspector", main), 0.75f, 0, 1, 1);
         var split = splitter.gameObject.AddComponent<SplitterControllerUI>();
         split.panel1 = workspace;
         split.panel2 = inspector;
@@ -68,7 +68,7 @@ public static partial class MainScene
             .Set("_hoverCursor", ViewScene.HoverCursor("Move"))
             .Set("_defaultCursor", ViewScene.HoverCursor("Arrow"));
         var fps = Ui<Text>("FPS", stats);
-        ViewScene.Stretch(fps.rectTransform, 0, 0, 1, 1);
+        MainScene.Stretch(fps.rectTransform, 0, 0, 1, 1);
         stats.gameObject.AddComponent<FrameRateView>().FrameRateLabel = fps;
         GraphPanel.gameObject.AddComponent<DisableOnEnable>().DisableOnEnabled = new[] { stats.gameObject };
 
@@ -100,8 +100,8 @@ public static partial class MainScene
     // The stage above the timeline, split by a draggable line.
     static (RectTransform stage, VerticalLayoutSplitter splitter) BuildWorkspace(RectTransform workspace)
     {
-        var stage = ViewScene.Stretch(Panel("Stage", workspace), 0, 0.2f, 1, 1);
-        TimelinePanel = ViewScene.Stretch(Panel("Timeline", workspace), 0, 0, 1, 0.2f);
+        var stage = MainScene.Stretch(Panel("Stage", workspace), 0, 0.2f, 1, 1);
+        TimelinePanel = MainScene.Stretch(Panel("Timeline", workspace), 0, 0, 1, 0.2f);
         stage.gameObject.AddComponent<LayoutElement>().flexibleHeight = 80;
         TimelinePanel.gameObject.AddComponent<LayoutElement>().flexibleHeight = 20;
         var splitter = workspace.gameObject.AddComponent<VerticalLayoutSplitter>()
@@ -115,13 +115,13 @@ public static partial class MainScene
     // The layouts of the stage: the 3D viewport beside the camera feeds (Alt+1), or the curve graph (Alt+2).
     static HorizontalLayoutSplitter BuildStage(RectTransform stage)
     {
-        var bar = ViewScene.Stretch(Panel("Layout Bar", stage), 0, 0.95f, 1, 1);
-        var views = ViewScene.Stretch(Panel("Views", stage), 0, 0, 1, 0.95f);
-        GraphPanel = ViewScene.Stretch(Panel("Graph", stage), 0, 0, 1, 0.95f);
+        var bar = MainScene.Stretch(Panel("Layout Bar", stage), 0, 0.95f, 1, 1);
+        var views = MainScene.Stretch(Panel("Views", stage), 0, 0, 1, 0.95f);
+        GraphPanel = MainScene.Stretch(Panel("Graph", stage), 0, 0, 1, 0.95f);
 
         Viewport = Ui<RawImage>("Viewport", views);
-        ViewScene.Stretch(Viewport.rectTransform, 0, 0, 0.7f, 1);
-        FeedPanel = ViewScene.Stretch(Panel("Camera Feeds", views), 0.7f, 0, 1, 1);
+        MainScene.Stretch(Viewport.rectTransform, 0, 0, 0.7f, 1);
+        FeedPanel = MainScene.Stretch(Panel("Camera Feeds", views), 0.7f, 0, 1, 1);
         Viewport.gameObject.AddComponent<LayoutElement>().flexibleWidth = 70;
         FeedPanel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 30;
         var resizer = Viewport.gameObject.AddComponent<ViewportResolutionResizer>();
@@ -144,16 +144,16 @@ public static partial class MainScene
     // The inspector: a tab for the property grid and one for its presets.
     static void BuildInspector(RectTransform inspector)
     {
-        var bar = ViewScene.Stretch(Panel("Tab Bar", inspector), 0, 0.95f, 1, 1);
-        var properties = ViewScene.Stretch(Panel("Properties", inspector), 0, 0, 1, 0.95f);
-        PresetsPanel = ViewScene.Stretch(Panel("Presets", inspector), 0, 0, 1, 0.95f);
+        var bar = MainScene.Stretch(Panel("Tab Bar", inspector), 0, 0.95f, 1, 1);
+        var properties = MainScene.Stretch(Panel("Properties", inspector), 0, 0, 1, 0.95f);
+        PresetsPanel = MainScene.Stretch(Panel("Presets", inspector), 0, 0, 1, 0.95f);
         var tabs = new[] { ViewScene.TabButton("Properties", bar, 0), ViewScene.TabButton("Presets", bar, 1) };
         inspector.gameObject.AddComponent<TabController>()
             .Set("_tabButtons", tabs)
             .Set("_tabPanels", new[] { properties.gameObject, PresetsPanel.gameObject });
 
         // The search field: a clear button while there is a term, the search icon while there is none.
-        var search = ViewScene.Stretch(Panel("Search", properties), 0, 0.93f, 1, 1);
+        var search = MainScene.Stretch(Panel("Search", properties), 0, 0.93f, 1, 1);
         var field = search.gameObject.AddComponent<InputField>();
         var searchBar = search.gameObject.AddComponent<SearchBar>();
         searchBar.InputField = field;
@@ -162,10 +162,10 @@ public static partial class MainScene
         search.gameObject.AddComponent<InputFieldExt>();
         inspector.gameObject.AddComponent<TabNavigator>().Selectables = new Selectable[] { field, tabs[0], tabs[1] };
 
-        var scroll = ViewScene.Stretch(Panel("Scroll View", properties), 0, 0, 1, 0.93f);
+        var scroll = MainScene.Stretch(Panel("Scroll View", properties), 0, 0, 1, 0.93f);
         var scrollRect = scroll.gameObject.AddComponent<ScrollRect>();
-        scrollRect.viewport = ViewScene.Stretch(Panel("Viewport", scroll), 0, 0, 1, 1);
-        scrollRect.content = ViewScene.Stretch(Panel("Content", scrollRect.viewport), 0, 1, 1, 1);
+        scrollRect.viewport = MainScene.Stretch(Panel("Viewport", scroll), 0, 0, 1, 1);
+        scrollRect.content = MainScene.Stretch(Panel("Content", scrollRect.viewport), 0, 1, 1, 1);
         scrollRect.content.pivot = new Vector2(0.5f, 1);
         scrollRect.content.gameObject.AddComponent<VerticalLayoutGroup>();
 
@@ -189,31 +189,6 @@ file static class ViewScene
 {
     static Transform s_Prefabs;
 
-    // Sets a serialized field, public or private, as loading the scene file does.
-    public static T Set<T>(this T target, string field, object value) where T : Component
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    // Anchors a panel to a fraction of its parent's rect.
-    public static RectTransform Stretch(RectTransform rect, float xMin, float yMin, float xMax, float yMax)
-    {
-        rect.anchorMin = new Vector2(xMin, yMin);
-        rect.anchorMax = new Vector2(xMax, yMax);
-        rect.sizeDelta = Vector2.zero;
-        rect.anchoredPosition = Vector2.zero;
-        return rect;
-    }
-
     // A placeholder cursor image.
     public static Texture2D CursorImage(string name) => new Texture2D(32, 32) { name = "Cursor " + name };
 
@@ -230,7 +205,7 @@ file static class ViewScene
     public static Button TabButton(string name, RectTransform bar, int index)
     {
         var button = MainScene.Ui<Button>(name, bar);
-        Stretch(button.GetComponent<RectTransform>(), index * 0.2f, 0, index * 0.2f + 0.2f, 1);
+        MainScene.Stretch(button.GetComponent<RectTransform>(), index * 0.2f, 0, index * 0.2f + 0.2f, 1);
         button.gameObject.AddComponent<Image>();
         MainScene.Ui<Text>("Label", button.transform).text = name;
         var selected = MainScene.Ui<Image>("Selected", button.transform).gameObject;

@@ -11,6 +11,7 @@ using Google.Protobuf;
 using Grpc.Core;
 using OBDALIO.Core;
 using OBDALIO.GRPC.OMS;
+using static Servers.ServerProcess;
 
 namespace Servers
 {
@@ -56,32 +57,6 @@ namespace Servers
             }
             server.KillAsync().Wait();
             return 0;
-        }
-
-        static string Option(string[] args, string name, string fallback)
-        {
-            var i = Array.IndexOf(args, name);
-            return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
-        }
-
-        static void WatchParent(int pid, CancellationTokenSource stopping)
-        {
-            Process process;
-            try
-            {
-                process = Process.GetProcessById(pid);
-            }
-            catch (ArgumentException)
-            {
-                stopping.Cancel();
-                return;
-            }
-            process.EnableRaisingEvents = true;
-            process.Exited += (s, e) => stopping.Cancel();
-            if (process.HasExited)
-            {
-                stopping.Cancel();
-            }
         }
 
         // Every datagram is taken as a request and answered with the registration endpoint.

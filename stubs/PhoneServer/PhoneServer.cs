@@ -28,7 +28,7 @@ namespace Servers
 
         static int Main(string[] args)
         {
-            string Option(string name, string fallback) => Registration.Option(args, name, fallback);
+            string Option(string name, string fallback) => ServerProcess.Option(args, name, fallback);
             int Int(string name, int fallback) => int.Parse(Option(name, fallback.ToString()), CultureInfo.InvariantCulture);
 
             var folder = Option("--folder", null);

@@ -1,4 +1,4 @@
-// Part of the servers' stand-ins (phone, watchdog): finds the registration server by UDP discovery and keeps a component registered there, and reads the programs' options.
+// Part of the servers' stand-ins (phone, watchdog): finds the registration server by UDP discovery and keeps a component registered there, and lets its programs stop with the process that started them.
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -13,12 +13,6 @@ namespace Servers
 {
     static class Registration
     {
-        public static string Option(string[] args, string name, string fallback)
-        {
-            var i = Array.IndexOf(args, name);
-            return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
-        }
-
         // Cancels the source when the process with that id exits (or is gone already).
         public static void WatchParent(string pid, CancellationTokenSource stopping)
         {
@@ -26,22 +20,7 @@ namespace Servers
             {
                 return;
             }
-            Process process;
-            try
-            {
-                process = Process.GetProcessById(int.Parse(pid));
-            }
-            catch (ArgumentException)
-            {
-                stopping.Cancel();
-                return;
-            }
-            process.EnableRaisingEvents = true;
-            process.Exited += (s, e) => stopping.Cancel();
-            if (process.HasExited)
-            {
-                stopping.Cancel();
-            }
+            ServerProcess.WatchParent(int.Parse(pid), stopping);
         }
 
         // Registers the component and registers it again whenever the registration ends, until the token is cancelled.

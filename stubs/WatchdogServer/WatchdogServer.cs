@@ -19,7 +19,7 @@ namespace Servers
     {
         static int Main(string[] args)
         {
-            string Option(string name, string fallback) => Registration.Option(args, name, fallback);
+            string Option(string name, string fallback) => ServerProcess.Option(args, name, fallback);
             double Seconds(string name) => double.Parse(Option(name, "1"), CultureInfo.InvariantCulture);
 
             var name = Option("--name", "Watchdog");
