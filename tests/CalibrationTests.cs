@@ -15,26 +15,12 @@ using UnityEngine.UI;
 using Xunit;
 using static Cvs;
 using Vector3 = UnityEngine.Vector3;
+using static World;
 
 // Jobs J16 and J17: the calibration menu and the calibration's progress display against the camera vision
 // server's stand-in.
-public class CalibrationTests : IDisposable
+public class CalibrationTests : CvsTestBase
 {
-    readonly string _folder = Directory.CreateTempSubdirectory("cvs").FullName;
-    StandInServer _cvs;
-
-    public CalibrationTests()
-    {
-        OmsSettings.DiscoveryPort = StandInServer.FreeUdpPort();
-    }
-
-    public void Dispose()
-    {
-        Leave();
-        _cvs?.Dispose();
-        Directory.Delete(_folder, true);
-    }
-
     // The scene with a server of two cameras whose calibration takes the given samples, 15 ms each.
     void StartCalibrationService(int samples)
     {

@@ -6,26 +6,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Cvs;
+using static World;
 
 // Job J6 (the camera gizmos' right-click menu: which cameras' video is recorded), run in the main scene against
 // the camera vision server's stand-in.
-public class CameraMenuTests : IDisposable
+public class CameraMenuTests : CvsTestBase
 {
-    readonly string _folder = Directory.CreateTempSubdirectory("cameramenu").FullName;
-    StandInServer _cvs;
-
-    public CameraMenuTests()
-    {
-        OMS.Core.OmsSettings.DiscoveryPort = StandInServer.FreeUdpPort();
-    }
-
-    public void Dispose()
-    {
-        Leave();
-        _cvs?.Dispose();
-        Directory.Delete(_folder, true);
-    }
-
     static Dictionary<string, CameraView> Views => MainScene.Cameras.CameraViewByCameraId;
     static CameraContextMenuController Menu => MainScene.CameraMenu;
     static string Label(Button button) => button.GetComponentInChildren<Text>().text;

@@ -17,6 +17,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Cvs;
 using Vector3 = UnityEngine.Vector3;
+using static World;
 
 // Test helper: the main scene with its registration server, and the camera vision server's stand-in as the
 // program meets it (a process on 127.0.0.1 that registers there), serving cameras of a settings file and
@@ -40,30 +41,12 @@ public static class Cvs
     public static void Leave()
     {
         PlayerLoopHost.InstallSynchronizationContext();
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            World.Step(2);
-        }
         foreach (var key in new[] { KeyCode.LeftShift, KeyCode.LeftControl, KeyCode.LeftAlt })
         {
             MediaHost.SetKey(key, false);
         }
         MediaHost.SetMousePosition(Vector3.zero);
-        World.Reset();
-    }
-
-    public static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(2);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
+        World.StopServices();
     }
 
     // Runs frames for the given seconds of wall-clock time.
@@ -146,13 +129,14 @@ public static class Cvs
         Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 }
 
-// Jobs J1-J5, J7-J10, J13-J15, J23: the camera screen against the camera vision server's stand-in.
-public class CameraTests : IDisposable
+// Test helper: a test class whose tests run the main scene against a camera vision server's stand-in of its own,
+// with a folder for the stand-in's files and a discovery port of its own.
+public abstract class CvsTestBase : IDisposable
 {
-    readonly string _folder = Directory.CreateTempSubdirectory("cvs").FullName;
-    StandInServer _cvs;
+    protected readonly string _folder = Directory.CreateTempSubdirectory("cvs").FullName;
+    protected StandInServer _cvs;
 
-    public CameraTests()
+    protected CvsTestBase()
     {
         OmsSettings.DiscoveryPort = StandInServer.FreeUdpPort();
     }
@@ -163,7 +147,11 @@ public class CameraTests : IDisposable
         _cvs?.Dispose();
         Directory.Delete(_folder, true);
     }
+}
 
+// Jobs J1-J5, J7-J10, J13-J15, J23: the camera screen against the camera vision server's stand-in.
+public class CameraTests : CvsTestBase
+{
     static CameraVisulizationContorller Screen => MainScene.Cameras;
     static Dictionary<string, CameraView> Views => Screen.CameraViewByCameraId;
 

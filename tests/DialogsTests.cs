@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 
 // The presets the tests save go under the user's application-data folder: keep them in a temporary one.
 static class ApplicationDataFolder
@@ -45,17 +46,6 @@ public class DialogsTests
     }
 
     static Text Label(Component c, string child) => c.transform.Find(child).GetComponent<Text>();
-
-    static void StepUntil(Func<bool> done, double seconds = 10)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(2);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
-    }
 
     static void Press(KeyCode key, params KeyCode[] modifiers)
     {

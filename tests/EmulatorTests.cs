@@ -15,6 +15,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Takes;
+using static World;
 
 // Jobs J50 (the services bar), J51 (the in-process camera vision server emulator serving a played take) and
 // J28 (entity identification through it), in the main scene, with the registration server run locally on a

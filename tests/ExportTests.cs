@@ -10,6 +10,7 @@ using SFB;
 using UnityEngine;
 using Xunit;
 using static Takes;
+using static World;
 
 // Jobs J39-J43: a take opened from a file is exported from its row in the recording panel; the take is
 // first solved (replayed through the characters) and post-processed into a scene, then written by the

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 
 // Jobs J20 (the tracked-object menu over the object detection service of the in-process emulator, with the
 // registration server run locally on a discovery port of each test's own) and J21 (register or edit one
@@ -55,19 +56,6 @@ public class ObjectsTests : IDisposable
         World.Step(10);
     }
 
-    static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(5);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
-    }
-
-    static void NoErrors() => Assert.True(World.Errors.Count == 0, string.Join("\n", World.Errors));
-
     static void Near(Vector3 expected, Vector3 actual) =>
         Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
@@ -99,14 +87,6 @@ public class ObjectsTests : IDisposable
         MainScene.Viewport.rectTransform.GetWorldCorners(corners);
         MediaHost.SetMousePosition(corners[0] + MainScene.MainCamera.WorldToScreenPoint(world));
         MediaHost.SetMouseButton(0, pressed);
-        World.Step();
-    }
-
-    static void Press(KeyCode key)
-    {
-        MediaHost.SetKey(key, true);
-        World.Step();
-        MediaHost.SetKey(key, false);
         World.Step();
     }
 
@@ -144,7 +124,7 @@ public class ObjectsTests : IDisposable
         Assert.Equal("guitar(Clone)", Model.name);
 
         // W picks the move tool; its handle moves the model, and the grid shows the new place.
-        Press(KeyCode.W);
+        Cvs.Press(KeyCode.W);
         var handle = Model.GetComponent<PositionHandle>();
         Assert.True(handle.enabled && !Model.GetComponent<RotationHandle>().enabled);
         handle.HostBeginDrag(EHitTest.X);
@@ -153,7 +133,7 @@ public class ObjectsTests : IDisposable
         Near(new Vector3(0.1f, 0, 0), Model.transform.position);
 
         // Q picks the select tool; a box dragged over the three markers near the middle selects them.
-        Press(KeyCode.Q);
+        Cvs.Press(KeyCode.Q);
         MouseAt(new Vector3(-0.2f, 0.3f, 0), true);
         MouseAt(new Vector3(0.5f, 1f, 0), true);
         MouseAt(new Vector3(0.5f, 1f, 0), false);
@@ -242,7 +222,7 @@ public class ObjectsTests : IDisposable
         var value = Panel.GetValue();
         Assert.Equal("Shield", value.Name);
         Near(new Vector3(0.1f, 0, 0), value.Markers.Single().Position.ToUnity());
-        NoErrors();
+        Takes.NoErrors();
 
         Panel.enabled = false;
         Open(ObjectDetectionRegistrationToolbarController.Modes.Edit, new TrackedObjectDefinition { Name = "Bat", ModelName = "Bat" });

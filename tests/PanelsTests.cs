@@ -34,8 +34,6 @@ public class PanelsTests
 
     static string CursorName => MediaHost.CursorTexture?.name;
 
-    static void NoErrors() => Assert.True(World.Errors.Count == 0, string.Join("\n", World.Errors));
-
     // J62
     [Fact]
     public void PanelsResizeFoldDragAndDock()
@@ -114,7 +112,7 @@ public class PanelsTests
         registration.enabled = true;
         World.Step();
         Assert.Single(MainScene.DockPanel.RootRegion.Children);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J66
@@ -142,7 +140,7 @@ public class PanelsTests
             Assert.NotNull(Pixels(destination));
             Assert.Equal(Pixels(source), Pixels(destination));
         }
-        NoErrors();
+        Takes.NoErrors();
     }
 
     static byte[] Pixels(Texture texture) => (byte[])typeof(Texture).GetField("Pixels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(texture);

@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static StandInServer;
+using static World;
 
 // Jobs J48 (the phones' recording panel) and J4 for phones (a phone camera's live feed), run in the main scene
 // against phone stand-ins that register at the registration server's stand-in on 127.0.0.1.
@@ -29,14 +30,7 @@ public class PhoneTests : IDisposable
     // The manager lets go of the phones first, so that disabling the panel sends them nothing.
     public void Dispose()
     {
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            World.Step(2);
-        }
-        World.Reset();
+        World.StopServices();
         _phones.ForEach(p => p.Dispose());
         Directory.Delete(_root, true);
     }

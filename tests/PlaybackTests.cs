@@ -11,6 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Takes;
+using static World;
 
 // Jobs J44 (playback transport and timeline), J45 (open recordings) and J49 (the playback analysis), in the
 // main scene, from recording files the tests write.

@@ -12,6 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Takes;
 using AnimationCurve = OBDALIO.Unity.SDK.Recorder.AnimationCurve;
+using static World;
 
 // Jobs J38 (record takes) and J47 (the rotation-curve graph) in the main scene, and the rules of the takes'
 // curves that playback, the graph and the exports rest on.
@@ -169,12 +170,5 @@ public class RecordingTests : IDisposable
         var rotations = new[] { 350f, 10f, 30f, -170f }.Select((yaw, i) => new QuaternionKeyframe(i, Quaternion.Euler(0, yaw, 0))).ToList();
         Assert.Equal(new[] { 350f, 10f, 30f, 190f }, AnimationCurve.GetEulerRotations(rotations).Select(k => (float)Math.Round(k.Value.y)));
         Assert.Equal(new[] { 350f, 370f, 390f, 550f }, AnimationCurve.GetEulerFilteredRotations(rotations).Select(k => (float)Math.Round(k.Value.y)));
-    }
-
-    [Fact]
-    public void EveryBoneSitsAtItsOwnIndex()
-    {
-        Assert.All(RecorderManager.AllHumanBodyBones, bone => Assert.Equal(bone, RecorderManager.AllHumanBodyBones[(int)bone]));
-        Assert.Contains(HumanBodyBones.UpperChest, RecorderManager.AllHumanBodyBones);
     }
 }

@@ -14,6 +14,7 @@ using OBDALIO.Unity.SDK.CameraAdapters;
 using OMS.Core;
 using UnityEngine.UI;
 using Xunit;
+using static World;
 
 // Jobs J50 (the registry side: the registration server found, run locally, lost and found again), J52
 // (device counters) and J54 (camera adapters), run in the main scene against the registration server's
@@ -22,7 +23,7 @@ public class ServicesTests : IDisposable
 {
     public ServicesTests()
     {
-        OmsSettings.DiscoveryPort = FreeUdpPort();
+        OmsSettings.DiscoveryPort = StandInServer.FreeUdpPort();
     }
 
     // The manager lets go of the registration server and stops the one it started, and the frames run
@@ -30,23 +31,6 @@ public class ServicesTests : IDisposable
     public void Dispose()
     {
         World.StopServices();
-    }
-
-    static int FreeUdpPort()
-    {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-    }
-
-    static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(5);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
     }
 
     static void Start()
@@ -191,7 +175,7 @@ public class ServicesTests : IDisposable
     public async Task DiscoveryWithNoServerGivesUpWhenCancelled()
     {
         var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(300));
-        var preferences = new ComponentPreferences { Protocol = ComponentProtocol.Udp, Port = FreeUdpPort() };
+        var preferences = new ComponentPreferences { Protocol = ComponentProtocol.Udp, Port = StandInServer.FreeUdpPort() };
 
         var (success, client) = await DiscoveryClient.DiscoverOmsAsyncContinous(50, preferences, cts);
 

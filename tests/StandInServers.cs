@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using OMS.Core;
 using Xunit;
 
@@ -66,15 +65,4 @@ public sealed class StandInServer : IDisposable
         return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
     }
 
-    // Runs frames until done, at most for the given seconds of wall-clock time.
-    public static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
-    }
 }

@@ -87,17 +87,6 @@ public static class Takes
         return path;
     }
 
-    public static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(2);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
-    }
-
     public static void NoErrors()
     {
         string[] errors;

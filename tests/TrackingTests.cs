@@ -19,6 +19,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static World;
 
 // Issue 8, tracked persons and objects: the consumers fed as playback feeds them (OnSkeleton then SolveAll,
 // OnObjectDetected) and from the services' streams, and jobs J18, J24-J34, J36 and J64 that rest on them, in
@@ -36,17 +37,6 @@ public class TrackingTests : IDisposable
     public void Dispose()
     {
         World.StopServices();
-    }
-
-    static void StepUntil(Func<bool> done, double seconds = 15)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            World.Step();
-            Thread.Sleep(5);
-        }
-        Assert.True(done(), "timed out: " + string.Join(" | ", World.Errors));
     }
 
     static void Build()
@@ -118,14 +108,6 @@ public class TrackingTests : IDisposable
     static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f) =>
         Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
 
-    static void Press(KeyCode key)
-    {
-        MediaHost.SetKey(key, true);
-        World.Step();
-        MediaHost.SetKey(key, false);
-        World.Step();
-    }
-
     // The mouse over a world point of the viewport, which the main camera renders.
     static void MouseOnViewport(Vector3 world)
     {
@@ -136,8 +118,6 @@ public class TrackingTests : IDisposable
 
     // The mouse over a world point as the viewport camera's pixels, which the capture volume box reads.
     static void MouseOnCamera(Vector3 world) => MediaHost.SetMousePosition(MainScene.MainCamera.WorldToScreenPoint(world));
-
-    static void NoErrors() => Assert.True(World.Errors.Count == 0, string.Join("\n", World.Errors));
 
     static ObjectDetectionReply Detection(params (string id, string type, Vector3 position)[] markers)
     {
@@ -188,7 +168,7 @@ public class TrackingTests : IDisposable
         Frame(next);
         Assert.Single(Consumer.Persons);
         Near(next.Positions[7].ToUnity(), Bone(person, HumanBodyBones.LeftHand).position);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     [Fact]
@@ -242,7 +222,7 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         Assert.Empty(Consumer.Persons);
         Assert.Equal(new[] { "B", "A" }, deleted);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     [Fact]
@@ -398,7 +378,7 @@ public class TrackingTests : IDisposable
         Assert.Empty(consumer.CameraIds);
         World.Step();
         Assert.True(!marker);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J24
@@ -406,7 +386,7 @@ public class TrackingTests : IDisposable
     public void TrajectoriesFollowBallsAndFingertips()
     {
         Build();
-        Press(KeyCode.F8);
+        global::Cvs.Press(KeyCode.F8);
         MainScene.ObjectDetections.ShowMarkerItems = true;
         MainScene.ObjectDetections.OnObjectDetected(Detection(("1", "orange", new Vector3(0.5f, 1, 1))));
         Frame(Reply("P1", 0, Vector3.zero));
@@ -419,7 +399,7 @@ public class TrackingTests : IDisposable
         {
             Assert.Contains(trajectories, t => (t - tip.position).magnitude < 1e-4f);
         }
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J25
@@ -427,7 +407,7 @@ public class TrackingTests : IDisposable
     public void TheTouchWallProjectsBallsAndFingertips()
     {
         Build();
-        Press(KeyCode.F5);
+        global::Cvs.Press(KeyCode.F5);
         MainScene.ObjectDetections.ShowMarkerItems = true;
         MainScene.ObjectDetections.OnObjectDetected(Detection(("1", "orange", new Vector3(0.5f, 1.5f, 1.9f))));
         Frame(Reply("P1", 0, Vector3.zero));
@@ -438,7 +418,7 @@ public class TrackingTests : IDisposable
         Assert.Equal(3, spheres.Length);
         var ball = spheres.Single(s => (s.transform.position - new Vector3(0.5f, 1.5f, 1.9f)).magnitude < 1e-4f);
         Assert.Equal(0.1f, ball.radius * ball.transform.lossyScale.x, 4);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J26
@@ -479,7 +459,7 @@ public class TrackingTests : IDisposable
         Item("IK Mannequin").onClick.Invoke();
         Assert.StartsWith("IK Mannequin", Person("P2").Model.name);
         Assert.DoesNotContain("IK Mannequin", File.ReadAllText(Path.Combine(Application.persistentDataPath, "character_mappings.json")));
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J27
@@ -503,7 +483,7 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         World.Step(2);
         Assert.Empty(labels.GetComponentsInChildren<ProjectedLabel>());
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J29
@@ -533,7 +513,7 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         World.Step();
         Assert.Empty(overlays.GetComponentsInChildren<PersonVis>(true));
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J30
@@ -558,7 +538,7 @@ public class TrackingTests : IDisposable
         Frame(Reply("P1", 0.2, Vector3.zero));
         World.Step();
         Assert.Equal(feet.ContactFootColor, Heel(0));
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J31
@@ -582,7 +562,7 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         World.Step(2);
         Assert.Equal(0, kalman.transform.childCount);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J32
@@ -601,7 +581,7 @@ public class TrackingTests : IDisposable
         Near(person.RawPositions[11], ik.RAnkle.position);
         var solver = (FabrikFullBodyIK)typeof(FabrikComponent).GetField("_solver", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ik);
         Near(person.RawPositions[7], solver.Result[BodyPart.LeftWrist], 0.02f);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J33
@@ -610,7 +590,7 @@ public class TrackingTests : IDisposable
     {
         Build();
         Frame(Reply("P1", 0, Vector3.zero));
-        Press(KeyCode.F7);
+        global::Cvs.Press(KeyCode.F7);
         World.Step();
         var compare = Object.FindObjectOfType<HumanoidPoseCompare>();
         var person = Person("P1");
@@ -621,7 +601,7 @@ public class TrackingTests : IDisposable
         var armsDown = HumanoidPoseCompare.Compare(compare.Source, compare.Target, compare.BonesToCompare, out _);
         Assert.True(tPose > 0.9f, tPose.ToString());
         Assert.True(armsDown < tPose - 0.1f, armsDown.ToString());
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J34
@@ -631,19 +611,19 @@ public class TrackingTests : IDisposable
         Build();
         Frame(Reply("Near", 0, new Vector3(0.2f, 0, 0)), Reply("Far", 0, new Vector3(3, 0, 0)));
 
-        Press(KeyCode.F6);
+        global::Cvs.Press(KeyCode.F6);
         Assert.StartsWith("Robot", Person("Near").Model.name);
         Assert.StartsWith("Mannequin", Person("Far").Model.name);
         Assert.True(Consumer.ShowVisualization && Consumer.ShowSkeleton);
-        Press(KeyCode.F6);
+        global::Cvs.Press(KeyCode.F6);
         Assert.StartsWith("Mannequin", Person("Near").Model.name);
         Assert.False(Consumer.ShowVisualization || Consumer.ShowSkeleton);
 
-        Press(KeyCode.F9);
+        global::Cvs.Press(KeyCode.F9);
         Assert.StartsWith("Robot", Person("Near").Model.name);
-        Press(KeyCode.F9);
+        global::Cvs.Press(KeyCode.F9);
         Assert.StartsWith("IK Mannequin", Person("Near").Model.name);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J36
@@ -663,7 +643,7 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         World.Step(2);
         Assert.Null(angles.transform.Find("P1"));
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J18
@@ -694,7 +674,7 @@ public class TrackingTests : IDisposable
         Near(new Vector3(4, 2, 4.5f), box.localScale);
         OBDALIO.MocapUI.UndoManager.Undo();
         Near(new Vector3(4, 2, 4), Consumer.ActiveBounds.size);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J64
@@ -735,7 +715,7 @@ public class TrackingTests : IDisposable
         var grid = Object.FindObjectOfType<LineGrid>().gameObject;
         Click("Floor Grid");
         Assert.False(grid.activeSelf);
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // A camera vision server's skeleton and object detection services: the streams send a person and a marker
@@ -860,7 +840,7 @@ public class TrackingTests : IDisposable
             Assert.Equal(new[] { "Streamed" }, Consumer.Persons.Select(p => p.Id));
         });
         echo.Server.KillAsync().Wait();
-        NoErrors();
+        Takes.NoErrors();
     }
 
     // J28
@@ -897,7 +877,7 @@ public class TrackingTests : IDisposable
             box.OkButton.onClick.Invoke();
             StepUntil(() => cvs.Entities.All(e => e.Id != "3"));
         });
-        NoErrors();
+        Takes.NoErrors();
     }
 
     [Fact]

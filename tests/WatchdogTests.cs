@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static StandInServer;
+using static World;
 
 // Job J53 (the servers' watchdog panel), run in the main scene against watchdog stand-ins that register at the
 // registration server's stand-in on 127.0.0.1 as observer clients.
@@ -28,14 +29,7 @@ public class WatchdogTests : IDisposable
 
     public void Dispose()
     {
-        if (MainScene.ServiceManager)
-        {
-            MainScene.ServiceManager.Disconnect();
-            MainScene.ServiceManager.RunOMS = false;
-            StepUntil(() => !ServiceManager.IsConnected);
-            World.Step(2);
-        }
-        World.Reset();
+        World.StopServices();
         _watchdogs.ForEach(w => w.Dispose());
     }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using OBDALIO.Unity.SDK;
 using OMS.Core;
@@ -38,11 +36,22 @@ public static class World
         for (int i = 0; i < frames; i++) PlayerLoopHost.Step();
     }
 
+    // Runs frames until done, at most for the given seconds of wall-clock time.
+    public static void StepUntil(Func<bool> done, double seconds = 15)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done() && DateTime.UtcNow < until)
+        {
+            Step();
+            Thread.Sleep(2);
+        }
+        Xunit.Assert.True(done(), "timed out: " + string.Join(" | ", Errors));
+    }
+
     // The registration server is sought on a discovery port of the test's own.
     public static void UseOwnDiscoveryPort()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        OmsSettings.DiscoveryPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        OmsSettings.DiscoveryPort = StandInServer.FreeUdpPort();
     }
 
     public static void DoubleClick(ServiceIndicator indicator)
@@ -59,7 +68,7 @@ public static class World
         {
             DoubleClick(bar.CvsIndicator);
             MainScene.MessageBoxView.OkButton.onClick.Invoke();
-            Takes.StepUntil(() => !ServiceManager.IsCvsConnected);
+            StepUntil(() => !ServiceManager.IsCvsConnected);
         }
     }
 
@@ -71,7 +80,7 @@ public static class World
         {
             MainScene.ServiceManager.Disconnect();
             MainScene.ServiceManager.RunOMS = false;
-            Takes.StepUntil(() => !ServiceManager.IsConnected);
+            StepUntil(() => !ServiceManager.IsConnected);
             Thread.Sleep(50);
             Step(2);
         }

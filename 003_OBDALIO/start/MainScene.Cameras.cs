@@ -30,7 +30,6 @@ public static partial class MainScene
     public static ServiceIndicator MarkerCalibrationToggle { get; private set; }
     public static ProgressDialog ProgressDialog { get; private set; }
 
-    public static VideoCameraProvider RecordedCameras { get; private set; }
     public static VideoPlaybackController VideoPlayback { get; private set; }
 
     /// <summary>On while the cameras' video is recorded; the camera gizmos take its colour.</summary>
@@ -78,7 +77,7 @@ public static partial class MainScene
         hideCameras.enabled = false;
 
         // A take played from a recording folder brings its recorded cameras in place of the live ones.
-        RecordedCameras = root.AddComponent<VideoCameraProvider>().Set("_cameraVisualizationController", Cameras);
+        root.AddComponent<VideoCameraProvider>().Set("_cameraVisualizationController", Cameras);
 
         // While a server's camera plays a video file, the transport and the timeline drive that video.
         VideoPlayback = CameraScene.Child("Video Playback", root.transform).AddComponent<VideoPlaybackController>();

@@ -18,7 +18,6 @@ public static partial class MainScene
     public static NotificationController Notifications { get; private set; }
     public static HelpMenuController HelpMenu { get; private set; }
     public static UpdateChecker UpdateChecker { get; private set; }
-    public static FileMenuView FileMenu { get; private set; }
     public static PropertyGridPresetsManager Presets { get; private set; }
 
     static partial void BuildDialogs()
@@ -35,8 +34,9 @@ public static partial class MainScene
 
         UpdateChecker = BuildUpdateChecker(dialogs);
 
-        FileMenu = Panel("File Menu", dialogs).gameObject.AddComponent<FileMenuView>();
-        FileMenu.gameObject.AddComponent<ShortcutsHandler>();
+        var fileMenu = Panel("File Menu", dialogs).gameObject;
+        fileMenu.AddComponent<FileMenuView>();
+        fileMenu.AddComponent<ShortcutsHandler>();
 
         Presets = BuildPresets(dialogs);
 

@@ -23,7 +23,6 @@ public static partial class MainScene
     public static IdentificationController Identification { get; private set; }
     public static CharacterSelectContextMenuController CharacterMenu { get; private set; }
     public static ViewMenuController ViewMenu { get; private set; }
-    public static DemoManager Demos { get; private set; }
 
     static partial void BuildTracking()
     {
@@ -82,7 +81,7 @@ public static partial class MainScene
         Identification = BuildIdentification(prefabs.transform);
         CharacterMenu = BuildCharacterMenu();
         ViewMenu = BuildViewMenu(tracking.transform);
-        Demos = BuildDemos(tracking.transform, prefabs.transform);
+        BuildDemos(tracking.transform, prefabs.transform);
         tracking.AddComponent<CycleCharacters>().Indexes = new[] { 0, 1, 2 };
 
         tracking.SetActive(true);

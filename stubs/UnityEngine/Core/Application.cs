@@ -67,7 +67,6 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
 
-        internal static void RaiseFocusChanged(bool focused) => focusChanged?.Invoke(focused);
 
         internal static void RaiseQuitting() => quitting?.Invoke();
     }

@@ -59,15 +59,6 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-
-        public override bool keepWaiting => m_Predicate();
-    }
-
     // Completed by the part of the stand-in that runs the operation (any thread); completed is raised on the loop's thread.
     public partial class AsyncOperation : YieldInstruction
     {

@@ -45,9 +45,6 @@ namespace UnityEngine
         // The code given to Application.Quit (0 by default), for the host's process exit code.
         public static int ExitCode { get; private set; }
 
-        // Raised at the start of every frame, before Start and Update (the host feeds input here).
-        public static event Action FrameStarting;
-
         // Queues work for the loop's thread; it runs at the start of the next frame. Thread-safe.
         public static void Post(Action work) => s_Posted.Enqueue(work);
 
@@ -60,8 +57,6 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(new LoopContext());
         }
 
-        public static void SetFocus(bool focused) => Application.RaiseFocusChanged(focused);
-
         // ---- frames ----
 
         // Runs one frame: queued work, Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, deferred Destroy.
@@ -70,14 +65,6 @@ namespace UnityEngine
             EnsureContext();
             Time.Advance(FrameStep);
             RunPosted();
-            try
-            {
-                FrameStarting?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
             RunPendingStarts();
             ForEachUpdating("Update");
             RunInvokes();

@@ -25,19 +25,6 @@ namespace UnityEngine
             return planes;
         }
 
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            Vector3 c = bounds.center;
-            Vector3 e = bounds.extents;
-            foreach (Plane p in planes)
-            {
-                Vector3 n = p.normal;
-                float r = e.x * System.Math.Abs(n.x) + e.y * System.Math.Abs(n.y) + e.z * System.Math.Abs(n.z);
-                if (Vector3.Dot(n, c) + p.distance + r < 0f) return false;
-            }
-            return true;
-        }
-
         private static Plane ToPlane(Vector4 v)
         {
             Vector3 n = new Vector3(v.x, v.y, v.z);

@@ -63,21 +63,15 @@ namespace UnityEngine
         UpperChest = 54,
     }
 
-    // A bone maps to the transform set for it with MediaHost.MapBone, else to the first transform
+    // A bone maps to the first transform
     // (breadth first, the animator's own included) whose name equals the bone's name, e.g. "Hips", "LeftUpperArm".
     public partial class Animator : Behaviour
     {
-        internal readonly Dictionary<HumanBodyBones, Transform> BoneMap = new Dictionary<HumanBodyBones, Transform>();
-
         // Humanoid when the hips map to a transform.
         public bool isHuman => GetBoneTransform(HumanBodyBones.Hips) != null;
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
         {
-            if (BoneMap.TryGetValue(humanBoneId, out var mapped) && mapped != null)
-            {
-                return mapped;
-            }
             var name = humanBoneId.ToString();
             var queue = new Queue<Transform>();
             queue.Enqueue(transform);

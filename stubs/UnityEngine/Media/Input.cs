@@ -77,14 +77,10 @@ namespace UnityEngine
     public static partial class Cursor
     {
         internal static Texture2D Texture;
-        internal static Vector2 Hotspot;
-        internal static CursorMode Mode;
 
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
             Texture = texture;
-            Hotspot = hotspot;
-            Mode = cursorMode;
         }
     }
 

@@ -43,26 +43,11 @@ namespace UnityEngine
             Screen.height = height;
         }
 
-        // Maps a humanoid bone of the animator to a transform explicitly (null removes the mapping).
-        public static void MapBone(Animator animator, HumanBodyBones bone, Transform transform)
-        {
-            if (transform == null)
-            {
-                animator.BoneMap.Remove(bone);
-            }
-            else
-            {
-                animator.BoneMap[bone] = transform;
-            }
-        }
-
         // What a video url holds, as VideoPlayer.Prepare reports it (the stand-in decodes nothing).
         public static void SetVideoInfo(string url, uint width, uint height, float frameRate, ulong frameCount) =>
             Video.VideoPlayer.ClipInfo[url] = (width, height, frameRate, frameCount);
 
         public static Texture2D CursorTexture => Cursor.Texture;
-
-        public static Vector2 CursorHotspot => Cursor.Hotspot;
 
         // Called by the player loop once at the end of every frame: key/button Down and Up last one frame,
         // mouse axes are reset, and playing videos advance by the frame's time.

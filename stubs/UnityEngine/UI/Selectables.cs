@@ -66,22 +66,17 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => m_IsOn;
-            set => Set(value, true);
+            set => Set(value);
         }
 
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool sendCallback)
+        private void Set(bool value)
         {
             if (m_IsOn == value)
             {
                 return;
             }
             m_IsOn = value;
-            if (sendCallback)
-            {
-                onValueChanged?.Invoke(m_IsOn);
-            }
+            onValueChanged?.Invoke(m_IsOn);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -172,12 +167,10 @@ namespace UnityEngine.UI
         public string text
         {
             get => m_Text;
-            set => SetText(value, true);
+            set => SetText(value);
         }
 
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             value ??= string.Empty;
             if (m_Text == value)
@@ -187,10 +180,7 @@ namespace UnityEngine.UI
             m_Text = value;
             _caret = Math.Min(_caret, m_Text.Length);
             _anchor = Math.Min(_anchor, m_Text.Length);
-            if (sendCallback)
-            {
-                onValueChanged?.Invoke(m_Text);
-            }
+            onValueChanged?.Invoke(m_Text);
         }
 
         public int caretPosition

@@ -1,15 +1,9 @@
-using System;
-using System.Diagnostics;
-
 namespace OBDALIO.Unity.SDK
 {
     /// <summary>
-    /// Times a piece of work from its creation.
+    /// Marks a piece of work to be timed; the exporter only creates one.
     /// </summary>
     public class SpeedTest
     {
-        private readonly Stopwatch _stopwatch = Stopwatch.StartNew();
-
-        public TimeSpan Elapsed => _stopwatch.Elapsed;
     }
 }
