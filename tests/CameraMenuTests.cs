@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Cvs;
@@ -70,6 +71,24 @@ public class CameraMenuTests : CvsTestBase
         RightClick("cam1");
         Click(Menu.ExcludeAllButton);
         Assert.Equal("- -", Recorded());
+        Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
+    }
+
+    [Fact]
+    public void PointingAtLookThroughListsTheCamerasToLookThrough()
+    {
+        Start();
+        _cvs = Run(_folder, Server(Camera(_folder, "cam0", -6), Camera(_folder, "cam1", 6)));
+        StepUntil(() => Views.Count == 2);
+
+        RightClick("cam0");
+        Assert.False(Menu.LookThroughContainer.gameObject.activeInHierarchy);
+        ExecuteEvents.Execute(Menu.LookThroughButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+        var items = Menu.LookThroughContainer.GetComponentsInChildren<Button>();
+        Assert.Equal(new[] { "cam0", "cam1" }, items.Select(Label).OrderBy(l => l));
+        Click(items.Single(b => Label(b) == "cam1"));
+        Assert.True(Views["cam1"].ViewportFeedView && !Views["cam0"].ViewportFeedView);
+        Assert.False(Menu.ContextMenu.gameObject.activeSelf);
         Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
     }
 }

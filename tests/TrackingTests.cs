@@ -718,6 +718,28 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
+    // J64: the camera gizmos of a camera vision server's stand-in.
+    [Fact]
+    public void TheViewMenuHidesAndShowsTheCameraGizmos()
+    {
+        var folder = Directory.CreateTempSubdirectory("cvs").FullName;
+        global::Cvs.Start();
+        using (global::Cvs.Run(folder, global::Cvs.Server(global::Cvs.Camera(folder, "cam0", -6))))
+        {
+            StepUntil(() => MainScene.Cameras.CameraViewByCameraId.Count == 1);
+            var frustum = MainScene.Cameras.CameraViewByCameraId["cam0"].Gizmo.GetComponentInChildren<Renderer>();
+            var cameras = MainScene.ViewMenu.GetComponentsInChildren<ServiceIndicator>().Single(i => i.name == "Cameras");
+            Assert.True(cameras.IsOn && frustum.enabled);
+            cameras.ToggleButton.onClick.Invoke();
+            Assert.False(frustum.enabled);
+            cameras.ToggleButton.onClick.Invoke();
+            Assert.True(frustum.enabled);
+            Takes.NoErrors();
+            World.StopServices();
+        }
+        Directory.Delete(folder, true);
+    }
+
     // A camera vision server's skeleton and object detection services: the streams send a person and a marker
     // every 20 ms; the entity registry and detection state are kept here.
     class Cvs : SkeletonService.SkeletonServiceBase

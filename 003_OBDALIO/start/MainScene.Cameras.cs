@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using OBDALIO;
 using OBDALIO.Mocap;
 using OBDALIO.MocapUI;
 using UnityEngine;
@@ -71,10 +72,6 @@ public static partial class MainScene
         MarkerRays.CameraVisulizationContorller = Cameras;
         MarkerRays.ViewportCamera = MainCamera;
         MarkerRays.Viewport = Viewport.rectTransform;
-
-        // Hides the camera gizmos while enabled; off at start.
-        var hideCameras = root.AddComponent<ToggleShowCameras>();
-        hideCameras.enabled = false;
 
         // A take played from a recording folder brings its recorded cameras in place of the live ones.
         root.AddComponent<VideoCameraProvider>().Set("_cameraVisualizationController", Cameras);
@@ -194,6 +191,8 @@ public static partial class MainScene
         controller.LookThroughButton = CameraScene.Button("Look Through", list);
         controller.LookThroughContainer = Panel("Look Through Cameras", list);
         controller.LookThroughContainer.gameObject.AddComponent<VerticalLayoutGroup>();
+        // The list of cameras opens when the pointer enters the Look Through item.
+        controller.LookThroughButton.gameObject.AddComponent<EventTrigger>().AddTriggerEntry(EventTriggerType.PointerEnter, e => controller.LookThroughContainer.gameObject.SetActive(true));
         controller.LookThroughButtonPrefab = CameraScene.Button("Look Through Camera", CameraScene.Prefab("Look Through Camera Item"));
         controller.ToggleIsVideoRecordingEnabledButton = CameraScene.Button("Exclude from Recording", list);
         controller.IncludeAllButton = CameraScene.Button("Include All", list);

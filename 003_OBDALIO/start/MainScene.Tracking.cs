@@ -153,7 +153,7 @@ public static partial class MainScene
         return controller;
     }
 
-    // The View menu: the capture volume, the floor grid, the skeletons' lines and the marker items.
+    // The View menu: the capture volume, the floor grid, the skeletons' lines, the marker items and the camera gizmos.
     static ViewMenuController BuildViewMenu(Transform parent)
     {
         var menu = Panel("View Menu");
@@ -172,6 +172,12 @@ public static partial class MainScene
         items.SetActive(false);
         items.AddComponent<ToggleShowMarkerItems>();
         TrackingScene.Indicator("Marker Items", menu, items);
+        var hideCameras = TrackingScene.Child("Hide Cameras", parent);
+        hideCameras.SetActive(false);
+        hideCameras.AddComponent<ToggleShowCameras>();
+        var cameras = TrackingScene.Indicator("Cameras", menu);
+        cameras.ActivateWhenOff = new[] { hideCameras };
+        cameras.IsOn = true;
         menu.gameObject.SetActive(true);
         return view;
     }
