@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using OBDALIO.GRPC.CVS;
 using OBDALIO.MocapStudio;
 using OBDALIO.Unity.SDK;
 using OMS.Core;
@@ -175,6 +176,45 @@ public class PlaybackTests : IDisposable
     }
 
     [Fact]
+    public void ATypedFrameAndADragOnTheTimelineSeekTheTake()
+    {
+        MediaHost.SetMouseButton(0, false);
+        Build(Write(Walk(61)));
+        StepUntil(() => MainScene.Player._isPlaying);
+        Press(KeyCode.Space);
+        var player = MainScene.Player;
+        var timeline = MainScene.TimeLine;
+
+        // Frame 120 typed into the current-frame field is 1 s at the timeline's 120 frames a second.
+        EventSystem.current.SetSelectedGameObject(timeline.CurrenTimeInput.gameObject);
+        timeline.CurrenTimeInput.text = "120";
+        EventSystem.current.SetSelectedGameObject(null);
+        Assert.Equal(1.0, player._timeSeconds, 6);
+
+        // Pressed at a quarter of the timeline's 0..240 frames and dragged to three quarters.
+        var corners = new Vector3[4];
+        timeline.Background.GetWorldCorners(corners);
+        Vector3 At(float x) => Vector3.Lerp(corners[0], corners[2], x);
+        MediaHost.SetMousePosition(At(0.25f));
+        MediaHost.SetMouseButton(0, true);
+        ExecuteEvents.Execute(timeline.Background.gameObject, new PointerEventData(EventSystem.current) { position = At(0.25f) }, ExecuteEvents.pointerDownHandler);
+        World.Step();
+        Assert.Equal(0.5, player._timeSeconds, 6);
+        MediaHost.SetMousePosition(At(0.75f));
+        World.Step(2);
+        Assert.Equal(1.5, player._timeSeconds, 6);
+        // The cursor sits in the 1/241 slot under the mouse.
+        var mouse = timeline.Background.InverseTransformPoint(At(0.75f)).x;
+        Assert.InRange(timeline.Cursor.localPosition.x, mouse - timeline.Background.rect.width / 241, mouse);
+        MediaHost.SetMouseButton(0, false);
+        World.Step();
+        MediaHost.SetMousePosition(At(0.5f));
+        World.Step(2);
+        Assert.Equal(1.5, player._timeSeconds, 6);
+        NoErrors();
+    }
+
+    [Fact]
     public void PlaybackWrapsAroundItsRangeOrStopsAtItsEnd()
     {
         Build();
@@ -228,6 +268,59 @@ public class PlaybackTests : IDisposable
         Assert.True(Jitter(filtered) < Jitter(raw) / 4, $"{Jitter(filtered)} vs {Jitter(raw)}");
         // The filtered positions replace the played skeletons'.
         Assert.Equal(filtered[30].y, MainScene.Player.CurrentAnimation.PlaybackKeyeframes[30].Skeletons[0].skeletonReply.Positions[14].Y, 4);
+        NoErrors();
+    }
+
+    [Fact]
+    public void EveryTrailOfTheAnalysisIsDrawnFromThePlayedTakeAfterAGridEdit()
+    {
+        // A recording folder with two calibrated cameras at (1, 2, -4) and (-1, 2, -4), and a take whose
+        // detections see the walker's left ankle marker 10 cm above the skeleton's ankle.
+        var rec = Directory.CreateTempSubdirectory("rec").FullName;
+        Directory.CreateDirectory(Path.Combine(rec, "h264"));
+        Directory.CreateDirectory(Path.Combine(rec, "calibration"));
+        var cameras = new[] { ("camA", 1f), ("camB", -1f) };
+        foreach (var (id, x) in cameras)
+        {
+            File.WriteAllText(Path.Combine(rec, "calibration", id + ".json"), System.Text.Json.JsonSerializer.Serialize(new
+            {
+                K = new[] { new[] { 40f, 0, 32 }, new[] { 0, 40f, 24 }, new[] { 0f, 0, 1 } },
+                dist_coeff = new float[5], model = "pinhole", width = 64, height = 48, manufacture = "none",
+                R = new[] { new[] { 1f, 0, 0 }, new[] { 0f, 1, 0 }, new[] { 0f, 0, 1 } },
+                t = new[] { new[] { x }, new[] { -2f }, new[] { 4f } },
+                t_world = new[] { new[] { x }, new[] { -2f }, new[] { 4f } },
+                serial_number = id, camera_name = id, calibration_date = "2024-01-01",
+            }));
+        }
+        var frames = Walk(30);
+        var marked = frames.Select(f => f.SkeletonFrame[0].Positions[14].ToUnity() + new Vector3(0, 0.1f, 0)).ToArray();
+        for (int i = 0; i < frames.Count; i++)
+        {
+            var marker = new TrackedMarker { Id = "m", Type = "red", Radius = 0.02f, Position = marked[i].ToCore(), SkeletonId = "1", JointLabel = OBDALIO.Unity.SDK.Joints.GetJointName(14) };
+            marker.Rays.Add(cameras.Select(c => (marked[i] - new Vector3(c.Item2, 2, -4)).ToCore()));
+            frames[i].ObjectDetectionFrame.Add(new ObjectDetectionReply { CaptureTime = frames[i].CaptureTime, Cameras = { "camA", "camB" }, Markers = { marker } });
+        }
+        var take = Path.Combine(Directory.CreateDirectory(Path.Combine(rec, "takes")).FullName, "take.obdalio");
+        File.Move(Write(frames), take);
+        Build(take);
+        StepUntil(() => MainScene.Player._isPlaying && MainScene.Cameras.CameraViewByCameraId.Count == 2);
+        // The parts that show themselves in the property grid have done so.
+        World.Step(10);
+
+        // The user picks the median leg length in the analysis' row of the property grid.
+        var row = MainScene.PropertyGrid.PropertyUIByItemPropertyName[Tuple.Create((object)MainScene.PlaybackAnalysis, "LengthAdjustment")];
+        row.GetComponentInChildren<Dropdown>().value = (int)OBDALIO.Filters.PlaybackVisualizationController.LengthAdjustmentMethods.Median;
+        World.Step();
+
+        var trails = MainScene.PlaybackAnalysis.GetComponentsInChildren<MarkerTrail>().ToDictionary(t => t.name, t => t.Vertices);
+        foreach (var kind in new[] { "", "Filtered", "Butterworth", "Lengthy", "NaiveTri" })
+        {
+            Assert.Equal(30, trails[kind + "LAnkle_1"].Length);
+            Assert.Equal(30, trails[kind + "RAnkle_1"].Length);
+        }
+        // The triangulated ankle is the marker the cameras saw; the raw one is the skeleton's.
+        Assert.True((trails["NaiveTriLAnkle_1"][20] - marked[20]).magnitude < 1e-3f, $"{trails["NaiveTriLAnkle_1"][20]} vs {marked[20]}");
+        Assert.Equal(marked[20].y - 0.1f, trails["LAnkle_1"][20].y, 4);
         NoErrors();
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using OBDALIO.Filters;
 using OBDALIO.Mocap;
 using OBDALIO.Mocap.View;
@@ -6,6 +7,7 @@ using OBDALIO.MocapUI.Views;
 using OBDALIO.Unity.SDK.Playback;
 using OBDALIO.Unity.SDK.Recorder;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // Recording and playback: the recorder and the player of takes with the recent files, the recording panel
@@ -42,9 +44,10 @@ public static partial class MainScene
         PlaybackAnalysis = new GameObject("Playback Analysis").AddComponent<PlaybackVisualizationController>();
         PlaybackAnalysis.TrailInfos = new[]
         {
-            new PlaybackVisualizationController.TrailInfo(Joints.LAnkle, Color.cyan, 1) { EnabledButterworthFilter = true, EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
-            new PlaybackVisualizationController.TrailInfo(Joints.RAnkle, Color.magenta, 1) { EnabledButterworthFilter = true, EnabledLengthAdjusted = false, EnabledNaïveTriangulation = false },
+            new PlaybackVisualizationController.TrailInfo(Joints.LAnkle, Color.cyan, 1) { EnabledButterworthFilter = true },
+            new PlaybackVisualizationController.TrailInfo(Joints.RAnkle, Color.magenta, 1) { EnabledButterworthFilter = true },
         };
+        PropertyGrid.Components = PropertyGrid.Components.Append(PlaybackAnalysis).ToArray();
 
         recording.SetActive(true);
         ui.gameObject.SetActive(true);
@@ -109,6 +112,11 @@ public static partial class MainScene
         TimeLine.CursorLabel = Ui<Text>("Cursor Label", TimeLine.Cursor);
         TimeLine.CurrenTimeInput = Ui<InputField>("Current Frame", panel);
         TimeLine.CurrentTimeLabel = Ui<Text>("Current Time", panel);
+        // A typed frame seeks when its edit ends; a press on the timeline drags the cursor while the button is held.
+        TimeLine.CurrenTimeInput.onEndEdit.AddListener(text => TimeLine.OnCurrentTimeValueChanged());
+        var press = new EventTrigger.Entry { eventID = EventTriggerType.PointerDown };
+        press.callback.AddListener(data => TimeLine.StartDragCurrentTimeCursor());
+        TimeLine.Background.gameObject.AddComponent<EventTrigger>().triggers.Add(press);
 
         var transport = MainScene.Stretch(Panel("Transport", panel), 0, 0.8f, 1, 1);
         Playback = transport.gameObject.AddComponent<PlaybackController>();

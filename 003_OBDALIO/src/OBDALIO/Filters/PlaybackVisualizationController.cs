@@ -570,7 +570,8 @@ namespace OBDALIO.Filters
                 return;
             // Order matters: filters fill the filtered data, foot contact edits it, length
             // adjustment reads it, then triangulation and trails draw from the results.
-            InitAnimation(Singleton<PlaybackManager>.Instance.CurrentAnimation);
+            if (Singleton<PlaybackManager>.Instance.CurrentAnimation != _currentAnimation)
+                InitAnimation(Singleton<PlaybackManager>.Instance.CurrentAnimation);
             ApplyFilters();
             ApplyFootContact();
             ApplyLengthAdjustment();
@@ -591,6 +592,12 @@ namespace OBDALIO.Filters
                 enabled = false;
                 return;
             }
+
+            // At play the property grid stands in for the inspector, so its edits of the analysis
+            // run the pipeline again, as OnValidate does in the editor.
+            var propertyGrid = FindObjectOfType<PropertyGrid.PropertyGrid>();
+            if (propertyGrid)
+                propertyGrid.OnEndEdit += (sender, e) => { if (e.PropertyInfoUI.PropertyInfo.Items.Contains(this)) OnValidate(); };
         }
 
         /// <summary>
