@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Battlehub.RTTerrain.Battlehub.SL2;
+using TMPro.Battlehub.SL2;
 using UnityEngine.Battlehub.SL2;
 using UnityEngine.Events.Battlehub.SL2;
 using UnityEngine.UI.Battlehub.SL2;
@@ -144,6 +147,68 @@ public class MetaTypeModelTests
         SameColor(outline.effectColor, back.effectColor);
         Assert.Equal((1f, -1f), (back.effectDistance.x, back.effectDistance.y));
         Assert.True(back.useGraphicAlpha);
+    }
+
+    // The public fields of expected and actual hold the same values, nested objects and arrays
+    // field by field.
+    static void SameFields(object expected, object actual)
+    {
+        if (expected == null || expected is string || expected is Guid || expected.GetType().IsPrimitive || expected.GetType().IsEnum)
+        {
+            Assert.Equal(expected, actual);
+            return;
+        }
+        Assert.IsType(expected.GetType(), actual);
+        if (expected is Array array)
+        {
+            Assert.Equal(array.Length, ((Array)actual).Length);
+            for (int i = 0; i < array.Length; i++)
+            {
+                SameFields(array.GetValue(i), ((Array)actual).GetValue(i));
+            }
+            return;
+        }
+        foreach (var field in expected.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            SameFields(field.GetValue(expected), field.GetValue(actual));
+        }
+    }
+
+    // Objects of the types the model held only a writer or only a reader for, and the object to
+    // read each into (engine object surrogates need one).
+    public static TheoryData<object, object> OneHalfObjects()
+    {
+        var data = new TheoryData<object, object>
+        {
+            { new PersistentGradient<Guid> { colorKeys = new[] { new PersistentGradientColorKey<Guid>(), new PersistentGradientColorKey<Guid>() }, alphaKeys = new[] { new PersistentGradientAlphaKey<Guid>() } }, null },
+            { new PersistentGradient<long> { alphaKeys = new[] { new PersistentGradientAlphaKey<long>(), new PersistentGradientAlphaKey<long>() } }, null },
+            { new PersistentAnimationTriggers<Guid> { normalTrigger = "Normal", disabledTrigger = "Disabled" }, null },
+            { new PersistentToggle<Guid> { navigation = new PersistentNavigation<Guid>(), spriteState = new PersistentSpriteState<Guid>(), animationTriggers = new PersistentAnimationTriggers<Guid> { pressedTrigger = "Pressed" }, transition = UnityEngine.UI.Selectable.Transition.Animation, targetGraphic = Guid.NewGuid(), interactable = true }, new PersistentSelectable<Guid>() },
+            { new PersistentButton<Guid> { onClick = new PersistentButtonNestedButtonClickedEvent<Guid>(), colors = new PersistentColorBlock<Guid> { normalColor = Color<Guid>(1f, 0f, 0f, 1f) }, image = Guid.NewGuid() }, new PersistentSelectable<Guid>() },
+            { new PersistentScrollbar<long> { navigation = new PersistentNavigation<long>(), spriteState = new PersistentSpriteState<long>(), targetGraphic = 7, image = 8, interactable = true }, new PersistentSelectable<long>() },
+            { new PersistentDropdown<long>(), new PersistentSelectable<long>() },
+            { new PersistentTexture3D<Guid>(), new PersistentTexture3D<Guid>() },
+            { new PersistentParticleSystemForceField<Guid> { shape = UnityEngine.ParticleSystemForceFieldShape.Box, startRange = 0.5f, gravityFocus = 2f, rotationRandomness = new PersistentVector2<Guid> { x = 1f, y = 2f }, multiplyDragByParticleSize = true, vectorField = Guid.NewGuid(), drag = new PersistentParticleSystemNestedMinMaxCurve<Guid>() }, new PersistentParticleSystemForceField<Guid>() },
+            { new PersistentParticleSystemForceField<long> { endRange = 3f, length = 4f, multiplyDragByParticleVelocity = true, vectorField = 9, gravity = new PersistentParticleSystemNestedMinMaxCurve<long>() }, new PersistentParticleSystemForceField<long>() },
+            { new PersistentTerrainToolState<long> { Height = 2f, XSize = 3f, ZSpacing = 0.5f, Grid = new[] { 1f, 2f }, HeightMap = new[] { 0.25f }, CutoutTexture = 11 }, new PersistentMonoBehaviour<long>() },
+            { new PersistentTMP_StyleSheet<Guid>(), new PersistentTMP_StyleSheet<Guid>() },
+            { new TMPro.VertexGradient { topLeft = new UnityEngine.Color(1f, 0f, 0f, 1f), bottomRight = new UnityEngine.Color(0f, 0f, 1f, 0.5f) }, null },
+            { new PersistentParticleSystemNestedMinMaxCurve<long>(), null },
+        };
+        foreach (var type in new[] { typeof(Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long>), typeof(Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long>), typeof(Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long>), typeof(Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long>), typeof(Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long>), typeof(Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long>), typeof(Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long>), typeof(PersistentTerrainBrushSource<long>), typeof(UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long>) })
+        {
+            data.Add(Activator.CreateInstance(type), new PersistentMonoBehaviour<long>());
+        }
+        return data;
+    }
+
+    [Theory]
+    [MemberData(nameof(OneHalfObjects))]
+    public void ObjectsTheModelHeldOneHalfOfSaveAndLoadBack(object saved, object target)
+    {
+        var read = RoundTrip(saved, target, (target ?? saved).GetType());
+
+        SameFields(saved, read);
     }
 
     [Fact]

@@ -717,6 +717,43 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<global::System.Guid> value, ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            switch (field)
+            {
+                case 256:
+                    value.normalTrigger = source.ReadString();
+                    break;
+                case 257:
+                    value.highlightedTrigger = source.ReadString();
+                    break;
+                case 258:
+                    value.pressedTrigger = source.ReadString();
+                    break;
+                case 259:
+                    value.disabledTrigger = source.ReadString();
+                    break;
+                default:
+                    source.SkipField();
+                    break;
+            }
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<long>))
@@ -782,12 +819,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<global::System.Guid> value, ProtoWriter dest)
@@ -815,6 +890,14 @@ public sealed partial class RTSLTypeModel : TypeModel
             ProtoReader.NoteObject(value, source);
         }
         return value;
+    }
+
+    private static void Write(global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long>), value.GetType());
+        }
     }
 
     private static global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long> Read(global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long> value, ProtoReader source)
@@ -863,6 +946,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long> Read(global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -890,12 +981,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid> Read(global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long> Read(global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid> value, ProtoWriter dest)
@@ -906,12 +1035,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid> Read(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long> Read(global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::UnityEngine.Battlehub.SL2.PersistentLineRenderer<global::System.Guid> value, ProtoWriter dest)
@@ -995,6 +1162,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long> Read(global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1022,12 +1197,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<global::System.Guid> value, ProtoWriter dest)
@@ -1055,6 +1268,14 @@ public sealed partial class RTSLTypeModel : TypeModel
             ProtoReader.NoteObject(value, source);
         }
         return value;
+    }
+
+    private static void Write(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long>), value.GetType());
+        }
     }
 
     private static global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long> Read(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long> value, ProtoReader source)
@@ -1103,6 +1324,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long> Read(global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1122,6 +1351,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<global::System.Guid> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<global::System.Guid>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<global::System.Guid>), value.GetType());
+        }
+    }
+
     private static global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<global::System.Guid> Read(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<global::System.Guid> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1139,6 +1376,14 @@ public sealed partial class RTSLTypeModel : TypeModel
             ProtoReader.NoteObject(value, source);
         }
         return value;
+    }
+
+    private static void Write(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<long>), value.GetType());
+        }
     }
 
     private static global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<long> Read(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemNestedMinMaxCurve<long> value, ProtoReader source)
@@ -1241,6 +1486,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long> Read(global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1287,6 +1540,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long> Read(global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1314,12 +1575,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::UnityEngine.Battlehub.SL2.PersistentSpriteRenderer<global::System.Guid> value, ProtoWriter dest)
@@ -1384,12 +1683,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::TMPro.Battlehub.SL2.PersistentTMP_FontAsset<global::System.Guid> value, ProtoWriter dest)
@@ -1527,6 +1864,14 @@ public sealed partial class RTSLTypeModel : TypeModel
         return value;
     }
 
+    private static void Write(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long>), value.GetType());
+        }
+    }
+
     private static global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long> Read(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long> value, ProtoReader source)
     {
         while (source.ReadFieldHeader() > 0)
@@ -1554,12 +1899,50 @@ public sealed partial class RTSLTypeModel : TypeModel
         }
     }
 
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
     private static void Write(global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long> value, ProtoWriter dest)
     {
         if (value.GetType() != typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>))
         {
             ThrowUnexpectedSubtype(typeof(global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>), value.GetType());
         }
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
     }
 
     private static void Write(global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<global::System.Guid> value, ProtoWriter dest)
@@ -1587,6 +1970,14 @@ public sealed partial class RTSLTypeModel : TypeModel
             ProtoReader.NoteObject(value, source);
         }
         return value;
+    }
+
+    private static void Write(global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long>), value.GetType());
+        }
     }
 
     private static global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long> Read(global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long> value, ProtoReader source)
@@ -1662,6 +2053,62 @@ public sealed partial class RTSLTypeModel : TypeModel
         {
             ProtoWriter.WriteFieldHeader(266, WireType.String, dest);
             BclHelpers.WriteGuid(value.CutoutTexture, dest);
+        }
+    }
+
+    // The layout Read(PersistentTerrainToolState<long>) takes: as the Guid writer, with the
+    // cutout texture id as a varint under 266.
+    private static void Write(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainToolState<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainToolState<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainToolState<long>), value.GetType());
+        }
+        if (value.Height != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(257, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.Height, dest);
+        }
+        if (value.ZSize != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(258, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.ZSize, dest);
+        }
+        if (value.XSize != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(259, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.XSize, dest);
+        }
+        if (value.ZSpacing != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(261, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.ZSpacing, dest);
+        }
+        if (value.XSpacing != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(262, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.XSpacing, dest);
+        }
+        if (value.Grid != null)
+        {
+            foreach (float item in value.Grid)
+            {
+                ProtoWriter.WriteFieldHeader(264, WireType.Fixed32, dest);
+                ProtoWriter.WriteSingle(item, dest);
+            }
+        }
+        if (value.HeightMap != null)
+        {
+            foreach (float item in value.HeightMap)
+            {
+                ProtoWriter.WriteFieldHeader(265, WireType.Fixed32, dest);
+                ProtoWriter.WriteSingle(item, dest);
+            }
+        }
+        if (value.CutoutTexture != 0L)
+        {
+            ProtoWriter.WriteFieldHeader(266, WireType.Variant, dest);
+            ProtoWriter.WriteInt64(value.CutoutTexture, dest);
         }
     }
 
@@ -1906,5 +2353,864 @@ public sealed partial class RTSLTypeModel : TypeModel
             ProtoReader.NoteObject(value, source);
         }
         return value;
+    }
+
+    // The counterparts of Read(PersistentTMP_StyleSheet<Guid>) and Write(PersistentTexture3D<Guid>),
+    // types that store nothing.
+    private static void Write(global::TMPro.Battlehub.SL2.PersistentTMP_StyleSheet<global::System.Guid> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::TMPro.Battlehub.SL2.PersistentTMP_StyleSheet<global::System.Guid>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::TMPro.Battlehub.SL2.PersistentTMP_StyleSheet<global::System.Guid>), value.GetType());
+        }
+    }
+
+    private static global::UnityEngine.Battlehub.SL2.PersistentTexture3D<global::System.Guid> Read(global::UnityEngine.Battlehub.SL2.PersistentTexture3D<global::System.Guid> value, ProtoReader source)
+    {
+        while (source.ReadFieldHeader() > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentTexture3D<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            source.SkipField();
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentTexture3D<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
+    // The counterpart of Read(VertexGradient): the gradient goes through its long-id surrogate, and
+    // the four corner colors are sub-items 256 to 259.
+    private static void Write(global::TMPro.VertexGradient value, ProtoWriter dest)
+    {
+        global::TMPro.Battlehub.SL2.PersistentVertexGradient<long> obj = value;
+        if (obj.GetType() != typeof(global::TMPro.Battlehub.SL2.PersistentVertexGradient<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::TMPro.Battlehub.SL2.PersistentVertexGradient<long>), obj.GetType());
+        }
+        if (obj.topLeft != null)
+        {
+            ProtoWriter.WriteFieldHeader(256, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(obj.topLeft, dest);
+            Write(obj.topLeft, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (obj.topRight != null)
+        {
+            ProtoWriter.WriteFieldHeader(257, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(obj.topRight, dest);
+            Write(obj.topRight, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (obj.bottomLeft != null)
+        {
+            ProtoWriter.WriteFieldHeader(258, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(obj.bottomLeft, dest);
+            Write(obj.bottomLeft, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (obj.bottomRight != null)
+        {
+            ProtoWriter.WriteFieldHeader(259, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(obj.bottomRight, dest);
+            Write(obj.bottomRight, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+    // The counterparts of the gradient writers: one key sub-item per header, color keys under 1 and
+    // alpha keys under 2, added after the keys the gradient holds, and the mode under 258.
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradient<global::System.Guid> Read(global::UnityEngine.Battlehub.SL2.PersistentGradient<global::System.Guid> value, ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradient<global::System.Guid>();
+                ProtoReader.NoteObject(value, source);
+            }
+            switch (field)
+            {
+                case 1:
+                    {
+                        global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid>> list = new global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid>>();
+                        if (value.colorKeys != null)
+                        {
+                            list.AddRange(value.colorKeys);
+                        }
+                        do
+                        {
+                            SubItemToken token = ProtoReader.StartSubItem(source);
+                            list.Add(Read((global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<global::System.Guid>)null, source));
+                            ProtoReader.EndSubItem(token, source);
+                        }
+                        while (source.TryReadFieldHeader(1));
+                        value.colorKeys = list.ToArray();
+                    }
+                    break;
+                case 2:
+                    {
+                        global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid>> list = new global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid>>();
+                        if (value.alphaKeys != null)
+                        {
+                            list.AddRange(value.alphaKeys);
+                        }
+                        do
+                        {
+                            SubItemToken token = ProtoReader.StartSubItem(source);
+                            list.Add(Read((global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<global::System.Guid>)null, source));
+                            ProtoReader.EndSubItem(token, source);
+                        }
+                        while (source.TryReadFieldHeader(2));
+                        value.alphaKeys = list.ToArray();
+                    }
+                    break;
+                case 258:
+                    value.mode = (global::UnityEngine.GradientMode)source.ReadInt32();
+                    break;
+                default:
+                    source.SkipField();
+                    break;
+            }
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradient<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
+    private static global::UnityEngine.Battlehub.SL2.PersistentGradient<long> Read(global::UnityEngine.Battlehub.SL2.PersistentGradient<long> value, ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0)
+        {
+            if (value == null)
+            {
+                value = new global::UnityEngine.Battlehub.SL2.PersistentGradient<long>();
+                ProtoReader.NoteObject(value, source);
+            }
+            switch (field)
+            {
+                case 1:
+                    {
+                        global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>> list = new global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>>();
+                        if (value.colorKeys != null)
+                        {
+                            list.AddRange(value.colorKeys);
+                        }
+                        do
+                        {
+                            SubItemToken token = ProtoReader.StartSubItem(source);
+                            list.Add(Read((global::UnityEngine.Battlehub.SL2.PersistentGradientColorKey<long>)null, source));
+                            ProtoReader.EndSubItem(token, source);
+                        }
+                        while (source.TryReadFieldHeader(1));
+                        value.colorKeys = list.ToArray();
+                    }
+                    break;
+                case 2:
+                    {
+                        global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>> list = new global::System.Collections.Generic.List<global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>>();
+                        if (value.alphaKeys != null)
+                        {
+                            list.AddRange(value.alphaKeys);
+                        }
+                        do
+                        {
+                            SubItemToken token = ProtoReader.StartSubItem(source);
+                            list.Add(Read((global::UnityEngine.Battlehub.SL2.PersistentGradientAlphaKey<long>)null, source));
+                            ProtoReader.EndSubItem(token, source);
+                        }
+                        while (source.TryReadFieldHeader(2));
+                        value.alphaKeys = list.ToArray();
+                    }
+                    break;
+                case 258:
+                    value.mode = (global::UnityEngine.GradientMode)source.ReadInt32();
+                    break;
+                default:
+                    source.SkipField();
+                    break;
+            }
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.Battlehub.SL2.PersistentGradient<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
+    // The counterparts of the selectable writers: the button, toggle, dropdown or scrollbar under
+    // 1025 to 1028, and the shared fields 271 to 278.
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid> value, ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0)
+        {
+            switch (field)
+            {
+                case 1025:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentButton<global::System.Guid>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentButton<global::System.Guid> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentButton<global::System.Guid>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentButton<global::System.Guid>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1026:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<global::System.Guid>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1027:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<global::System.Guid>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1028:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<global::System.Guid>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 271:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<global::System.Guid> read = Read(value.navigation, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.navigation = read;
+                        }
+                    }
+                    break;
+                case 272:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.transition = (global::UnityEngine.UI.Selectable.Transition)source.ReadInt32();
+                    break;
+                case 273:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentColorBlock<global::System.Guid> read = Read(value.colors, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.colors = read;
+                        }
+                    }
+                    break;
+                case 274:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<global::System.Guid> read = Read(value.spriteState, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.spriteState = read;
+                        }
+                    }
+                    break;
+                case 275:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<global::System.Guid> read = Read(value.animationTriggers, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.animationTriggers = read;
+                        }
+                    }
+                    break;
+                case 276:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.targetGraphic = BclHelpers.ReadGuid(source);
+                    break;
+                case 277:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.interactable = source.ReadBoolean();
+                    break;
+                case 278:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.image = BclHelpers.ReadGuid(source);
+                    break;
+                default:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    source.SkipField();
+                    break;
+            }
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<global::System.Guid>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
+    private static global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long> Read(global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long> value, ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0)
+        {
+            switch (field)
+            {
+                case 1025:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentButton<long>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentButton<long> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentButton<long>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentButton<long>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1026:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentToggle<long>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1027:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentDropdown<long>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 1028:
+                    if (value != null && !(value is global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>))
+                    {
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long> created = new global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>();
+                        ProtoReader.NoteObject(created, source);
+                        value = (global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>)ProtoReader.Merge(source, value, created);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        value = Read((global::UnityEngine.UI.Battlehub.SL2.PersistentScrollbar<long>)value, source);
+                        ProtoReader.EndSubItem(token, source);
+                    }
+                    break;
+                case 271:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentNavigation<long> read = Read(value.navigation, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.navigation = read;
+                        }
+                    }
+                    break;
+                case 272:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.transition = (global::UnityEngine.UI.Selectable.Transition)source.ReadInt32();
+                    break;
+                case 273:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentColorBlock<long> read = Read(value.colors, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.colors = read;
+                        }
+                    }
+                    break;
+                case 274:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentSpriteState<long> read = Read(value.spriteState, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.spriteState = read;
+                        }
+                    }
+                    break;
+                case 275:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(source);
+                        global::UnityEngine.UI.Battlehub.SL2.PersistentAnimationTriggers<long> read = Read(value.animationTriggers, source);
+                        ProtoReader.EndSubItem(token, source);
+                        if (read != null)
+                        {
+                            value.animationTriggers = read;
+                        }
+                    }
+                    break;
+                case 276:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.targetGraphic = source.ReadInt64();
+                    break;
+                case 277:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.interactable = source.ReadBoolean();
+                    break;
+                case 278:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    value.image = source.ReadInt64();
+                    break;
+                default:
+                    if (value == null)
+                    {
+                        value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+                        ProtoReader.NoteObject(value, source);
+                    }
+                    source.SkipField();
+                    break;
+            }
+        }
+        if (value == null)
+        {
+            value = new global::UnityEngine.UI.Battlehub.SL2.PersistentSelectable<long>();
+            ProtoReader.NoteObject(value, source);
+        }
+        return value;
+    }
+
+    // The counterpart of Read(PersistentMonoBehaviour<long>), with the subtype numbers of
+    // Write(PersistentMonoBehaviour<Guid>).
+    private static void Write(global::UnityEngine.Battlehub.SL2.PersistentMonoBehaviour<long> value, ProtoWriter dest)
+    {
+        if (value is global::Battlehub.RTCommon.Battlehub.SL2.PersistentExposeToEditor<long> exposeToEditor)
+        {
+            ProtoWriter.WriteFieldHeader(1026, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(exposeToEditor, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTEditor.Battlehub.SL2.PersistentGameViewCamera<long> gameViewCamera)
+        {
+            ProtoWriter.WriteFieldHeader(1028, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(gameViewCamera, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::UnityEngine.EventSystems.Battlehub.SL2.PersistentUIBehaviour<long> uiBehaviour)
+        {
+            ProtoWriter.WriteFieldHeader(1039, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(uiBehaviour, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTEditor.Battlehub.SL2.PersistentRuntimeAnimation<long> runtimeAnimation)
+        {
+            ProtoWriter.WriteFieldHeader(1040, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(runtimeAnimation, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTSL.Battlehub.SL2.PersistentRTSLInclude<long> rtslInclude)
+        {
+            ProtoWriter.WriteFieldHeader(1041, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(rtslInclude, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTBuilder.Battlehub.SL2.PersistentMaterialPalette<long> materialPalette)
+        {
+            ProtoWriter.WriteFieldHeader(1042, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(materialPalette, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBMesh<long> pbMesh)
+        {
+            ProtoWriter.WriteFieldHeader(1043, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(pbMesh, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.ProBuilderIntegration.Battlehub.SL2.PersistentPBPolyShape<long> pbPolyShape)
+        {
+            ProtoWriter.WriteFieldHeader(1044, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(pbPolyShape, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainBrushSource<long> terrainBrushSource)
+        {
+            ProtoWriter.WriteFieldHeader(1045, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(terrainBrushSource, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value is global::Battlehub.RTTerrain.Battlehub.SL2.PersistentTerrainToolState<long> terrainToolState)
+        {
+            ProtoWriter.WriteFieldHeader(1046, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(null, dest);
+            Write(terrainToolState, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        else if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentMonoBehaviour<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentMonoBehaviour<long>), value.GetType());
+        }
+    }
+
+    // The counterparts of the force field readers: fields 256 to 273, each left out at its default.
+    private static void Write(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<global::System.Guid> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<global::System.Guid>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<global::System.Guid>), value.GetType());
+        }
+        if (value.shape != default(global::UnityEngine.ParticleSystemForceFieldShape))
+        {
+            ProtoWriter.WriteFieldHeader(256, WireType.Variant, dest);
+            ProtoWriter.WriteInt32((int)value.shape, dest);
+        }
+        if (value.startRange != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(257, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.startRange, dest);
+        }
+        if (value.endRange != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(258, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.endRange, dest);
+        }
+        if (value.length != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(259, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.length, dest);
+        }
+        if (value.gravityFocus != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(260, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.gravityFocus, dest);
+        }
+        if (value.rotationRandomness != null)
+        {
+            ProtoWriter.WriteFieldHeader(261, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationRandomness, dest);
+            Write(value.rotationRandomness, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.multiplyDragByParticleSize)
+        {
+            ProtoWriter.WriteFieldHeader(262, WireType.Variant, dest);
+            ProtoWriter.WriteBoolean(value.multiplyDragByParticleSize, dest);
+        }
+        if (value.multiplyDragByParticleVelocity)
+        {
+            ProtoWriter.WriteFieldHeader(263, WireType.Variant, dest);
+            ProtoWriter.WriteBoolean(value.multiplyDragByParticleVelocity, dest);
+        }
+        if (value.vectorField != global::System.Guid.Empty)
+        {
+            ProtoWriter.WriteFieldHeader(264, WireType.String, dest);
+            BclHelpers.WriteGuid(value.vectorField, dest);
+        }
+        if (value.directionX != null)
+        {
+            ProtoWriter.WriteFieldHeader(265, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionX, dest);
+            Write(value.directionX, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.directionY != null)
+        {
+            ProtoWriter.WriteFieldHeader(266, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionY, dest);
+            Write(value.directionY, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.directionZ != null)
+        {
+            ProtoWriter.WriteFieldHeader(267, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionZ, dest);
+            Write(value.directionZ, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.gravity != null)
+        {
+            ProtoWriter.WriteFieldHeader(268, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.gravity, dest);
+            Write(value.gravity, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.rotationSpeed != null)
+        {
+            ProtoWriter.WriteFieldHeader(269, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationSpeed, dest);
+            Write(value.rotationSpeed, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.rotationAttraction != null)
+        {
+            ProtoWriter.WriteFieldHeader(270, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationAttraction, dest);
+            Write(value.rotationAttraction, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.drag != null)
+        {
+            ProtoWriter.WriteFieldHeader(271, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.drag, dest);
+            Write(value.drag, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.vectorFieldSpeed != null)
+        {
+            ProtoWriter.WriteFieldHeader(272, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.vectorFieldSpeed, dest);
+            Write(value.vectorFieldSpeed, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.vectorFieldAttraction != null)
+        {
+            ProtoWriter.WriteFieldHeader(273, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.vectorFieldAttraction, dest);
+            Write(value.vectorFieldAttraction, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+    private static void Write(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<long> value, ProtoWriter dest)
+    {
+        if (value.GetType() != typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<long>))
+        {
+            ThrowUnexpectedSubtype(typeof(global::UnityEngine.Battlehub.SL2.PersistentParticleSystemForceField<long>), value.GetType());
+        }
+        if (value.shape != default(global::UnityEngine.ParticleSystemForceFieldShape))
+        {
+            ProtoWriter.WriteFieldHeader(256, WireType.Variant, dest);
+            ProtoWriter.WriteInt32((int)value.shape, dest);
+        }
+        if (value.startRange != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(257, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.startRange, dest);
+        }
+        if (value.endRange != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(258, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.endRange, dest);
+        }
+        if (value.length != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(259, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.length, dest);
+        }
+        if (value.gravityFocus != 0f)
+        {
+            ProtoWriter.WriteFieldHeader(260, WireType.Fixed32, dest);
+            ProtoWriter.WriteSingle(value.gravityFocus, dest);
+        }
+        if (value.rotationRandomness != null)
+        {
+            ProtoWriter.WriteFieldHeader(261, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationRandomness, dest);
+            Write(value.rotationRandomness, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.multiplyDragByParticleSize)
+        {
+            ProtoWriter.WriteFieldHeader(262, WireType.Variant, dest);
+            ProtoWriter.WriteBoolean(value.multiplyDragByParticleSize, dest);
+        }
+        if (value.multiplyDragByParticleVelocity)
+        {
+            ProtoWriter.WriteFieldHeader(263, WireType.Variant, dest);
+            ProtoWriter.WriteBoolean(value.multiplyDragByParticleVelocity, dest);
+        }
+        if (value.vectorField != 0L)
+        {
+            ProtoWriter.WriteFieldHeader(264, WireType.Variant, dest);
+            ProtoWriter.WriteInt64(value.vectorField, dest);
+        }
+        if (value.directionX != null)
+        {
+            ProtoWriter.WriteFieldHeader(265, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionX, dest);
+            Write(value.directionX, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.directionY != null)
+        {
+            ProtoWriter.WriteFieldHeader(266, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionY, dest);
+            Write(value.directionY, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.directionZ != null)
+        {
+            ProtoWriter.WriteFieldHeader(267, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.directionZ, dest);
+            Write(value.directionZ, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.gravity != null)
+        {
+            ProtoWriter.WriteFieldHeader(268, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.gravity, dest);
+            Write(value.gravity, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.rotationSpeed != null)
+        {
+            ProtoWriter.WriteFieldHeader(269, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationSpeed, dest);
+            Write(value.rotationSpeed, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.rotationAttraction != null)
+        {
+            ProtoWriter.WriteFieldHeader(270, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.rotationAttraction, dest);
+            Write(value.rotationAttraction, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.drag != null)
+        {
+            ProtoWriter.WriteFieldHeader(271, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.drag, dest);
+            Write(value.drag, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.vectorFieldSpeed != null)
+        {
+            ProtoWriter.WriteFieldHeader(272, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.vectorFieldSpeed, dest);
+            Write(value.vectorFieldSpeed, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
+        if (value.vectorFieldAttraction != null)
+        {
+            ProtoWriter.WriteFieldHeader(273, WireType.String, dest);
+            SubItemToken token = ProtoWriter.StartSubItem(value.vectorFieldAttraction, dest);
+            Write(value.vectorFieldAttraction, dest);
+            ProtoWriter.EndSubItem(token, dest);
+        }
     }
 }

@@ -31,9 +31,6 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 264:
                 switch (value)
                 {
-                    // A button is written on its own, not as a selectable: only the button has a
-                    // reader to match.
-                    case PersistentButton<Guid> v: Write(v, dest); return;
                     case PersistentSelectable<Guid> v: Write(v, dest); return;
                     case PersistentBaseMeshEffect<Guid> v: Write(v, dest); return;
                     case PersistentPointerInputModule<Guid> v: Write(v, dest); return;
@@ -41,6 +38,8 @@ public sealed partial class RTSLTypeModel : TypeModel
                     case PersistentRenderer<Guid> v: Write(v, dest); return;
                     case PersistentRectTransform<Guid> v: Write(v, dest); return;
                     case PersistentTMP_Asset<Guid> v: Write(v, dest); return;
+                    case PersistentTMP_StyleSheet<Guid> v: Write(v, dest); return;
+                    case PersistentParticleSystemForceField<Guid> v: Write(v, dest); return;
                     case PersistentRenderTexture<Guid> v: Write(v, dest); return;
                     case PersistentTexture2D<Guid> v: Write(v, dest); return;
                     case PersistentTexture3D<Guid> v: Write(v, dest); return;
@@ -49,19 +48,21 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 390:
                 switch (value)
                 {
-                    case PersistentButton<long> v: Write(v, dest); return;
                     case PersistentSelectable<long> v: Write(v, dest); return;
                     case PersistentBaseMeshEffect<long> v: Write(v, dest); return;
                     case PersistentPointerInputModule<long> v: Write(v, dest); return;
                     case PersistentBaseRaycaster<long> v: Write(v, dest); return;
+                    case PersistentMonoBehaviour<long> v: Write(v, dest); return;
                     case PersistentRenderer<long> v: Write(v, dest); return;
                     case PersistentRectTransform<long> v: Write(v, dest); return;
                     case PersistentTMP_Asset<long> v: Write(v, dest); return;
+                    case PersistentParticleSystemForceField<long> v: Write(v, dest); return;
                     case PersistentRenderTexture<long> v: Write(v, dest); return;
                     case PersistentTexture2D<long> v: Write(v, dest); return;
                     case PersistentTexture3D<long> v: Write(v, dest); return;
                 }
                 break;
+            case 268: Write((TMPro.VertexGradient)value, dest); return;
             case 269: Write((PersistentFaceInfo<Guid>)value, dest); return;
             case 270: Write((UnityEngine.TextCore.FaceInfo)value, dest); return;
             case 271: Write((PersistentColorBlock<Guid>)value, dest); return;
@@ -79,6 +80,7 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 298: Write((PersistentGradientAlphaKey<Guid>)value, dest); return;
             case 300: Write((PersistentGradientColorKey<Guid>)value, dest); return;
             case 308: Write((PersistentNavigation<Guid>)value, dest); return;
+            case 332: Write((PersistentParticleSystemNestedMinMaxCurve<Guid>)value, dest); return;
             case 364: Write((PersistentSpriteState<Guid>)value, dest); return;
             case 395: Write((PersistentUnityEventBase<long>)value, dest); return;
             case 396: Write((PersistentVector2<long>)value, dest); return;
@@ -93,6 +95,7 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 408: Write((PersistentGradientAlphaKey<long>)value, dest); return;
             case 409: Write((PersistentGradientColorKey<long>)value, dest); return;
             case 413: Write((PersistentNavigation<long>)value, dest); return;
+            case 425: Write((PersistentParticleSystemNestedMinMaxCurve<long>)value, dest); return;
             case 441: Write((PersistentSpriteState<long>)value, dest); return;
         }
         // A known type this model holds no writer for, such as a game object surrogate.
@@ -112,9 +115,7 @@ public sealed partial class RTSLTypeModel : TypeModel
                 }
                 switch (value)
                 {
-                    case PersistentButton<Guid> v: return Read(v, source);
-                    // Written by Write(PersistentSelectable<Guid>), which has no reader.
-                    case PersistentSelectable<Guid>: break;
+                    case PersistentSelectable<Guid> v: return Read(v, source);
                     case PersistentBaseMeshEffect<Guid> v: return Read(v, source);
                     case PersistentPointerInputModule<Guid> v: return Read(v, source);
                     case PersistentMonoBehaviour<Guid> v: return Read(v, source);
@@ -125,6 +126,7 @@ public sealed partial class RTSLTypeModel : TypeModel
                     case PersistentParticleSystemForceField<Guid> v: return Read(v, source);
                     case PersistentRenderTexture<Guid> v: return Read(v, source);
                     case PersistentTexture2D<Guid> v: return Read(v, source);
+                    case PersistentTexture3D<Guid> v: return Read(v, source);
                 }
                 break;
             case 390:
@@ -134,8 +136,7 @@ public sealed partial class RTSLTypeModel : TypeModel
                 }
                 switch (value)
                 {
-                    case PersistentButton<long> v: return Read(v, source);
-                    case PersistentSelectable<long>: break;
+                    case PersistentSelectable<long> v: return Read(v, source);
                     case PersistentBaseMeshEffect<long> v: return Read(v, source);
                     case PersistentPointerInputModule<long> v: return Read(v, source);
                     case PersistentBaseRaycaster<long> v: return Read(v, source);
@@ -159,10 +160,16 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 276: return Read((PersistentVector3<Guid>)value, source);
             case 278: return Read((PersistentVector4<Guid>)value, source);
             case 280: return Read((PersistentColor<Guid>)value, source);
+            case 288: return Read((PersistentAnimationTriggers<Guid>)value, source);
             case 292: return Read((PersistentBounds<Guid>)value, source);
             case 294: return Read((PersistentDetailPrototype<Guid>)value, source);
             case 295: return Read((UnityEngine.DetailPrototype)value, source);
+            case 296: return Read((PersistentGradient<Guid>)value, source);
+            case 298: return Read((PersistentGradientAlphaKey<Guid>)value, source);
+            case 300: return Read((PersistentGradientColorKey<Guid>)value, source);
+            case 308: return Read((PersistentNavigation<Guid>)value, source);
             case 332: return Read((PersistentParticleSystemNestedMinMaxCurve<Guid>)value, source);
+            case 364: return Read((PersistentSpriteState<Guid>)value, source);
             case 395: return Read((PersistentUnityEventBase<long>)value, source);
             case 396: return Read((PersistentVector2<long>)value, source);
             case 397: return Read((PersistentVector3<long>)value, source);
@@ -172,7 +179,12 @@ public sealed partial class RTSLTypeModel : TypeModel
             case 404: return Read((PersistentBoneWeight<long>)value, source);
             case 405: return Read((PersistentBounds<long>)value, source);
             case 406: return Read((PersistentDetailPrototype<long>)value, source);
+            case 407: return Read((PersistentGradient<long>)value, source);
+            case 408: return Read((PersistentGradientAlphaKey<long>)value, source);
+            case 409: return Read((PersistentGradientColorKey<long>)value, source);
+            case 413: return Read((PersistentNavigation<long>)value, source);
             case 425: return Read((PersistentParticleSystemNestedMinMaxCurve<long>)value, source);
+            case 441: return Read((PersistentSpriteState<long>)value, source);
         }
         // A known type this model holds no reader for.
         ThrowUnexpectedType(value?.GetType());
