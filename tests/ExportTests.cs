@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using NumSharp;
 using OBDALIO.MocapUI.Views;
 using OMS.Core;
@@ -63,6 +65,19 @@ public class ExportTests : IDisposable
         var text = File.ReadAllText(Export("fbx"));
         Assert.Contains("Hips", text);
         Assert.Contains("AnimationCurve", text);
+    }
+
+    [Fact]
+    public void FbxCurvesFollowTheWalkOfTheTake()
+    {
+        // The walker goes 1 m along x; the hips' translation curve, in cm, carries the walk as the CSV export does.
+        var text = File.ReadAllText(Export("fbx"));
+        string Find(string pattern) => Regex.Match(text, pattern).Groups[1].Value;
+        var hips = Find(@"Model: (\d+), ""Model::Hips""");
+        var translation = Find($@"C: ""OP"",(\d+),{hips}, ""Lcl Translation""");
+        var curve = Find($@"C: ""OP"",(\d+),{translation}, ""d\|X""");
+        var x = Find($@"AnimationCurve: {curve},(?s:.*?)KeyValueFloat: \*\d+ {{\s*a: (\S+)").Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        Assert.InRange(Math.Abs(x[^1] - x[0]), 90, 100);
     }
 
     // ---- J22: an exported FBX comes back through the model store ----

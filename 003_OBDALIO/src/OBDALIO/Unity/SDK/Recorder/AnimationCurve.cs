@@ -109,16 +109,17 @@ namespace OBDALIO.Unity.SDK.Recorder
 
         /// <summary>
         /// The curve without the keys that linear interpolation between the kept ones gives back
-        /// within the tolerances; the first and last keys are kept.
+        /// within the tolerances; the first and last keys are kept. The local positions and
+        /// rotations keep every key: the FBX export smooths them over a fixed number of keys.
         /// </summary>
         public AnimationCurve Reduce()
         {
             var curve = CopyHeader();
             curve.Positions.AddRange(Reduce(Positions, k => k.Time, (a, b, t) => Vector3.Lerp(a.Value, b.Value, t), (k, v) => (k.Value - v).magnitude <= PositionTolerance));
-            curve.LocalPositions.AddRange(Reduce(LocalPositions, k => k.Time, (a, b, t) => Vector3.Lerp(a.Value, b.Value, t), (k, v) => (k.Value - v).magnitude <= PositionTolerance));
+            curve.LocalPositions.AddRange(LocalPositions);
             curve.LocalScale.AddRange(Reduce(LocalScale, k => k.Time, (a, b, t) => Vector3.Lerp(a.Value, b.Value, t), (k, v) => (k.Value - v).magnitude <= PositionTolerance));
             curve.Rotations.AddRange(Reduce(Rotations, k => k.Time, (a, b, t) => Quaternion.Slerp(a.Value, b.Value, t), (k, v) => Quaternion.Angle(k.Value, v) <= RotationTolerance));
-            curve.LocalRotations.AddRange(Reduce(LocalRotations, k => k.Time, (a, b, t) => Quaternion.Slerp(a.Value, b.Value, t), (k, v) => Quaternion.Angle(k.Value, v) <= RotationTolerance));
+            curve.LocalRotations.AddRange(LocalRotations);
             return curve;
         }
 
