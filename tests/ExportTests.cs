@@ -16,7 +16,7 @@ using static World;
 
 // Jobs J39-J43: a take opened from a file is exported from its row in the recording panel; the take is
 // first solved (replayed through the characters) and post-processed into a scene, then written by the
-// exporter the chosen file's extension picks.
+// exporter the chosen file's extension picks. J46: the File menu's Export does the same for the take being played.
 public class ExportTests : IDisposable
 {
     public ExportTests()
@@ -26,8 +26,9 @@ public class ExportTests : IDisposable
 
     public void Dispose() => World.Reset();
 
-    // Exports a one-second take of a walker to a file named take.<extension>; returns its path.
-    static string Export(string extension, string waitFor = null, bool torch = false)
+    // Exports a one-second take of a walker to a file named take.<extension>, from its row or from the File
+    // menu; returns its path.
+    static string Export(string extension, string waitFor = null, bool torch = false, bool fromFileMenu = false)
     {
         World.Reset();
         MainScene.Build(new[] { Write(Walk(31, torch: torch)) });
@@ -35,7 +36,7 @@ public class ExportTests : IDisposable
         var path = Path.Combine(Directory.CreateTempSubdirectory("export").FullName, "take." + extension);
         var take = MainScene.Recorder.Animations.Single();
         StandaloneFileBrowser.NextAnswer = new[] { path };
-        MainScene.Recording.AnimationPanel.GetComponentsInChildren<AnimationView>().Single(v => v.Animation == take).ExportButton.onClick.Invoke();
+        (fromFileMenu ? MainScene.FileMenuController.ExportButton : MainScene.Recording.AnimationPanel.GetComponentsInChildren<AnimationView>().Single(v => v.Animation == take).ExportButton).onClick.Invoke();
         var file = Path.Combine(Path.GetDirectoryName(path), waitFor ?? Path.GetFileName(path));
         StepUntil(() => File.Exists(file) && !MainScene.ProgressDialog.IsVisible, 30);
         World.Step(2);
@@ -158,5 +159,15 @@ public class ExportTests : IDisposable
         // The hips go 1 m along the engine's x, which is -x in SMPL-X's right-handed frame.
         var trans = npz["trans"];
         Assert.InRange(trans.GetSingle(0, 0) - trans.GetSingle(trans.shape[0] - 1, 0), 0.8f, 1.01f);
+    }
+
+    // ---- J46: File > Export exports the take being played ----
+
+    [Fact]
+    public void TheFileMenusExportWritesTheTakeBeingPlayed()
+    {
+        var text = File.ReadAllText(Export("scenetxt", fromFileMenu: true));
+        Assert.Contains("Hips", text);
+        Assert.Contains("take.obdalio", text);
     }
 }

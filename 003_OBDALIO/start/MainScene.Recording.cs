@@ -37,6 +37,7 @@ public static partial class MainScene
         BuildTimeline(TimelinePanel);
         BuildFileMenu(ui);
         Recording = BuildRecordingPanel(ui);
+        FileMenuController.RecordingController = Recording;
         Graphs = BuildGraph(GraphPanel);
 
         PlaybackAnalysis = new GameObject("Playback Analysis").AddComponent<PlaybackVisualizationController>();

@@ -37,6 +37,7 @@ namespace OBDALIO.Mocap
         public PlaybackController.KeyframeSource[] Sources;
         public PlaybackManager PlaybackManager;
         public PlaybackController PlaybackController;
+        public RecordingController RecordingController;
 
         private void RefreshImportRecentFilesButtonEnabled()
         {
@@ -245,7 +246,12 @@ namespace OBDALIO.Mocap
 
         public void Export()
         {
-
+            if (PlaybackManager.CurrentAnimation == null)
+            {
+                this.Log("No take is being played to export.");
+                return;
+            }
+            RecordingController.Export(PlaybackManager.CurrentAnimation);
         }
 
         public void Exit()

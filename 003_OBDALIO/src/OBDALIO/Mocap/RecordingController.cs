@@ -348,7 +348,7 @@ namespace OBDALIO.Mocap
             ProgressDialog.Hide();
         }
 
-        private void Export(OBDALIO.Unity.SDK.Recorder.Animation anim)
+        public void Export(OBDALIO.Unity.SDK.Recorder.Animation anim)
         {
             var filters = AssimpExporter.GetExtensionFilters();
             filters = filters.Concat(new ExtensionFilter[]
