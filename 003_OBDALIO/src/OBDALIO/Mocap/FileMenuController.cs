@@ -246,11 +246,6 @@ namespace OBDALIO.Mocap
 
         public void Export()
         {
-            if (PlaybackManager.CurrentAnimation == null)
-            {
-                this.Log("No take is being played to export.");
-                return;
-            }
             RecordingController.Export(PlaybackManager.CurrentAnimation);
         }
 
