@@ -70,6 +70,14 @@ public class PanelsTests
         Mouse(720, 600, false);
         Assert.Equal(50f, viewport.flexibleWidth, 3);
         Assert.Equal(50f, feeds.flexibleWidth, 3);
+        Assert.Equal(720f, MainScene.Viewport.rectTransform.rect.width, 3);
+
+        // The line above the timeline (20% of the 1080-high workspace) is dragged up to 30%.
+        Mouse(500, 216, false);
+        Mouse(500, 216, true);
+        Mouse(500, 324, true);
+        Mouse(500, 324, false);
+        Assert.Equal(324f, MainScene.TimelinePanel.rect.height, 3);
 
         // F3 folds the camera feeds away and brings them back at their last width.
         MediaHost.SetKey(KeyCode.F3, true);
@@ -117,29 +125,24 @@ public class PanelsTests
 
     // J66
     [Fact]
-    public void TheColourBlindFilterIsOffAndBlitsEachFrameThroughItsMaterial()
+    public void TheColourBlindFilterBlitsEachFrameThroughItsMaterial()
     {
         Build();
         var filter = MainScene.MainCamera.GetComponent<ColorBlindFilter>();
-        Assert.False(filter.enabled);
+        Assert.True(filter.enabled);
         Assert.Equal("Hidden/Daltonization", filter.daltonizationMaterial.shader.name);
 
-        // The engine hands the filter each rendered image once it is on; the stand-in's blit runs no shader, so
-        // the image reaches the destination as it is, with or without the material.
-        filter.enabled = true;
+        // The stand-in's renderer draws nothing, so the camera's image is what the viewport's texture holds; each
+        // frame the filter blits it back into that texture through its material (no shader runs), a new copy.
+        var target = MainScene.MainCamera.targetTexture;
         var image = new Texture2D(4, 2);
         image.SetPixel(1, 1, Color.red);
         image.Apply();
-        foreach (var material in new[] { filter.daltonizationMaterial, null })
-        {
-            filter.daltonizationMaterial = material;
-            var source = new RenderTexture(4, 2, 0);
-            var destination = new RenderTexture(4, 2, 0);
-            Graphics.Blit(image, source);
-            typeof(ColorBlindFilter).GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(filter, new object[] { source, destination });
-            Assert.NotNull(Pixels(destination));
-            Assert.Equal(Pixels(source), Pixels(destination));
-        }
+        Graphics.Blit(image, target);
+        var drawn = Pixels(target);
+        World.Step();
+        Assert.NotSame(drawn, Pixels(target));
+        Assert.Equal(drawn, Pixels(target));
         Takes.NoErrors();
     }
 

@@ -240,22 +240,25 @@ public class UiUtilitiesTests
     }
 
     [Fact]
-    public void InactiveButtonTakesTheDisabledColour()
+    public void TheEditMenusUndoIsGreyWhileThereIsNothingToUndo()
     {
-        Fresh();
-        var ui = Ui<InactiveButtonUI>("Record");
-        var icon = Ui<Image>("Icon", ui.transform);
-        var label = Ui<Text>("Label", ui.transform);
-        ui.Images = new[] { icon };
-        ui.Texts = new[] { label };
-        ui.DisabledColor = Color.gray;
+        World.Reset();
+        UndoManager.Clear();
+        MainScene.Build(new string[0]);
+        World.Step(3);
+        var menu = MainScene.EditMenu;
+        var image = menu.UndoMenuItem.GetComponent<Image>();
+        var label = menu.UndoMenuItem.GetComponentInChildren<Text>();
+        menu.EditMenuItem.onClick.Invoke();
         World.Step();
-        Assert.Equal(Color.white, icon.color);
-
-        ui.GetComponent<Button>().interactable = false;
-        World.Step();
-        Assert.Equal(Color.gray, icon.color);
+        Assert.Equal(Color.gray, image.color);
         Assert.Equal(Color.gray, label.color);
+
+        UndoManager.Execute("Move", () => { }, () => { });
+        menu.EditMenuItem.onClick.Invoke();
+        World.Step();
+        Assert.Equal(Color.white, image.color);
+        Assert.Equal(Color.white, label.color);
     }
 
     // ---- J65 floor grid and ruler ----

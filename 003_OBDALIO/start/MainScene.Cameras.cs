@@ -220,6 +220,7 @@ public static partial class MainScene
         calibration.StartDeviceCalibrationContainer = Panel("Devices", calibration.StartDeviceCalibrationButton.transform);
         calibration.StartDeviceCalibrationContainer.gameObject.AddComponent<VerticalLayoutGroup>();
         calibration.StopDeviceCalibrationButton = CameraScene.Button("Stop Device Calibration", menu);
+        Dim(calibration.GetCaptureBoundsButton, calibration.SetCaptureBoundsButton, calibration.ToggleCameraCalibrationButton, calibration.StopDeviceCalibrationButton);
         calibration.DeviceIdPrefab = CameraScene.Button("Device", CameraScene.Prefab("Device Item"));
         return calibration;
     }

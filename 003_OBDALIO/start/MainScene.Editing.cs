@@ -25,6 +25,7 @@ public static partial class MainScene
         EditMenu.CopyMenuItem = MenuItem("Copy", items);
         EditMenu.PasteMenuItem = MenuItem("Paste", items);
         EditMenu.DeleteMenuItem = MenuItem("Delete", items);
+        Dim(EditMenu.UndoMenuItem, EditMenu.RedoMenuItem, EditMenu.CutMenuItem, EditMenu.CopyMenuItem, EditMenu.PasteMenuItem, EditMenu.DeleteMenuItem);
     }
 
     // A menu item: a button with its label.

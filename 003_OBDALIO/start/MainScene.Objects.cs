@@ -100,6 +100,7 @@ public static partial class MainScene
         controller.DeleteTrackedObjectMenuItem.gameObject.AddComponent<EventTrigger>();
         controller.DeleteTrackedObjectContainer = ObjectScene.List("Objects", controller.DeleteTrackedObjectMenuItem.transform);
         controller.ClearAllTrackedObjectsMenuItem = MainScene.Button("Clear All Tracked Objects", menu);
+        Dim(controller.AddTrackedObjectMenuItem, controller.EditTrackedObjectMenuItem, controller.DeleteTrackedObjectMenuItem, controller.ClearAllTrackedObjectsMenuItem);
         controller.MenuItemPrefab = MainScene.Button("Menu Item", Panel("Menu Item", prefabs));
         menu.gameObject.SetActive(true);
         return controller;

@@ -135,6 +135,7 @@ public static partial class MainScene
         var items = Panel("Items", menu);
         controller.ImportButton = MainScene.Button("Import", items);
         controller.ImportRecentButton = MainScene.Button("Import Recent", items);
+        Dim(controller.ImportRecentButton);
         controller.ClearRecentFilesButton = MainScene.Button("Clear Recent Files", items);
         controller.ExportButton = MainScene.Button("Export", items);
         controller.ExitButton = MainScene.Button("Exit", items);

@@ -125,6 +125,7 @@ public static partial class MainScene
         identification.ForgetEntityButton.gameObject.AddComponent<EventTrigger>();
         identification.ForgetEntityContainer = Panel("Entities", identification.ForgetEntityButton.transform);
         identification.ForgetAllEntitiesButton = MainScene.Button("Forget All Entities", menu);
+        Dim(identification.ToggleRegistrationButton, identification.SetDisplayNameButton, identification.ForgetEntityButton, identification.ForgetAllEntitiesButton);
         identification.EntityRegistrationIndicator = Ui<Image>("Registering", menu).gameObject;
         identification.EntityRegistrationIndicator.SetActive(false);
         var item = Panel("Menu Item", prefabs);
@@ -148,6 +149,7 @@ public static partial class MainScene
         controller.IdentificationController = Identification;
         controller.RenameEntityDisplayNameButton = MainScene.Button("Rename Entity", list);
         controller.DeleteEntityButton = MainScene.Button("Forget Entity", list);
+        Dim(controller.RenameEntityDisplayNameButton, controller.DeleteEntityButton);
         MainScene.Button("Character", list);
         menu.gameObject.SetActive(true);
         return controller;

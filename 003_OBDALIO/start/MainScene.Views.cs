@@ -86,10 +86,8 @@ public static partial class MainScene
         ViewportCamera.DollyCursor = ViewScene.CursorImage("Dolly");
         ViewportCamera.TumbleCursor = ViewScene.CursorImage("Tumble");
 
-        // The colour-blind filter is an accessibility option: it recolours everything, so it starts off.
         var filter = camera.gameObject.AddComponent<ColorBlindFilter>();
         filter.daltonizationMaterial = new Material(Shader.Find("Hidden/Daltonization")) { name = "Daltonization" };
-        filter.enabled = false;
 
         // A second camera draws the overlays into whatever texture the viewport camera renders to.
         var overlay = new GameObject("Overlay Camera");
@@ -104,6 +102,7 @@ public static partial class MainScene
         TimelinePanel = MainScene.Stretch(Panel("Timeline", workspace), 0, 0, 1, 0.2f);
         stage.gameObject.AddComponent<LayoutElement>().flexibleHeight = 80;
         TimelinePanel.gameObject.AddComponent<LayoutElement>().flexibleHeight = 20;
+        workspace.gameObject.AddComponent<VerticalLayoutGroup>();
         var splitter = workspace.gameObject.AddComponent<VerticalLayoutSplitter>()
             .Set("_firstChild", stage)
             .Set("_secondChild", TimelinePanel)
@@ -124,6 +123,7 @@ public static partial class MainScene
         FeedPanel = MainScene.Stretch(Panel("Camera Feeds", views), 0.7f, 0, 1, 1);
         Viewport.gameObject.AddComponent<LayoutElement>().flexibleWidth = 70;
         FeedPanel.gameObject.AddComponent<LayoutElement>().flexibleWidth = 30;
+        views.gameObject.AddComponent<HorizontalLayoutGroup>();
         var resizer = Viewport.gameObject.AddComponent<ViewportResolutionResizer>();
         resizer.Camera = MainCamera;
         resizer.Viewport = Viewport;
@@ -217,10 +217,7 @@ file static class ViewScene
     public static ViewportController.ViewportShortcut Layout(string name, KeyCode key, RectTransform bar, int index, params GameObject[] items)
     {
         var button = TabButton(name, bar, index);
-        var dimmer = button.gameObject.AddComponent<InactiveButtonUI>();
-        dimmer.DisabledColor = Color.gray;
-        dimmer.Images = new[] { button.GetComponent<Image>() };
-        dimmer.Texts = button.GetComponentsInChildren<Text>();
+        MainScene.Dim(button);
         return new ViewportController.ViewportShortcut { KeyCodes = new[] { key }, IsAlt = true, ViewportItems = items, Buttons = new[] { button } };
     }
 

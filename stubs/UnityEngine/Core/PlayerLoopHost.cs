@@ -59,7 +59,8 @@ namespace UnityEngine
 
         // ---- frames ----
 
-        // Runs one frame: queued work, Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, deferred Destroy.
+        // Runs one frame: queued work, Start, Update, Invoke, coroutines, LateUpdate, layout, cameras' image effects,
+        // end-of-frame coroutines, deferred Destroy.
         public static void Step()
         {
             EnsureContext();
@@ -70,6 +71,8 @@ namespace UnityEngine
             RunInvokes();
             TickCoroutines(false);
             ForEachUpdating("LateUpdate");
+            RebuildLayouts();
+            RenderCameras();
             s_InEndOfFrame = true;
             try
             {
@@ -250,14 +253,14 @@ namespace UnityEngine
             typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(object),
         };
 
-        // A message method (no parameters, any visibility, the most derived declaration).
-        internal static MethodInfo FindMessage(Type type, string name)
+        // A message method (no parameters unless given, any visibility, the most derived declaration).
+        internal static MethodInfo FindMessage(Type type, string name, params Type[] parameters)
         {
             return s_Methods.GetOrAdd((type, name), key =>
             {
                 for (var t = key.Item1; t != null && !s_MessageRoots.Contains(t); t = t.BaseType)
                 {
-                    var m = t.GetMethod(key.Item2, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    var m = t.GetMethod(key.Item2, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                     if (m != null)
                     {
                         return m;
@@ -290,11 +293,11 @@ namespace UnityEngine
             }
         }
 
-        static void Call(Object target, MethodInfo m)
+        static void Call(Object target, MethodInfo m, params object[] args)
         {
             try
             {
-                var result = m.Invoke(target, null);
+                var result = m.Invoke(target, args);
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                 {
                     mb.StartCoroutine(routine);
@@ -363,6 +366,43 @@ namespace UnityEngine
                         Call(c, m);
                     }
                 }
+            }
+        }
+
+        // The engine's layout rebuild after LateUpdate: each active and enabled horizontal or vertical group lays out its children.
+        static void RebuildLayouts()
+        {
+            foreach (var group in Object.FindAll<UI.HorizontalOrVerticalLayoutGroup>(false))
+            {
+                if (group.m_On)
+                {
+                    group.SetLayout();
+                }
+            }
+        }
+
+        // Cameras render after the layout. The renderer draws nothing, so a camera's image is what its target texture
+        // already holds (none for the screen); each enabled behaviour on an enabled camera that declares OnRenderImage
+        // gets that image in a temporary texture and the target (null for the screen), as the engine's image effects do.
+        static void RenderCameras()
+        {
+            foreach (var camera in Object.FindAll<Camera>(false))
+            {
+                if (!camera.m_On)
+                {
+                    continue;
+                }
+                var image = RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight, 24);
+                Graphics.Blit(camera.targetTexture, image);
+                foreach (var c in camera.gameObject.m_Components.ToArray())
+                {
+                    var m = FindMessage(c.GetType(), "OnRenderImage", typeof(RenderTexture), typeof(RenderTexture));
+                    if (m != null && c.m_On)
+                    {
+                        Call(c, m, image, camera.targetTexture);
+                    }
+                }
+                RenderTexture.ReleaseTemporary(image);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI): graphics and layout components as plain state, nothing is drawn or laid out; only the members the project calls.
+// Stand-in for the Unity engine (UnityEngine.UI): graphics and layout components as plain state, nothing is drawn; horizontal and vertical layout groups size their children by flexible sizes; only the members the project calls.
 using System;
 using UnityEngine.EventSystems;
 
@@ -75,7 +75,44 @@ namespace UnityEngine.UI
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
+
+        // The plain pass of the engine's layout rebuild, which the player loop runs after LateUpdate: the active
+        // children with a LayoutElement share the group's width (or height) by their flexible sizes, side by side
+        // from the left (or down from the top); other children keep the positions and sizes they were given.
+        internal void SetLayout()
+        {
+            int axis = this is VerticalLayoutGroup ? 1 : 0;
+            float sum = 0f, start = 0f;
+            foreach (Transform child in transform)
+            {
+                sum += Flexible(child, axis) ?? 0f;
+            }
+            foreach (Transform child in transform)
+            {
+                if (child is RectTransform rect && Flexible(child, axis) is float flexible)
+                {
+                    float share = sum > 0f ? flexible / sum : 0f;
+                    Vector2 min = rect.anchorMin, max = rect.anchorMax, size = rect.sizeDelta, position = rect.anchoredPosition;
+                    min[axis] = axis == 0 ? start : 1f - start - share;
+                    max[axis] = min[axis] + share;
+                    size[axis] = position[axis] = 0f;
+                    rect.anchorMin = min;
+                    rect.anchorMax = max;
+                    rect.sizeDelta = size;
+                    rect.anchoredPosition = position;
+                    start += share;
+                }
+            }
+        }
+
+        static float? Flexible(Transform child, int axis)
+        {
+            var element = child.GetComponent<LayoutElement>();
+            return child.gameObject.activeSelf && element != null ? Mathf.Max(0f, axis == 0 ? element.flexibleWidth : element.flexibleHeight) : null;
+        }
     }
+
+    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
@@ -100,7 +137,7 @@ namespace UnityEngine.UI
 
     public static partial class LayoutRebuilder
     {
-        // Layout is not computed, so there is nothing to rebuild.
+        // Groups lay their children out each frame (the player loop's pass), so nothing is rebuilt out of turn.
         public static void MarkLayoutForRebuild(RectTransform rect) { }
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
