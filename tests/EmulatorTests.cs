@@ -139,4 +139,24 @@ public class EmulatorTests : IDisposable
         StepUntil(() => MainScene.Skeletons.Persons.Single().LastSkeleton.skeletonReply.EntityDisplayName == "Anna");
         NoErrors();
     }
+
+    [Fact]
+    public void RegistrationStartsAndStopsOnTheEmulator()
+    {
+        PlayAndRunEmulator();
+        var identification = MainScene.Identification;
+        var toggle = identification.ToggleRegistrationButton.GetComponentInChildren<Text>();
+        StepUntil(() => identification.IsIdentificationServiceAvailable);
+
+        foreach (var (action, registering) in new[] { ("Start", true), ("Stop", false) })
+        {
+            identification.IdentificationMenuItemButton.onClick.Invoke();
+            StepUntil(() => toggle.text == action + " Registration");
+            identification.ToggleRegistrationButton.onClick.Invoke();
+            StepUntil(() => MainScene.MessageBoxView.gameObject.activeInHierarchy);
+            Confirm(action + " Entity Registration");
+            StepUntil(() => identification.EntityRegistrationIndicator.activeSelf == registering);
+        }
+        NoErrors();
+    }
 }

@@ -116,6 +116,19 @@ public class TrackingTests : IDisposable
         MediaHost.SetMousePosition(corners[0] + MainScene.MainCamera.WorldToScreenPoint(world));
     }
 
+    // A right click on the person's body opens the character menu.
+    static void RightClick(Person person)
+    {
+        MouseOnViewport(Bone(person, HumanBodyBones.Hips).position + new Vector3(0, 0.3f, 0));
+        MediaHost.SetMouseButton(1, true);
+        World.Step();
+        MediaHost.SetMouseButton(1, false);
+        World.Step();
+        Assert.True(MainScene.CharacterMenu.ContextMenu.gameObject.activeSelf);
+    }
+
+    static Button Item(string name) => MainScene.CharacterMenu.ContextMenu.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<Text>().text == name);
+
     // The mouse over a world point as the viewport camera's pixels, which the capture volume box reads.
     static void MouseOnCamera(Vector3 world) => MediaHost.SetMousePosition(MainScene.MainCamera.WorldToScreenPoint(world));
 
@@ -430,17 +443,6 @@ public class TrackingTests : IDisposable
         World.Step();
         var menu = MainScene.CharacterMenu;
 
-        void RightClick(Person person)
-        {
-            MouseOnViewport(Bone(person, HumanBodyBones.Hips).position + new Vector3(0, 0.3f, 0));
-            MediaHost.SetMouseButton(1, true);
-            World.Step();
-            MediaHost.SetMouseButton(1, false);
-            World.Step();
-            Assert.True(menu.ContextMenu.gameObject.activeSelf);
-        }
-        Button Item(string name) => menu.ContextMenu.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<Text>().text == name);
-
         RightClick(Person("P1"));
         Assert.Equal("Rename Entity: 7-Ann", menu.RenameEntityDisplayNameButton.GetComponentInChildren<Text>().text);
         // No identification service is registered, so the entity can't be renamed or forgotten here.
@@ -462,6 +464,27 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
+    // J26: a lost person (negative entity id) gets the character for itself only.
+    [Fact]
+    public void ALostPersonsCharacterIsNotSavedForEveryLostPerson()
+    {
+        Build();
+        Frame(Reply("P1", 0, Vector3.zero, entityId: "-1"));
+        World.Step();
+        RightClick(Person("P1"));
+        Assert.Equal("Not Detected", MainScene.CharacterMenu.DeleteEntityButton.GetComponentInChildren<Text>().text);
+        Item("IK Mannequin").onClick.Invoke();
+        Assert.StartsWith("IK Mannequin", Person("P1").Model.name);
+
+        // After a restart, another lost person keeps the first character.
+        World.Reset();
+        MainScene.Build(new string[0]);
+        World.Step(3);
+        Frame(Reply("P2", 0, Vector3.zero, entityId: "-1"));
+        Assert.StartsWith("Mannequin", Person("P2").Model.name);
+        Takes.NoErrors();
+    }
+
     // J27
     [Fact]
     public void LabelsShowEachPersonsIdsAndCharacterAboveItsHead()
@@ -478,11 +501,45 @@ public class TrackingTests : IDisposable
         Assert.Contains("A-Pose", label.Text);
         Assert.Contains(">7: Ann - Robot<", label.Text);
         Assert.Contains(">came...0042<", label.Text);
-        Assert.Contains(MainScene.Viewport.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.text == label.Text);
+        Assert.Contains(labels.Container.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.text == label.Text);
 
         Consumer.ResetCharacters();
         World.Step(2);
         Assert.Empty(labels.GetComponentsInChildren<ProjectedLabel>());
+        Takes.NoErrors();
+    }
+
+    // J27, J29: the labels are drawn by the main camera where it draws the points they are over.
+    [Fact]
+    public void LabelsSitOverTheirPersonsAsTheViewportShowsThem()
+    {
+        Build();
+        Consumer.ShowVisualization = true;
+        Frame(Reply("P1", 0, new Vector3(1.6f, 0, 0)), Reply("P2", 0, new Vector3(-1.8f, 0, 0)));
+        World.Step(2);
+
+        // The pixel of the main camera's image, which the viewport shows, where a world point is drawn.
+        var camera = MainScene.MainCamera;
+        Vector3 Pixel(Vector3 world) => (Vector2)camera.WorldToScreenPoint(world);
+        void Over(Vector3 world, ProjectedLabel label)
+        {
+            var shown = (TMPro.TextMeshProUGUI)typeof(ProjectedLabel).GetField("_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(label);
+            var canvas = shown.GetComponentInParent<Canvas>();
+            Assert.Equal((RenderMode.ScreenSpaceCamera, camera), (canvas.renderMode, canvas.worldCamera));
+            Near(Pixel(world), Pixel(shown.transform.position), 0.5f);
+        }
+        var labels = Object.FindObjectOfType<CharacterLabelController>().GetComponentsInChildren<ProjectedLabel>();
+        var overlays = Object.FindObjectOfType<PersonVisController>().GetComponentsInChildren<PersonVis>();
+        Assert.Equal((2, 2), (labels.Length, overlays.Length));
+        foreach (var label in labels)
+        {
+            Over(Person(label.name).HeadPosition + 0.2f * Vector3.up, label);
+        }
+        foreach (var vis in overlays)
+        {
+            Over(vis.HipsLine.Lines[0], vis.HipsLabel);
+            Over(vis.ShouldersLine.Lines[0], vis.ShouldersLabel);
+        }
         Takes.NoErrors();
     }
 
@@ -513,6 +570,45 @@ public class TrackingTests : IDisposable
         Consumer.ResetCharacters();
         World.Step();
         Assert.Empty(overlays.GetComponentsInChildren<PersonVis>(true));
+        Takes.NoErrors();
+    }
+
+    // J29: the yaw of the hips and shoulders over the feet.
+    [Fact]
+    public void OverlaysReadTheHipsAndShouldersYawOverTheFeet()
+    {
+        Build();
+        Consumer.ShowVisualization = true;
+        var turned = Reply("P2", 0, Vector3.zero);
+        foreach (var (keypoint, yaw) in new[] { (9, 20f), (12, 20f), (2, 35f), (5, 35f) })
+        {
+            turned.Positions[keypoint] = (Quaternion.Euler(0, yaw, 0) * turned.Positions[keypoint].ToUnity()).ToCore();
+        }
+        Frame(Reply("P1", 0, new Vector3(1.5f, 0, 0)), turned);
+        World.Step(2);
+
+        string Yaw(string id)
+        {
+            var vis = Object.FindObjectOfType<PersonVisController>().GetComponentsInChildren<PersonVis>().Single(v => v.Animator == Person(id).Character.Animator);
+            return vis.HipsLabel.Text + " / " + vis.ShouldersLabel.Text;
+        }
+        Assert.Equal("0° / 0°", Yaw("P1"));
+        Assert.Equal("20° / 35°", Yaw("P2"));
+        Takes.NoErrors();
+    }
+
+    // J29: the overlays' options are set on the property grid.
+    [Fact]
+    public void TheOverlaysOptionsAreSetOnThePropertyGrid()
+    {
+        Build();
+        World.Step();
+        var overlays = Object.FindObjectOfType<PersonVisController>();
+        var sticky = MainScene.PropertyGrid.PropertyUIByItemPropertyName[Tuple.Create((object)overlays, "StickyFeet")].InputField.GetComponent<Toggle>();
+        Assert.False(overlays.StickyFeet);
+
+        UnityEngine.EventSystems.ExecuteEvents.Execute(sticky.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Assert.True(overlays.StickyFeet);
         Takes.NoErrors();
     }
 

@@ -124,9 +124,9 @@ public class CharacterSelectContextMenuController : ContextMenuController
         }
 
         var skeleton = _selectedPerson.LastSkeleton?.skeletonReply;
-        // An unidentified person cannot be remembered, so the override applies only to this person
-        // and is not saved.
-        if (string.IsNullOrEmpty(skeleton?.EntityId))
+        // An unidentified person (no entity id, or a negative one) cannot be remembered, so the
+        // override applies only to this person and is not saved.
+        if (string.IsNullOrEmpty(skeleton?.EntityId) || int.TryParse(skeleton.EntityId, out var entityIdNumber) && entityIdNumber < 0)
         {
             Singleton<SkeletonConsumer>.Instance.OverrideCharacter(_selectedPerson, characterPrefabName);
         }

@@ -18,7 +18,7 @@ public class PersonVis : MonoBehaviour {
     public float ShouldersLineScale = 1.2f;
 
     /// <summary>
-    /// Places the ground marker at floor height midway between the ankles, oriented so its forward
+    /// Places the ground marker at floor height midway between the ankles, oriented so its right
     /// axis runs from the left ankle to the right ankle.
     /// </summary>
     public void UpdateGround() {

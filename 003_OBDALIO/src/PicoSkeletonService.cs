@@ -24,7 +24,7 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   private CancellationTokenSource _cts = new CancellationTokenSource();
   private class EntityRegistrationInfo
   {
-    public EntityDetectionState State = EntityDetectionState.Initialized;
+    public EntityDetectionState State = EntityDetectionState.Idle;
     public Dictionary<string, EntityMessage> _entityById = new Dictionary<string, EntityMessage>();
   }
   /// <summary>

@@ -31,7 +31,11 @@ public static partial class MainScene
         tracking.SetActive(false);
         var prefabs = new GameObject("Tracking Prefabs");
         prefabs.SetActive(false);
-        var labels = MainScene.Stretch(Panel("Person Labels", Viewport.transform), 0, 0, 1, 1);
+        // The labels' own canvas, drawn by the main camera into the viewport's texture, as the labels project through it.
+        var labels = new GameObject("Person Labels").AddComponent<RectTransform>();
+        var labelsCanvas = labels.gameObject.AddComponent<Canvas>();
+        labelsCanvas.renderMode = RenderMode.ScreenSpaceCamera;
+        labelsCanvas.worldCamera = MainCamera;
 
         Characters = new[]
         {
@@ -66,6 +70,7 @@ public static partial class MainScene
         overlays.Prefab = TrackingScene.PersonVis(prefabs.transform);
         overlays.Camera = MainCamera;
         overlays.LabelsContainer = labels;
+        PropertyGrid.Components = PropertyGrid.Components.Append(overlays).ToArray();
 
         var personLabels = TrackingScene.Child("Person Label Anchors", tracking.transform).AddComponent<CharacterLabelController>();
         personLabels.Camera = MainCamera;

@@ -5,12 +5,12 @@ namespace OBDALIO.Unity.SDK
     public static class Utils
     {
         /// <summary>
-        /// The rotation whose local z axis points along forward and whose y axis is as close to up
-        /// as the forward axis allows.
+        /// The rotation whose local x and y axes point along x and y. y is kept exactly and x is made
+        /// perpendicular to it; z follows from the two (x cross y).
         /// </summary>
-        public static Quaternion CreateRotation(Vector3 forward, Vector3 up)
+        public static Quaternion CreateRotation(Vector3 x, Vector3 y)
         {
-            return Quaternion.LookRotation(forward, up);
+            return Quaternion.LookRotation(Vector3.Cross(x, y), y);
         }
 
         /// <summary>
