@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using OBDALIO.Biomech;
 using UnityEngine;
@@ -82,6 +83,57 @@ public class BiomechanicsTests
         Assert.False(angles.RightShoulder.AbductionValid.Valid);
         Assert.Null(angles.RightKnee.Notes);
         Assert.Equal(0f, angles.RightElbow.FlexionDeg);
+    }
+
+    // Issue 16.2: a person facing +z with the right arm and thigh forward, the left arm 45 degrees back and
+    // down and the feet straight reads flexion forward, extension back and no foot progression, and draws the
+    // flexion arc forward; then with both upper arms out 20 degrees and the forearms forward, both shoulders
+    // name their twist alike.
+    [Fact]
+    public void FlexionIsForwardAndMirroredArmsTwistAlike()
+    {
+        World.Reset();
+        var pose = Pose();
+        pose[HumanBodyBones.RightLowerArm] = new Vector3(0.2f, 1.45f, 0.3f);
+        pose[HumanBodyBones.RightHand] = new Vector3(0.2f, 1.45f, 0.6f);
+        pose[HumanBodyBones.LeftLowerArm] = new Vector3(-0.2f, 1.2379f, -0.2121f);
+        pose[HumanBodyBones.LeftHand] = new Vector3(-0.2f, 1.0257f, -0.4243f);
+        pose[HumanBodyBones.RightLowerLeg] = new Vector3(0.1f, 0.95f, 0.45f);
+        pose[HumanBodyBones.RightFoot] = new Vector3(0.1f, 0.5f, 0.45f);
+        pose[HumanBodyBones.RightToes] = new Vector3(0.1f, 0.45f, 0.6f);
+        pose[HumanBodyBones.LeftToes] = new Vector3(-0.1f, 0f, 0.15f);
+        var character = Character(pose);
+        var prototype = character.AddComponent<RightShoulderBiomechanicsFromAnimator>();
+        var visualizer = character.AddComponent<BiomechVisualizer>();
+        var draw = new GameObject("Draw").AddComponent<RuntimeDrawManager>();
+        visualizer.runtimeDrawManager = draw;
+        visualizer.rightShoulder.showFlexion = visualizer.rightShoulder.showValidityBadges = true;
+        visualizer.leftShoulder.showValidityBadges = visualizer.rightHip.showValidityBadges = true;
+        World.Step();
+
+        var labels = draw.GetComponentsInChildren<TextMesh>().Select(t => t.text).ToList();
+        Assert.Contains("R-SH Flex:90", labels);
+        Assert.Contains("L-SH Ext:45", labels);
+        Assert.Contains("R-HIP Flex:90", labels);
+        Assert.Equal(90f, prototype.FlexionDeg, 1);
+        Assert.Equal(0f, visualizer.currentAngles.RightAnkle.FootProgressionDeg, 1);
+        Assert.Equal(0f, visualizer.currentAngles.LeftAnkle.FootProgressionDeg, 1);
+        var arcs = new List<ArcSpec>();
+        new SegmentFrameBuilder(new NumericsSettings()).TryBuild(new PoseSnapshot(pose), out var frames);
+        var context = new DrawerContext { Estimator = new AnimatorBoneEstimator(visualizer.animator), Frames = frames, Angles = visualizer.currentAngles, Num = new NumericsSettings(), Palette = visualizer.palette, GlobalRadiusScale = 1 };
+        ShoulderDrawer.Build(context, BodySide.Right, visualizer.rightShoulder, arcs, new List<LabelSpec>());
+        Assert.True((Quaternion.AngleAxis(arcs[0].sweepDegrees, arcs[0].planeNormal) * arcs[0].startDirection - Vector3.forward).magnitude < 0.01f);
+
+        var outward = new Vector3(0.1026f, -0.2819f, 0f);
+        Bone(character, HumanBodyBones.RightLowerArm, new Vector3(0.2f, 1.45f, 0f) + outward);
+        Bone(character, HumanBodyBones.RightHand, new Vector3(0.2f, 1.45f, 0.3f) + outward);
+        Bone(character, HumanBodyBones.LeftLowerArm, new Vector3(-0.2f - outward.x, 1.45f + outward.y, 0f));
+        Bone(character, HumanBodyBones.LeftHand, new Vector3(-0.2f - outward.x, 1.45f + outward.y, 0.3f));
+        World.Step();
+
+        labels = draw.GetComponentsInChildren<TextMesh>().Select(t => t.text).ToList();
+        Assert.Contains("R-SH Abd:20 IR:90", labels);
+        Assert.Contains("L-SH Abd:20 IR:90", labels);
     }
 
     // Bone lengths from the character's rest pose, as FabrikComponent measures them.

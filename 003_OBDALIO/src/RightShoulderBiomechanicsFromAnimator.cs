@@ -23,7 +23,7 @@ using UnityEngine;
 public class RightShoulderBiomechanicsFromAnimator : MonoBehaviour
 {
     [Header("Primary (continuous)")]
-    [Tooltip("Abduction measured in the coronal plane, by rotating from ARM-DOWN around the trunk FORWARD axis (negative sign), 0..360°. 0 = arm down; 90 = right T-pose; 180 = arm up; 190 = arm up & slightly to the RIGHT; 270 = left T-pose.")]
+    [Tooltip("Abduction measured in the coronal plane, by rotating from ARM-DOWN around the trunk FORWARD axis, 0..360°. 0 = arm down; 90 = right T-pose; 180 = arm up; 190 = arm up & slightly to the RIGHT; 270 = left T-pose.")]
     public float Abduction0To360Deg;
 
     [Header("Six Biomechanics Angles (positive-only pairs)")]
@@ -141,7 +141,7 @@ public class RightShoulderBiomechanicsFromAnimator : MonoBehaviour
         abductionDeg = Mathf.Max(0f, abdSigned);
         adductionDeg = Mathf.Max(0f, -abdSigned);
 
-        // --- 3) Continuous 0..360 abduction, measured from DOWN around FWD (negative sign) ---
+        // --- 3) Continuous 0..360 abduction, measured from DOWN around FWD ---
         Vector3 downRef = -upT;                                   // 0 when humerus is here
         // Removes the forward component so only the right–up part of the humerus is measured.
         Vector3 h_u_h = h_u - zf * fwdT;                          // project onto right–up
@@ -151,9 +151,9 @@ public class RightShoulderBiomechanicsFromAnimator : MonoBehaviour
         if (h_u_h.sqrMagnitude > EPS)
         {
             h_u_h.Normalize();
-            // The axis is -fwdT, so swinging from down toward rightT is positive. A right T-pose
+            // The axis is fwdT, so swinging from down toward rightT is positive. A right T-pose
             // gives +90, arm up gives ±180, and a left T-pose gives -90.
-            float delta = Vector3.SignedAngle(downRef, h_u_h, -fwdT); // negative sign
+            float delta = Vector3.SignedAngle(downRef, h_u_h, fwdT);
             // Wraps negative angles into 0..360, so -90 (left T-pose) becomes 270.
             if (delta < 0f) delta += 360f;
             abd0to360 = delta;
@@ -205,13 +205,13 @@ public class RightShoulderBiomechanicsFromAnimator : MonoBehaviour
         upBT.Normalize();
         rightBT.Normalize();
 
-        // Forward = cross(Up, Right)
-        Vector3 fwd = Vector3.Cross(upBT, rightBT);
+        // Forward = cross(Right, Up) in the engine's left-handed axes
+        Vector3 fwd = Vector3.Cross(rightBT, upBT);
         if (fwd.sqrMagnitude < EPS) return false;
         fwd.Normalize();
         // Right is rebuilt from fwd and up, so the three axes are orthonormal while up stays
         // exactly hips-to-neck.
-        rightBT = Vector3.Cross(fwd, upBT).normalized;
+        rightBT = Vector3.Cross(upBT, fwd).normalized;
 
         upT    = upBT;
         rightT = rightBT;

@@ -16,8 +16,8 @@ namespace OBDALIO.Biomech
         {
             var th = ctx.Frames.Thorax;
             var upThorax = th.Y;   // cranial
-            var anterior = th.X;  // forward
-            var medial = th.Z;
+            var anterior = -th.X;  // turns down toward forward
+            var medial = -th.Z;
             var sh = side == BodySide.Right ? ctx.Angles.RightShoulder : ctx.Angles.LeftShoulder;
             var shoulder = side == BodySide.Right ? HumanBodyBones.RightUpperArm : HumanBodyBones.LeftUpperArm;
             if (!ctx.Estimator.TryGetPosition(shoulder, out var origin)) return;
@@ -161,8 +161,8 @@ namespace OBDALIO.Biomech
         {
             var pv = ctx.Frames.Pelvis;
             var up = pv.Y;
-            var anterior = pv.X;
-            var medial = pv.Z;
+            var anterior = -pv.X;
+            var medial = -pv.Z;
             var hip = side == BodySide.Right ? ctx.Angles.RightHip : ctx.Angles.LeftHip;
             var upleg = side == BodySide.Right ? HumanBodyBones.RightUpperLeg : HumanBodyBones.LeftUpperLeg;
             if (!ctx.Estimator.TryGetPosition(upleg, out var origin)) return;

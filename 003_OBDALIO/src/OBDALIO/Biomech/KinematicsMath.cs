@@ -17,7 +17,8 @@ namespace OBDALIO.Biomech
 
         /// <summary>
         /// Gram-Schmidt: a becomes Y, b becomes X after removing its part along a, and c is always
-        /// recomputed as a cross b.
+        /// recomputed as b cross a, which in the engine's left-handed axes points forward when Y is up
+        /// and X is right.
         /// </summary>
         public static bool Orthonormalize(Vector3 origin, ref Vector3 a, ref Vector3 b, ref Vector3 c, float eps, out OBDALIO.Biomech.Frame frame)
         {
@@ -25,7 +26,7 @@ namespace OBDALIO.Biomech
             if (!SafeNormalize(ref a, eps)) return false;
             b = b - Vector3.Dot(b, a) * a;
             if (!SafeNormalize(ref b, eps)) return false;
-            c = Vector3.Cross(a, b);
+            c = Vector3.Cross(b, a);
             if (!SafeNormalize(ref c, eps)) return false;
 
             frame = new OBDALIO.Biomech.Frame { Origin = origin, X = b, Y = a, Z = c };

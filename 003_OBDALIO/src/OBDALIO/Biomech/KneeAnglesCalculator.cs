@@ -64,15 +64,15 @@ namespace OBDALIO.Biomech
 
             var pel = frames.Pelvis;
             Vector3 mPelvY = pel.Y;
-            Vector3 mPelvZ = pel.Z;
+            Vector3 mPelvZ = -pel.Z;
 
             // The hinge axis is built from the thigh and the pelvis Y axis, so it cannot be
             // normalized when the thigh lies along pelvis Y.
             Vector3 hingeAxis = Vector3.Cross(u, mPelvY);
             if (KinematicsMath.SafeNormalize(ref hingeAxis, _num.Eps))
             {
-                // Pelvis Z and the shank are both projected onto the plane normal to the thigh
-                // before they are compared.
+                // Backward pelvis Z and the shank are both projected onto the plane normal to the
+                // thigh before they are compared.
                 Vector3 uProj = mPelvZ - Vector3.Dot(mPelvZ, u) * u;
                 Vector3 vProj = v - Vector3.Dot(v, u) * u;
                 if (KinematicsMath.SafeNormalize(ref uProj, _num.Eps) && KinematicsMath.SafeNormalize(ref vProj, _num.Eps))

@@ -93,7 +93,7 @@ namespace OBDALIO.Biomech
             // direction.
             outg.Abduction0to360Deg = float.NaN;
             {
-                Vector3 barA = sign > 0 ? -zT : zT;
+                Vector3 barA = sign > 0 ? zT : -zT;
                 Vector3 barD = -yT;
 
                 // Removes the Z part of the arm direction, leaving only the part that lies in the
@@ -122,8 +122,8 @@ namespace OBDALIO.Biomech
             if (ok0 && ok1)
             {
                 // Compares the plane through the trunk and arm with the plane through the arm and
-                // forearm, measured around the upper arm.
-                float tau = Vector3.SignedAngle(n0, n1, uHat);
+                // forearm, measured around the upper arm and mirrored for the left arm.
+                float tau = sign * Vector3.SignedAngle(n0, n1, uHat);
                 tau = KinematicsMath.DeadBand(tau, _num.DeadBandDeg);
 
                 outg.ExternalRotationDeg = Mathf.Max(0f, tau);
