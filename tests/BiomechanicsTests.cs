@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using OBDALIO.Biomech;
 using UnityEngine;
 using Xunit;
@@ -216,8 +215,6 @@ public class BiomechanicsTests
         var character = Character(pose);
         var extract = character.AddComponent<ShoulderBiomechanicsAutoExtract>();
         extract._animator = character.AddComponent<Animator>();
-        // The editor sends OnValidate when the animator is assigned; the component sets itself up only there.
-        typeof(ShoulderBiomechanicsAutoExtract).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(extract, null);
 
         World.Step();
 

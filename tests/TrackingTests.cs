@@ -646,6 +646,27 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
+    // J37: each person's character carries the single-joint angle prototypes, and a person tracked with its
+    // arms out 40 degrees gives their angles on it.
+    [Fact]
+    public void TrackedPersonsCharacterGivesThePrototypesAngles()
+    {
+        Build();
+        Frame(Reply("P1", 0, Vector3.zero, armAngle: 40));
+        World.Step(2);
+
+        var shoulder = Person("P1").Model.GetComponent<RightShoulderBiomechanicsFromAnimator>();
+        Assert.True(shoulder.IsGeometryValid);
+        Assert.Equal(40f, shoulder.AbductionDeg, 1);
+        Assert.Equal(40f, shoulder.Abduction0To360Deg, 1);
+        var extract = Person("P1").Model.GetComponent<ShoulderBiomechanicsAutoExtract>();
+        Assert.True(extract.IsBoneAssigned);
+        Assert.Equal(-40f, extract.RightShoulderAngles.AbductionAdduction, 1);
+        Assert.Equal(40f, extract.LeftShoulderAngles.AbductionAdduction, 1);
+        Assert.Equal(0f, extract.RightHipAngles.FlexionExtension, 1);
+        Takes.NoErrors();
+    }
+
     // J18
     [Fact]
     public void CaptureVolumeFacesResizeTheBoundsUndoably()

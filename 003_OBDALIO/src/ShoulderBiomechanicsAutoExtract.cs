@@ -135,8 +135,8 @@ public class ShoulderBiomechanicsAutoExtract : MonoBehaviour
 
     void InitPlanes()
     {
-        // Planes come from the pose in the editor at validation time; later pose changes use these
-        // stored planes until OnValidate runs again.
+        // Planes come from the pose at validation time in the editor or at start in play; later pose
+        // changes use these stored planes until OnValidate runs again.
         TorsoPlanes = AnatomicalPlanes.FromTransform(_torsoBone);
         HipPlanes = AnatomicalPlanes.FromTransform(_hips);
     }
@@ -148,6 +148,11 @@ public class ShoulderBiomechanicsAutoExtract : MonoBehaviour
     }
     
     void OnValidate()
+    {
+        Initialize();
+    }
+
+    void Start()
     {
         Initialize();
     }

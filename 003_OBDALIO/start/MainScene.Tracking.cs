@@ -286,7 +286,7 @@ file static class TrackingScene
         return root.AddComponent<Animator>();
     }
 
-    // A character placeholder: a humanoid with a body a click can hit.
+    // A character placeholder: a humanoid with a body a click can hit and the single-joint angle prototypes.
     public static AR51Character Character(string name, Transform parent)
     {
         var animator = Humanoid(name, parent);
@@ -296,6 +296,8 @@ file static class TrackingScene
         body.height = 1.2f;
         var character = animator.gameObject.AddComponent<AR51Character>();
         character.Animator = animator;
+        animator.gameObject.AddComponent<RightShoulderBiomechanicsFromAnimator>();
+        animator.gameObject.AddComponent<ShoulderBiomechanicsAutoExtract>()._animator = animator;
         return character;
     }
 
