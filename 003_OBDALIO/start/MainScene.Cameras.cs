@@ -50,25 +50,25 @@ public static partial class MainScene
         AutoTune = BuildAutoTune(ui);
 
         // The heatmap of the cameras' coverage, a floor plate that fits itself to the cameras.
-        var heatmap = CameraScene.Child("Camera Heatmap", root.transform);
+        var heatmap = MainScene.Child("Camera Heatmap", root.transform);
         heatmap.AddComponent<MeshFilter>();
         heatmap.AddComponent<MeshRenderer>().sharedMaterial = CameraScene.Material("OBDALIO/CameraHeatmap");
         Heatmap = heatmap.AddComponent<CameraHeatmap>();
         Heatmap.CameraVisulizationContorller = Cameras;
         Heatmap.Cameras = new Camera[0];
 
-        CameraRig = CameraScene.Child("Camera Rig Tracking", root.transform).AddComponent<CameraRigTracking>();
+        CameraRig = MainScene.Child("Camera Rig Tracking", root.transform).AddComponent<CameraRigTracking>();
         CameraRig.ViewportCamera = MainCamera;
         CameraRig.FeedView = Object.Instantiate(Cameras.CameraFeedImagePrefab, Viewport.transform);
         CameraRig.FeedView.name = "Camera Rig Feed";
         CameraRig.FeedView.gameObject.SetActive(false);
 
-        Pose2D = CameraScene.Child("Pose 2D", root.transform).AddComponent<Pose2DVisualizationController>();
+        Pose2D = MainScene.Child("Pose 2D", root.transform).AddComponent<Pose2DVisualizationController>();
         Pose2D.CameraVisulizationContorller = Cameras;
         Pose2D.ViewportRect = Viewport.rectTransform;
         Pose2D.ViewportCamera = MainCamera;
 
-        MarkerRays = CameraScene.Child("Marker Rays", root.transform).AddComponent<MarkerVisualizationController>();
+        MarkerRays = MainScene.Child("Marker Rays", root.transform).AddComponent<MarkerVisualizationController>();
         MarkerRays.CameraVisulizationContorller = Cameras;
         MarkerRays.ViewportCamera = MainCamera;
         MarkerRays.Viewport = Viewport.rectTransform;
@@ -77,7 +77,7 @@ public static partial class MainScene
         root.AddComponent<VideoCameraProvider>().Set("_cameraVisualizationController", Cameras);
 
         // While a server's camera plays a video file, the transport and the timeline drive that video.
-        VideoPlayback = CameraScene.Child("Video Playback", root.transform).AddComponent<VideoPlaybackController>();
+        VideoPlayback = MainScene.Child("Video Playback", root.transform).AddComponent<VideoPlaybackController>();
         VideoPlayback.PlaybackController = Playback;
         VideoPlayback.CameraVisulizationContorller = Cameras;
         VideoPlayback.VideoPlaybackIndicator = Ui<Image>("Video Playback", Playback.transform).gameObject;
@@ -166,7 +166,7 @@ public static partial class MainScene
         autoTune.AutoTuneProgressViewContainer = Panel("Services", panel);
         autoTune.AutoTuneProgressViewContainer.gameObject.AddComponent<VerticalLayoutGroup>();
 
-        var prefab = CameraScene.Prefab("Auto Tune Progress");
+        var prefab = MainScene.Prefab("Auto Tune Progress");
         var view = prefab.gameObject.AddComponent<CameraAutoTuneProgressView>();
         view.NameText = Ui<Text>("Name", prefab);
         view.MessageText = Ui<Text>("Message", prefab);
@@ -193,7 +193,7 @@ public static partial class MainScene
         controller.LookThroughContainer.gameObject.AddComponent<VerticalLayoutGroup>();
         // The list of cameras opens when the pointer enters the Look Through item.
         controller.LookThroughButton.gameObject.AddComponent<EventTrigger>().AddTriggerEntry(EventTriggerType.PointerEnter, e => controller.LookThroughContainer.gameObject.SetActive(true));
-        controller.LookThroughButtonPrefab = CameraScene.Button("Look Through Camera", CameraScene.Prefab("Look Through Camera Item"));
+        controller.LookThroughButtonPrefab = CameraScene.Button("Look Through Camera", MainScene.Prefab("Look Through Camera Item"));
         controller.ToggleIsVideoRecordingEnabledButton = CameraScene.Button("Exclude from Recording", list);
         controller.IncludeAllButton = CameraScene.Button("Include All", list);
         controller.ExcludeAllButton = CameraScene.Button("Exclude All", list);
@@ -220,7 +220,7 @@ public static partial class MainScene
         calibration.StartDeviceCalibrationContainer.gameObject.AddComponent<VerticalLayoutGroup>();
         calibration.StopDeviceCalibrationButton = CameraScene.Button("Stop Device Calibration", menu);
         Dim(calibration.GetCaptureBoundsButton, calibration.SetCaptureBoundsButton, calibration.ToggleCameraCalibrationButton, calibration.StopDeviceCalibrationButton);
-        calibration.DeviceIdPrefab = CameraScene.Button("Device", CameraScene.Prefab("Device Item"));
+        calibration.DeviceIdPrefab = CameraScene.Button("Device", MainScene.Prefab("Device Item"));
         return calibration;
     }
 
@@ -228,7 +228,7 @@ public static partial class MainScene
     static CalibrationVisualizationController BuildCalibrationProgress(Transform root, RectTransform ui)
     {
         var panel = MainScene.Stretch(Panel("Calibration Progress", ui), 0, 0.35f, 1, 0.4f);
-        var progress = CameraScene.Child("Calibration Visualization", root).AddComponent<CalibrationVisualizationController>();
+        var progress = MainScene.Child("Calibration Visualization", root).AddComponent<CalibrationVisualizationController>();
         progress.Indicator = Ui<Image>("Calibrating", panel).gameObject;
         progress.CalibrationText = Ui<Text>("Calibration", panel);
         progress.ReprojectionErrorText = Ui<Text>("Reprojection Error", panel);
@@ -240,7 +240,7 @@ public static partial class MainScene
         progress.ScaleSlider.value = 0.02f;
 
         var cloud = new GameObject("Point Cloud");
-        cloud.transform.SetParent(CameraScene.Prefabs, false);
+        cloud.transform.SetParent(MainScene.Prefabs, false);
         cloud.AddComponent<MeshFilter>();
         cloud.AddComponent<MeshRenderer>().sharedMaterial = CameraScene.Material("OBDALIO/PointCloudShader");
         progress.pointCloud = cloud.AddComponent<PointCloud>();
@@ -314,37 +314,6 @@ public static partial class MainScene
 // Scene-building helpers of the cameras.
 file static class CameraScene
 {
-    static Transform s_Prefabs;
-
-    // The inactive root of the prefabs: templates stay asleep, their copies wake.
-    public static Transform Prefabs
-    {
-        get
-        {
-            if (!s_Prefabs)
-            {
-                var root = new GameObject("Camera Prefabs");
-                root.SetActive(false);
-                s_Prefabs = root.transform;
-            }
-            return s_Prefabs;
-        }
-    }
-
-    public static GameObject Child(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    public static RectTransform Prefab(string name)
-    {
-        var rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(Prefabs, false);
-        return rect;
-    }
-
     // A placeholder for a material of the renderer's own shaders; it declares the properties it is given.
     public static Material Material(string shader) => new Material(Shader.Find(shader)) { name = shader.Substring(shader.LastIndexOf('/') + 1) };
 
@@ -456,11 +425,11 @@ file static class CameraScene
     // A camera gizmo: a wire frustum looking along +z, and a box the pointer hits.
     public static GameObject GizmoPrefab()
     {
-        var gizmo = Child("Camera Gizmo", Prefabs);
+        var gizmo = MainScene.Child("Camera Gizmo", MainScene.Prefabs);
         var box = gizmo.AddComponent<BoxCollider>();
         box.size = new Vector3(0.3f, 0.25f, 0.3f);
         box.center = new Vector3(0, 0, 0.15f);
-        var frustum = Child("Frustum", gizmo.transform);
+        var frustum = MainScene.Child("Frustum", gizmo.transform);
         frustum.AddComponent<MeshFilter>();
         frustum.AddComponent<MeshRenderer>();
         Vector3 apex = Vector3.zero, a = new Vector3(-0.2f, -0.15f, 0.3f), b = new Vector3(0.2f, -0.15f, 0.3f), c = new Vector3(0.2f, 0.15f, 0.3f), d = new Vector3(-0.2f, 0.15f, 0.3f);
@@ -471,7 +440,7 @@ file static class CameraScene
     // A camera's row in the side panel: its id and address, and a button that opens or closes its feed tile.
     public static ServiceIndicator IndicatorPrefab()
     {
-        var prefab = Prefab("Camera Indicator");
+        var prefab = MainScene.Prefab("Camera Indicator");
         var button = prefab.gameObject.AddComponent<Button>();
         prefab.gameObject.AddComponent<Image>();
         var indicator = prefab.gameObject.AddComponent<ServiceIndicator>();
@@ -487,7 +456,7 @@ file static class CameraScene
     // overlay, and the lock, flip and exclude buttons.
     public static CameraFeedImageView FeedPrefab()
     {
-        var prefab = Prefab("Camera Feed");
+        var prefab = MainScene.Prefab("Camera Feed");
         var image = prefab.gameObject.AddComponent<RawImage>();
         return FeedView(image);
     }

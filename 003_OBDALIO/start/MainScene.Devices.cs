@@ -70,7 +70,7 @@ public static partial class MainScene
         watchdog.StopButton = MainScene.Button("Stop All", panel);
 
         // A row: the server's name and endpoint, its status lamp, and its four actions.
-        var row = DeviceScene.Prefab("Watchdog Row");
+        var row = MainScene.Prefab("Watchdog Row");
         var view = row.gameObject.AddComponent<WatchdogView>();
         view.NameText = Ui<Text>("Name", row);
         view.IPText = Ui<Text>("Endpoint", row);
@@ -84,25 +84,5 @@ public static partial class MainScene
 
         panel.gameObject.SetActive(true);
         return watchdog;
-    }
-}
-
-// Scene-building helpers of the devices.
-file static class DeviceScene
-{
-    static Transform s_Prefabs;
-
-    // A prefab: an active template under an inactive root, so it wakes only in its copies.
-    public static RectTransform Prefab(string name)
-    {
-        if (!s_Prefabs)
-        {
-            var root = new GameObject("Device Prefabs");
-            root.SetActive(false);
-            s_Prefabs = root.transform;
-        }
-        var rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(s_Prefabs, false);
-        return rect;
     }
 }

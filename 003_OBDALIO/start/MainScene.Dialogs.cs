@@ -67,7 +67,7 @@ public static partial class MainScene
         container.pivot = new Vector2(1, 0);
         container.sizeDelta = new Vector2(400, 600);
 
-        var popup = DialogScene.Prefab("Notification");
+        var popup = MainScene.Prefab("Notification");
         popup.sizeDelta = new Vector2(380, 80);
         popup.gameObject.AddComponent<Image>();
         var view = popup.gameObject.AddComponent<NotificationPopup>()
@@ -114,7 +114,7 @@ public static partial class MainScene
 
         // A preset's button: its name, and the delete button as its first child button. The hover trigger
         // that shows the delete button is a placeholder, so the delete button always shows.
-        var button = DialogScene.Prefab("Preset").gameObject.AddComponent<Button>();
+        var button = MainScene.Prefab("Preset").gameObject.AddComponent<Button>();
         button.gameObject.AddComponent<Image>();
         Ui<Text>("Label", button.transform);
         button.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
@@ -147,23 +147,8 @@ public static partial class MainScene
 // Scene-building helpers of the dialogs.
 file static class DialogScene
 {
-    static Transform s_Prefabs;
-
     // A notification icon with blank placeholder art.
     public static IconTexture Icon(NotificationIcon icon, Color background) =>
         new IconTexture { Icon = icon, Texture = new Sprite { name = icon.ToString() }, BackgroundColor = background };
 
-    // A prefab: an active template under an inactive root, so it wakes only in its copies.
-    public static RectTransform Prefab(string name)
-    {
-        if (!s_Prefabs)
-        {
-            var root = new GameObject("Dialog Prefabs");
-            root.SetActive(false);
-            s_Prefabs = root.transform;
-        }
-        var rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(s_Prefabs, false);
-        return rect;
-    }
 }

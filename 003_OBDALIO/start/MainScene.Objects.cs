@@ -37,7 +37,7 @@ public static partial class MainScene
 
     static ObjectDetectionRegistrationToolbarController BuildObjectRegistration(Transform root, Transform prefabs)
     {
-        var registration = ObjectScene.Child("Tracked Object Registration", root).AddComponent<ObjectDetectionRegistrationToolbarController>();
+        var registration = MainScene.Child("Tracked Object Registration", root).AddComponent<ObjectDetectionRegistrationToolbarController>();
 
         // The panel is shown only while an object is added or edited; it docks the first time it shows.
         var toolbar = Panel("Tracked Object", Viewport.transform.parent);
@@ -49,7 +49,7 @@ public static partial class MainScene
         registration.UICamera = MainCamera.transform.Find("Overlay Camera").GetComponent<Camera>();
         registration.ViewportCamera = ViewportCamera;
         registration.Viewport = Viewport.rectTransform;
-        registration.ImportedFbxPrefabParent = ObjectScene.Child("Imported Models", root);
+        registration.ImportedFbxPrefabParent = MainScene.Child("Imported Models", root);
         registration.PropertyGrid = PropertyGrid;
 
         registration.NameButton = MainScene.Button("Name", toolbar);
@@ -110,13 +110,6 @@ public static partial class MainScene
 // Scene-building helpers of the tracked objects.
 file static class ObjectScene
 {
-    public static GameObject Child(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
     public static RectTransform List(string name, Transform parent)
     {
         var list = MainScene.Panel(name, parent);

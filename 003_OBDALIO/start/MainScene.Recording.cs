@@ -72,7 +72,7 @@ public static partial class MainScene
         controller.CvsVideoPath = System.IO.Path.Combine(Application.persistentDataPath, "Videos");
 
         // A take's row: its name (a field while renamed), play or stop, rename, export, delete.
-        var view = RecordingScene.Prefab("Take").gameObject.AddComponent<AnimationView>();
+        var view = MainScene.Prefab("Take").gameObject.AddComponent<AnimationView>();
         view.gameObject.AddComponent<Image>();
         view.NameText = Ui<Text>("Name", view.transform);
         view.NameField = Ui<InputField>("Name Field", view.transform);
@@ -188,8 +188,6 @@ public static partial class MainScene
 // Scene-building helpers of recording and playback.
 file static class RecordingScene
 {
-    static Transform s_Prefabs;
-
     // A switch: a button whose indicator turns on and off with each click, off at first.
     public static ServiceIndicator Switch(string name, Transform parent)
     {
@@ -204,17 +202,4 @@ file static class RecordingScene
         return indicator;
     }
 
-    // A prefab: an active template under an inactive root, so it wakes only in its copies.
-    public static RectTransform Prefab(string name)
-    {
-        if (!s_Prefabs)
-        {
-            var root = new GameObject("Recording Prefabs");
-            root.SetActive(false);
-            s_Prefabs = root.transform;
-        }
-        var rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(s_Prefabs, false);
-        return rect;
-    }
 }

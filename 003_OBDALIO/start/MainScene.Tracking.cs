@@ -47,14 +47,14 @@ public static partial class MainScene
         ik.transform.SetParent(Characters[2].transform, false);
         ik.SourceAnimator = Characters[2].Animator;
 
-        Skeletons = TrackingScene.Child("Skeleton Consumer", tracking.transform).AddComponent<SkeletonConsumer>();
+        Skeletons = MainScene.Child("Skeleton Consumer", tracking.transform).AddComponent<SkeletonConsumer>();
         Skeletons.CharacterPrefabs = Characters;
         Skeletons.SkeletonMaterial = new Material(Shader.Find("OBDALIO/UnlitVertexColor")) { name = "Skeleton" };
         Skeletons.BoundsBox = BuildCaptureVolume(tracking.transform);
 
-        ObjectDetections = TrackingScene.Child("Object Detection Consumer", tracking.transform).AddComponent<ObjectDetectionConsumer>();
-        ObjectDetections.Prefabs = new[] { "Torch", "guitar", "Shield", "CameraRig" }.Select(n => TrackingScene.Child(n, prefabs.transform)).ToArray();
-        var rigCamera = TrackingScene.Child("Camera", ObjectDetections.Prefabs[3].transform).AddComponent<Camera>();
+        ObjectDetections = MainScene.Child("Object Detection Consumer", tracking.transform).AddComponent<ObjectDetectionConsumer>();
+        ObjectDetections.Prefabs = new[] { "Torch", "guitar", "Shield", "CameraRig" }.Select(n => MainScene.Child(n, prefabs.transform)).ToArray();
+        var rigCamera = MainScene.Child("Camera", ObjectDetections.Prefabs[3].transform).AddComponent<Camera>();
         rigCamera.enabled = false;
         ObjectDetections.ModelLayer = LayerMask.GetMask("Default");
         ObjectDetections.MarkerPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
@@ -62,23 +62,23 @@ public static partial class MainScene
         ObjectDetections.MarkerPrefab.transform.SetParent(prefabs.transform, false);
         ObjectDetections.MarkerItems = new[]
         {
-            new MarkerItemDescriptor { Type = "orange", Prefab = TrackingScene.Child("Ball", prefabs.transform), Enabled = true },
+            new MarkerItemDescriptor { Type = "orange", Prefab = MainScene.Child("Ball", prefabs.transform), Enabled = true },
         };
         PropertyGrid.Components = PropertyGrid.Components.Append(Skeletons).Append(ObjectDetections).ToArray();
 
-        var overlays = TrackingScene.Child("Person Overlays", tracking.transform).AddComponent<PersonVisController>();
+        var overlays = MainScene.Child("Person Overlays", tracking.transform).AddComponent<PersonVisController>();
         overlays.Prefab = TrackingScene.PersonVis(prefabs.transform);
         overlays.Camera = MainCamera;
         overlays.LabelsContainer = labels;
         PropertyGrid.Components = PropertyGrid.Components.Append(overlays).ToArray();
 
-        var personLabels = TrackingScene.Child("Person Label Anchors", tracking.transform).AddComponent<CharacterLabelController>();
+        var personLabels = MainScene.Child("Person Label Anchors", tracking.transform).AddComponent<CharacterLabelController>();
         personLabels.Camera = MainCamera;
         personLabels.Container = labels;
 
-        TrackingScene.Child("Foot Contact", tracking.transform).AddComponent<FootVisualizer>();
-        TrackingScene.Child("Kalman Joints", tracking.transform).AddComponent<KalmanVisualizer>().ShowOnPropertyGrid = true;
-        TrackingScene.Child("Joint Angles", tracking.transform).AddComponent<BiomechVisualizationController>()
+        MainScene.Child("Foot Contact", tracking.transform).AddComponent<FootVisualizer>();
+        MainScene.Child("Kalman Joints", tracking.transform).AddComponent<KalmanVisualizer>().ShowOnPropertyGrid = true;
+        MainScene.Child("Joint Angles", tracking.transform).AddComponent<BiomechVisualizationController>()
             .Set("PaletteTemplate", ScriptableObject.CreateInstance<BiomechStylePalette>())
             .Set("_depthTestedMaterial", new Material(Shader.Find("Unlit/Color")) { name = "Joint Angles" })
             .Set("_overlayMaterial", new Material(Shader.Find("Unlit/Color")) { name = "Joint Angles Overlay" });
@@ -96,7 +96,7 @@ public static partial class MainScene
     // by no other pick (Ignore Raycast), so that persons inside it can still be clicked.
     static Transform BuildCaptureVolume(Transform parent)
     {
-        var box = TrackingScene.Child("Capture Volume", parent);
+        var box = MainScene.Child("Capture Volume", parent);
         box.SetActive(false);
         box.AddComponent<BoxCollider>();
         var controller = box.AddComponent<BoundsController>();
@@ -171,15 +171,15 @@ public static partial class MainScene
         view.Grid = TrackingScene.Indicator("Floor Grid", menu, Object.FindObjectOfType<LineGrid>().gameObject);
         view.Grid.IsOn = true;
 
-        var skeleton = TrackingScene.Child("Show Skeletons", parent);
+        var skeleton = MainScene.Child("Show Skeletons", parent);
         skeleton.SetActive(false);
         skeleton.AddComponent<ToggleShowSkeletonGizmo>();
         TrackingScene.Indicator("Skeletons", menu, skeleton);
-        var items = TrackingScene.Child("Show Marker Items", parent);
+        var items = MainScene.Child("Show Marker Items", parent);
         items.SetActive(false);
         items.AddComponent<ToggleShowMarkerItems>();
         TrackingScene.Indicator("Marker Items", menu, items);
-        var hideCameras = TrackingScene.Child("Hide Cameras", parent);
+        var hideCameras = MainScene.Child("Hide Cameras", parent);
         hideCameras.SetActive(false);
         hideCameras.AddComponent<ToggleShowCameras>();
         var cameras = TrackingScene.Indicator("Cameras", menu);
@@ -201,19 +201,19 @@ public static partial class MainScene
         projector.material = new Material(Shader.Find("OBDALIO/PlaneCircleProjector")) { name = "Touch Wall" };
         wall.AddComponent<TouchWall>().PlaneCircleProjector = projector;
 
-        var analytics = TrackingScene.Child("Analytics", parent);
+        var analytics = MainScene.Child("Analytics", parent);
         analytics.SetActive(false);
         analytics.AddComponent<ShowAnalytics>().CharacterIndex = 1;
 
-        var compare = TrackingScene.Child("Pose Compare", parent);
+        var compare = MainScene.Child("Pose Compare", parent);
         compare.SetActive(false);
         var poseCompare = compare.AddComponent<HumanoidPoseCompare>();
         poseCompare.Source = TrackingScene.Humanoid("Reference Pose", compare.transform);
         poseCompare.IsUseSkeletonConsumerModel = true;
 
-        var trajectories = TrackingScene.Child("Trajectories", parent);
+        var trajectories = MainScene.Child("Trajectories", parent);
         trajectories.SetActive(false);
-        var trajectory = TrackingScene.Child("Trajectory", prefabs);
+        var trajectory = MainScene.Child("Trajectory", prefabs);
         trajectories.AddComponent<BallTrajectory>().TrajectoryPrefab = trajectory;
         trajectories.AddComponent<IndexFingerTrajectory>().TrajectoryPrefab = trajectory;
 
@@ -268,13 +268,6 @@ file static class TrackingScene
         ("RightToes", "RightFoot", new Vector3(0.09f, 0.02f, 0.14f)),
     };
 
-    public static GameObject Child(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
     // A toggle of the View menu; while on, it shows the given objects.
     public static ServiceIndicator Indicator(string name, Transform parent, params GameObject[] shown)
     {
@@ -288,11 +281,11 @@ file static class TrackingScene
     // A humanoid placeholder: an Animator over the named bones.
     public static Animator Humanoid(string name, Transform parent)
     {
-        var root = Child(name, parent);
+        var root = MainScene.Child(name, parent);
         var bones = new System.Collections.Generic.Dictionary<string, Transform>();
         foreach (var (bone, boneParent, position) in Skeleton)
         {
-            var t = Child(bone, boneParent == null ? root.transform : bones[boneParent]).transform;
+            var t = MainScene.Child(bone, boneParent == null ? root.transform : bones[boneParent]).transform;
             t.position = root.transform.position + position;
             bones[bone] = t;
         }
@@ -330,17 +323,17 @@ file static class TrackingScene
     // and labels.
     public static PersonVis PersonVis(Transform parent)
     {
-        var vis = Child("Person Overlay", parent).AddComponent<PersonVis>();
-        vis.Ground = Child("Ground", vis.transform).transform;
-        vis.LeftFoot = Child("Left Foot", vis.transform).transform;
-        vis.RightFoot = Child("Right Foot", vis.transform).transform;
-        vis.HipsLine = Child("Hips Line", vis.transform).AddComponent<GizmoMesh>();
-        vis.HipsCircle = Child("Hips Circle", vis.transform).AddComponent<GizmoCircle>();
-        vis.ShouldersLine = Child("Shoulders Line", vis.transform).AddComponent<GizmoMesh>();
-        vis.ShouldersCircle = Child("Shoulders Circle", vis.transform).AddComponent<GizmoCircle>();
-        vis.HipsLabel = Child("Hips Label", vis.transform).AddComponent<ProjectedLabel>();
+        var vis = MainScene.Child("Person Overlay", parent).AddComponent<PersonVis>();
+        vis.Ground = MainScene.Child("Ground", vis.transform).transform;
+        vis.LeftFoot = MainScene.Child("Left Foot", vis.transform).transform;
+        vis.RightFoot = MainScene.Child("Right Foot", vis.transform).transform;
+        vis.HipsLine = MainScene.Child("Hips Line", vis.transform).AddComponent<GizmoMesh>();
+        vis.HipsCircle = MainScene.Child("Hips Circle", vis.transform).AddComponent<GizmoCircle>();
+        vis.ShouldersLine = MainScene.Child("Shoulders Line", vis.transform).AddComponent<GizmoMesh>();
+        vis.ShouldersCircle = MainScene.Child("Shoulders Circle", vis.transform).AddComponent<GizmoCircle>();
+        vis.HipsLabel = MainScene.Child("Hips Label", vis.transform).AddComponent<ProjectedLabel>();
         vis.HipsLabel.Text = "";
-        vis.ShouldersLabel = Child("Shoulders Label", vis.transform).AddComponent<ProjectedLabel>();
+        vis.ShouldersLabel = MainScene.Child("Shoulders Label", vis.transform).AddComponent<ProjectedLabel>();
         vis.ShouldersLabel.Text = "";
         return vis;
     }

@@ -187,8 +187,6 @@ public static partial class MainScene
 // Scene-building helpers of the views.
 file static class ViewScene
 {
-    static Transform s_Prefabs;
-
     // A placeholder cursor image.
     public static Texture2D CursorImage(string name) => new Texture2D(32, 32) { name = "Cursor " + name };
 
@@ -221,23 +219,10 @@ file static class ViewScene
         return new ViewportController.ViewportShortcut { KeyCodes = new[] { key }, IsAlt = true, ViewportItems = items, Buttons = new[] { button } };
     }
 
-    // A prefab: an active template under an inactive root, so it wakes only in its copies.
-    public static RectTransform Prefab(string name)
-    {
-        if (!s_Prefabs)
-        {
-            var root = new GameObject("View Prefabs");
-            root.SetActive(false);
-            s_Prefabs = root.transform;
-        }
-        var rect = new GameObject(name).AddComponent<RectTransform>();
-        rect.SetParent(s_Prefabs, false);
-        return rect;
-    }
 
     public static PG.PropertyGridCategory CategoryPrefab()
     {
-        var prefab = Prefab("Category");
+        var prefab = MainScene.Prefab("Category");
         var header = MainScene.Ui<Button>("Header", prefab);
         var content = MainScene.Panel("Content", prefab);
         content.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -251,7 +236,7 @@ file static class ViewScene
     // A property row: the name label and an input of the given type, or a group of named input fields.
     public static T Row<T>(string name, Type input, params string[] inputFields) where T : PG.PropertyInfoUI
     {
-        var prefab = Prefab(name);
+        var prefab = MainScene.Prefab(name);
         var row = prefab.gameObject.AddComponent<T>();
         row.PropertyNameText = MainScene.Ui<Text>("Name", prefab);
         row.InputField = MainScene.Panel("Input", prefab);

@@ -1,12 +1,9 @@
 // Stand-in for a camera vision server (CVS): serves the camera feed and calibration services of the cameras a settings file names, and registers them with the registration server it finds by UDP discovery, as long as it runs; on 127.0.0.1 unless told otherwise.
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using Google.Protobuf;
 using Grpc.Core;
 using OBDALIO.GRPC.CVS;
 using OBDALIO.GRPC.OMS;
@@ -77,75 +74,13 @@ namespace Servers
             };
             try
             {
-                RegisterLoopAsync(descriptor, new IPEndPoint(address, discoveryPort), stopping.Token).Wait();
+                Registration.KeepRegisteredAsync(descriptor, new IPEndPoint(address, discoveryPort), stopping.Token).Wait();
             }
             catch (AggregateException)
             {
             }
             server.KillAsync().Wait();
             return 0;
-        }
-
-        // Finds the registration server, registers, and when the registration ends (the server went away
-        // or dropped it) looks for a server again, until stopped.
-        static async Task RegisterLoopAsync(ComponentDescriptor descriptor, IPEndPoint discovery, CancellationToken token)
-        {
-            while (!token.IsCancellationRequested)
-            {
-                var endpoint = await DiscoverAsync(descriptor, discovery, token);
-                var channel = new Channel(endpoint.ToString(), ChannelCredentials.Insecure);
-                try
-                {
-                    var client = new RegistrationService.RegistrationServiceClient(channel);
-                    using var call = client.Register(descriptor, cancellationToken: token);
-                    while (await call.ResponseStream.MoveNext(token))
-                    {
-                        var reply = call.ResponseStream.Current;
-                        Console.WriteLine(reply.Accepted ? $"Registered at {endpoint}." : $"Registration refused at {endpoint}: {reply.Message}");
-                    }
-                    Console.WriteLine($"Registration at {endpoint} ended.");
-                }
-                catch (RpcException e) when (!token.IsCancellationRequested)
-                {
-                    Console.WriteLine($"Registration at {endpoint} lost: {e.Status.Detail}");
-                }
-                catch (Exception e) when (e is RpcException || e is OperationCanceledException)
-                {
-                }
-                finally
-                {
-                    await channel.ShutdownAsync();
-                }
-                await Task.Delay(1000, token);
-            }
-        }
-
-        // Asks every second until a registration server answers with its endpoint.
-        static async Task<IPEndPoint> DiscoverAsync(ComponentDescriptor descriptor, IPEndPoint discovery, CancellationToken token)
-        {
-            var request = new DiscoveryRequest { Type = descriptor.Type, PlatformId = descriptor.PlatformId }.ToByteArray();
-            using var udp = new UdpClient(discovery.AddressFamily);
-            while (true)
-            {
-                token.ThrowIfCancellationRequested();
-                using var wait = CancellationTokenSource.CreateLinkedTokenSource(token);
-                wait.CancelAfter(1000);
-                try
-                {
-                    await udp.SendAsync(request, request.Length, discovery);
-                    var result = await udp.ReceiveAsync(wait.Token);
-                    var reply = DiscoveryReply.Parser.ParseFrom(result.Buffer);
-                    var ip = string.IsNullOrEmpty(reply.Ip) ? result.RemoteEndPoint.Address : IPAddress.Parse(reply.Ip);
-                    return new IPEndPoint(ip, reply.Port);
-                }
-                catch (OperationCanceledException) when (!token.IsCancellationRequested)
-                {
-                }
-                catch (Exception e) when (e is SocketException || e is InvalidProtocolBufferException || e is FormatException)
-                {
-                    await Task.Delay(1000, token);
-                }
-            }
         }
     }
 }

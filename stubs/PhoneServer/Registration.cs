@@ -1,4 +1,4 @@
-// Part of the servers' stand-ins (phone, watchdog): finds the registration server by UDP discovery and keeps a component registered there, and lets its programs stop with the process that started them.
+// Part of the servers' stand-ins (camera vision server, phone, watchdog): finds the registration server by UDP discovery and keeps a component registered there, and lets its programs stop with the process that started them.
 using System;
 using System.Diagnostics;
 using System.Net;
