@@ -68,6 +68,27 @@ public class BiomechanicsTests
         Assert.True(angles.RightKnee.FlexionValid.Valid);
     }
 
+    // Issue 19.3: with the legs straight, a knee moved 4 cm inward reads valgus and one moved 4 cm outward
+    // reads varus, on either leg.
+    [Fact]
+    public void AKneeKnockedInReadsValgusAndOneBowedOutVarusOnEitherLeg()
+    {
+        foreach (var rightInward in new[] { true, false })
+        {
+            World.Reset();
+            var pose = Pose();
+            var shift = rightInward ? -0.04f : 0.04f;
+            pose[HumanBodyBones.RightLowerLeg] = new Vector3(0.1f + shift, 0.5f, 0f);
+            pose[HumanBodyBones.RightFoot] = new Vector3(0.1f, 0.05f, 0f);
+            pose[HumanBodyBones.LeftLowerLeg] = new Vector3(-0.1f + shift, 0.5f, 0f);
+            var angles = new KinematicsManager(new AnimatorBoneEstimator(Character(pose).AddComponent<Animator>())).ComputeFrame();
+
+            var (knockedIn, bowedOut) = rightInward ? (angles.RightKnee, angles.LeftKnee) : (angles.LeftKnee, angles.RightKnee);
+            Assert.True(knockedIn.ValgusDeg > 0f && knockedIn.VarusDeg == 0f);
+            Assert.True(bowedOut.VarusDeg > 0f && bowedOut.ValgusDeg == 0f);
+        }
+    }
+
     [Fact]
     public void MissingPelvisGivesTheEmptyResult()
     {

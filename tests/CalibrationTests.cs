@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Grpc.Core;
 using OBDALIO.Core;
 using OBDALIO.GRPC.CVS;
@@ -209,10 +210,17 @@ public class CalibrationTests : CvsTestBase
 
         markers.Green.GetComponent<Button>().onClick.Invoke();
         Assert.Same(markers.Green, markers.MarkerColorToggleGroup.SelectedToggle);
+        // Each edit's answer is logged. A rejected radius sends the settings again as they were, so its answer is
+        // awaited, or it could overtake the hue edit below and undo it on the service.
+        var answers = 0;
+        Application.LogCallback count = (message, stack, type) => { if (message.Contains("Update marker settings")) Interlocked.Increment(ref answers); };
+        Application.logMessageReceivedThreaded += count;
         markers.RadiusInputField.onEndEdit.Invoke("0.05");
         StepUntil(() => ServiceMarkers()["green"].Radius == 0.05f);
         markers.RadiusInputField.onEndEdit.Invoke("12");
         Assert.Equal("0.050", markers.RadiusInputField.text);
+        StepUntil(() => answers == 2);
+        Application.logMessageReceivedThreaded -= count;
 
         // Half the hue circle (90 of 180) as the soft threshold's top, then undone.
         markers.HueRangeSlider.MaxInputField.onEndEdit.Invoke("0.5");

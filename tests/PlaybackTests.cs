@@ -34,6 +34,8 @@ public class PlaybackTests : IDisposable
 
     static Person Walker => MainScene.Skeletons.Persons.Single();
 
+    static Button FileHeader => MainScene.FileMenuController.GetComponentsInChildren<Button>().First(b => b.name == "File");
+
     // ---- J45 ----
 
     [Fact]
@@ -123,12 +125,35 @@ public class PlaybackTests : IDisposable
         StepUntil(() => MainScene.Player._isPlaying);
         Assert.True(menu.ImportRecentButton.interactable);
 
+        FileHeader.onClick.Invoke();
         ExecuteEvents.Execute(menu.ImportRecentButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
         var item = menu.ImportRecentSubMenuContainer.GetComponentsInChildren<Button>().Single();
         Assert.Equal("1. " + path, item.GetComponentInChildren<Text>().text);
         item.onClick.Invoke();
         StepUntil(() => MainScene.Recorder.Animations.Count() == 2 && MainScene.Player._isPlaying);
         Assert.Equal(new[] { path }, RecentFilesManager.GetRecentFiles());
+    }
+
+    // Issue 19.1: the File menu's items start closed and open from its header, which opens them again after a
+    // recent file was chosen and closed them.
+    [Fact]
+    public void TheFileHeaderOpensTheItemsAgainAfterARecentFileIsChosen()
+    {
+        Build(Write(Walk(5)));
+        StepUntil(() => MainScene.Player._isPlaying);
+        var menu = MainScene.FileMenuController;
+        var header = FileHeader;
+        Assert.False(menu.ExportButton.gameObject.activeInHierarchy);
+        header.onClick.Invoke();
+        Assert.True(menu.ExportButton.gameObject.activeInHierarchy);
+
+        ExecuteEvents.Execute(menu.ImportRecentButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+        menu.ImportRecentSubMenuContainer.GetComponentsInChildren<Button>().First().onClick.Invoke();
+        Assert.False(menu.ExportButton.gameObject.activeInHierarchy);
+        header.onClick.Invoke();
+        Assert.True(menu.ExportButton.gameObject.activeInHierarchy);
+        header.onClick.Invoke();
+        Assert.False(menu.ExportButton.gameObject.activeInHierarchy);
     }
 
     // ---- J44 ----

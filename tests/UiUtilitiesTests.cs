@@ -248,13 +248,15 @@ public class UiUtilitiesTests
         World.Step(3);
         var menu = MainScene.EditMenu;
         var image = menu.UndoMenuItem.GetComponent<Image>();
-        var label = menu.UndoMenuItem.GetComponentInChildren<Text>();
         menu.EditMenuItem.onClick.Invoke();
+        var label = menu.UndoMenuItem.GetComponentInChildren<Text>();
         World.Step();
         Assert.Equal(Color.gray, image.color);
         Assert.Equal(Color.gray, label.color);
 
         UndoManager.Execute("Move", () => { }, () => { });
+        // Closed and opened again.
+        menu.EditMenuItem.onClick.Invoke();
         menu.EditMenuItem.onClick.Invoke();
         World.Step();
         Assert.Equal(Color.white, image.color);

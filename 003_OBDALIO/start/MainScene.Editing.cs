@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // Editing: undo and redo from the keyboard (Ctrl+Z, Ctrl+Shift+Z), not while typing in a field, and the
-// Edit menu, whose Undo and Redo items show the names of the actions they would undo or redo.
+// Edit menu, whose items open from its header, with Undo and Redo named by the actions they would undo or redo.
 public static partial class MainScene
 {
     public static EditMenuController EditMenu { get; private set; }
@@ -25,6 +25,7 @@ public static partial class MainScene
         EditMenu.CopyMenuItem = MenuItem("Copy", items);
         EditMenu.PasteMenuItem = MenuItem("Paste", items);
         EditMenu.DeleteMenuItem = MenuItem("Delete", items);
+        DropDown(EditMenu.EditMenuItem, items);
         Dim(EditMenu.UndoMenuItem, EditMenu.RedoMenuItem, EditMenu.CutMenuItem, EditMenu.CopyMenuItem, EditMenu.PasteMenuItem, EditMenu.DeleteMenuItem);
     }
 

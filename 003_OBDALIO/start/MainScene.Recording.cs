@@ -135,13 +135,15 @@ public static partial class MainScene
         Playback.PlaybackSpeedDropdown.SetValueWithoutNotify(2);
     }
 
-    // The File menu: import (with its recent-files submenu), export, exit.
+    // The File menu: its header opens the items: import (with its recent-files submenu), export, exit.
     static void BuildFileMenu(Transform parent)
     {
         var menu = Panel("Recordings File Menu", parent);
         var controller = menu.gameObject.AddComponent<FileMenuController>();
         menu.gameObject.AddComponent<AudioSource>();
+        var header = MainScene.Button("File", menu);
         var items = Panel("Items", menu);
+        DropDown(header, items);
         controller.ImportButton = MainScene.Button("Import", items);
         controller.ImportRecentButton = MainScene.Button("Import Recent", items);
         Dim(controller.ImportRecentButton);

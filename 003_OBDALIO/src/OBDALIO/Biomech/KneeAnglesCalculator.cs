@@ -77,7 +77,9 @@ namespace OBDALIO.Biomech
                 Vector3 vProj = v - Vector3.Dot(v, u) * u;
                 if (KinematicsMath.SafeNormalize(ref uProj, _num.Eps) && KinematicsMath.SafeNormalize(ref vProj, _num.Eps))
                 {
-                    float varValg = Vector3.SignedAngle(uProj, vProj, hingeAxis); // + valgus
+                    // Signed around the thigh and mirrored for the side, so a knee knocked in reads
+                    // valgus (+) on either leg.
+                    float varValg = Vector3.SignedAngle(uProj, vProj, u) * (_side == BodySide.Right ? -1f : 1f);
                     // One signed angle is split into two values that are never negative, and at
                     // most one of them is non-zero.
                     outg.ValgusDeg = Mathf.Max(0f, varValg);

@@ -42,7 +42,9 @@ namespace OBDALIO.Mocap
         private void OnEditMenuItem_Click()
         {
             // Runs when the Edit menu opens, so the captions and enabled state reflect the undo
-            // stacks at that moment.
+            // stacks at that moment; a click that closes the menu sets nothing.
+            if (!this.UndoMenuItem.gameObject.activeInHierarchy)
+                return;
             if (string.IsNullOrEmpty(UndoManager.LastUndoName))
             {
                 this.UndoMenuItem.interactable = false;
