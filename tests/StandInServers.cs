@@ -59,10 +59,22 @@ public sealed class StandInServer : IDisposable
         _process.Dispose();
     }
 
+    // A free port below the systems' ephemeral ranges (32768 and up on Linux, 49152 on Windows): a port the system
+    // picked could go to the next socket bound to port 0 (a discovery client's) before the test's server binds it.
     public static int FreeUdpPort()
     {
-        using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        while (true)
+        {
+            var port = Random.Shared.Next(20000, 32768);
+            try
+            {
+                using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+        }
     }
 
 }

@@ -24,7 +24,11 @@ namespace OMS.Core
         public RegistrationClient(IPEndPoint endpoint)
         {
             Endpoint = endpoint;
-            _channel = new Channel(endpoint.ToString(), ChannelCredentials.Insecure);
+            // The channel keeps its connection to itself: gRPC otherwise shares one among the channels
+            // to the endpoint, and a channel to a server gone from that port, waiting out its reconnect
+            // backoff (up to two minutes), would hold the calls to a new server there until then.
+            _channel = new Channel(endpoint.ToString(), ChannelCredentials.Insecure,
+                new[] { new ChannelOption("grpc.use_local_subchannel_pool", 1) });
             _client = new RegistrationService.RegistrationServiceClient(_channel);
         }
 
