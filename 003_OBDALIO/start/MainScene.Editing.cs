@@ -16,25 +16,16 @@ public static partial class MainScene
         var menu = Panel("Edit Menu");
         EditMenu = menu.gameObject.AddComponent<EditMenuController>();
         EditMenu.UndoKeyCode = KeyCode.None;
-        EditMenu.EditMenuItem = MenuItem("Edit", menu);
+        EditMenu.EditMenuItem = MainScene.Button("Edit", menu);
         var items = Panel("Items", menu);
         items.gameObject.AddComponent<VerticalLayoutGroup>();
-        EditMenu.UndoMenuItem = MenuItem("Undo", items);
-        EditMenu.RedoMenuItem = MenuItem("Redo", items);
-        EditMenu.CutMenuItem = MenuItem("Cut", items);
-        EditMenu.CopyMenuItem = MenuItem("Copy", items);
-        EditMenu.PasteMenuItem = MenuItem("Paste", items);
-        EditMenu.DeleteMenuItem = MenuItem("Delete", items);
+        EditMenu.UndoMenuItem = MainScene.Button("Undo", items);
+        EditMenu.RedoMenuItem = MainScene.Button("Redo", items);
+        EditMenu.CutMenuItem = MainScene.Button("Cut", items);
+        EditMenu.CopyMenuItem = MainScene.Button("Copy", items);
+        EditMenu.PasteMenuItem = MainScene.Button("Paste", items);
+        EditMenu.DeleteMenuItem = MainScene.Button("Delete", items);
         DropDown(EditMenu.EditMenuItem, items);
         Dim(EditMenu.UndoMenuItem, EditMenu.RedoMenuItem, EditMenu.CutMenuItem, EditMenu.CopyMenuItem, EditMenu.PasteMenuItem, EditMenu.DeleteMenuItem);
-    }
-
-    // A menu item: a button with its label.
-    static Button MenuItem(string name, Transform parent)
-    {
-        var button = Ui<Button>(name, parent);
-        button.gameObject.AddComponent<Image>();
-        Ui<Text>("Label", button.transform).text = name;
-        return button;
     }
 }
