@@ -45,7 +45,8 @@ public class CVSCameraStream : ICameraStream
         // Starts at 1x1; LoadImage resizes the texture to each decoded JPEG, so the frame's size
         // comes from the server's image, not from Width and Height.
         _frameTexture = new Texture2D(1, 1);
-        var client = new CameraFeedServiceClient(new Channel(Camera.Endpoint, ChannelCredentials.Insecure));
+        var channel = new Channel(Camera.Endpoint, ChannelCredentials.Insecure);
+        var client = new CameraFeedServiceClient(channel);
         var request = new CvsCameraFeedRequest
         {
             CameraId = Camera.Id,
@@ -57,7 +58,7 @@ public class CVSCameraStream : ICameraStream
 
         try
         {
-            var call = client.GetCameraFeed(request, cancellationToken: cancellationToken);
+            using (var call = client.GetCameraFeed(request, cancellationToken: cancellationToken))
             while (await call.ResponseStream.MoveNext(cancellationToken))
             {
                 var response = call.ResponseStream.Current;
@@ -96,6 +97,10 @@ public class CVSCameraStream : ICameraStream
             {
                 this.LogError($"{this}, Error: {ex.Message}");
             }
+        }
+        finally
+        {
+            await channel.ShutdownAsync();
         }
         // Reached after a normal end of the stream and after any RpcException; other exceptions
         // skip this and fault the task.
