@@ -277,10 +277,10 @@ public class CameraFeedImageView : MonoBehaviour
                 if (camera.DistortionCoefficient?.Length != 5)
                     this.LogError($"Camera's Distortion Coefficient is missing values, length is: {camera.DistortionCoefficient?.Length ?? 0} , should be 5");
                 var distCoeff = Vector4.zero;
-                for (var i = 0; i < size; i++)
+                for (var i = 0; i < size && i < (camera.DistortionCoefficient?.Length ?? 0); i++)
                     distCoeff[i] = camera.DistortionCoefficient[i];
                 mat.SetVector("_DistCoeffs", distCoeff);
-                mat.SetFloat("_DistCoeffs5", camera.DistortionCoefficient[4]);
+                mat.SetFloat("_DistCoeffs5", camera.DistortionCoefficient?.Length > 4 ? camera.DistortionCoefficient[4] : 0f);
             }
             if (mat.HasProperty("_FocalLengt"))
                 mat.SetVector("_FocalLengt", new Vector2(camera.Intrinsic[0, 0], camera.Intrinsic[1, 1]));
