@@ -78,7 +78,14 @@ public class CameraHeatmap : MonoBehaviour
         var tmpCamera = transform.Find("TempHeatmapCamera");
         if (tmpCamera != null)
         {
-            Destroy(tmpCamera.gameObject);
+            if (Application.isPlaying)
+            {
+                Destroy(tmpCamera.gameObject);
+            }
+            else
+            {
+                DestroyImmediate(tmpCamera.gameObject);
+            }
         }
 
         _tmpCamera = new GameObject("TempHeatmapCamera").AddComponent<Camera>();
@@ -107,7 +114,7 @@ public class CameraHeatmap : MonoBehaviour
 
     void AddCamera(Camera camera)
     {
-        if (_cameraCount >= MaxCameras)
+        if (_cameraCount >= Mathf.Min(MaxCameras, MAX_CAMERAS))
         {
             return;
         }
@@ -115,8 +122,8 @@ public class CameraHeatmap : MonoBehaviour
         var pos = camera.transform.position;
         _camPositions[_cameraCount] = camera.transform.position;
         _camForwards[_cameraCount] = camera.transform.forward;
-        // Vertical FOV scaled linearly by aspect. For example, 60° at 16/9 gives about 106.7°.
-        _fovH[_cameraCount] = camera.fieldOfView * camera.aspect;
+        // Horizontal FOV derived from vertical FOV and aspect. For example, 60° at 16/9 gives about 91.5°.
+        _fovH[_cameraCount] = Camera.VerticalToHorizontalFieldOfView(camera.fieldOfView, camera.aspect);
         _fovV[_cameraCount] = camera.fieldOfView;
 
         // Get the camera position at y = 0 for the bounds computation

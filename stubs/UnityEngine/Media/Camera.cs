@@ -72,6 +72,9 @@ namespace UnityEngine
             }
         }
 
+        public static float VerticalToHorizontalFieldOfView(float verticalFieldOfView, float aspectRatio) =>
+            2f * Mathf.Atan(Mathf.Tan(verticalFieldOfView * Mathf.Deg2Rad * 0.5f) * aspectRatio) * Mathf.Rad2Deg;
+
         internal Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1f, 1f, -1f));
 
         internal Matrix4x4 worldToCameraMatrix => cameraToWorldMatrix.inverse;
