@@ -102,6 +102,10 @@ public class CameraRigTracking : MonoBehaviour
 
     private void StartTracking()
     {
+        if (_isTracking)
+        {
+            StopTracking();
+        }
         _isTracking = true;
         StartCoroutine(TrackingCoroutine());
     }
