@@ -16,7 +16,7 @@ public class DraggableUI : MonoBehaviour, IPointerDownHandler, IDragHandler
     private RectTransform _target;
 
     /// <summary>
-    /// Both start values are in local space, of the bounds rect and target parent respectively.
+    /// Both start values are in the local space of the target's parent.
     /// </summary>
     private Vector2 _initalAnchorPosition;
     private Vector2 _initialMousePosition;
@@ -53,8 +53,8 @@ public class DraggableUI : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnPointerDown(PointerEventData eventData)
     {
-        // If the press misses the bounds rect, the previous drag origin is kept.
-        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(_parentBounds, eventData.position, _uiCamera, out Vector2 localMousePos))
+        // If the press cannot be converted into the target's parent space, the previous drag origin is kept.
+        if (RectTransformUtility.ScreenPointToLocalPointInRectangle((_target.parent as RectTransform), eventData.position, _uiCamera, out Vector2 localMousePos))
         {
             _initalAnchorPosition = _target.anchoredPosition;
             _initialMousePosition = localMousePos;
