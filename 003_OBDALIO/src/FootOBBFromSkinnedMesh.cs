@@ -87,7 +87,7 @@ public class FootOBBFromSkinnedMesh : MonoBehaviour
             // BakeMesh output is indexed against the shared mesh's bone weights, so a renderer
             // whose baked vertex count differs is skipped rather than risk pairing a vertex with
             // another vertex's weights.
-            if (shared == null || baked.vertexCount != shared.vertexCount) continue;
+            if (shared == null || baked.vertexCount != shared.vertexCount) { DestroyImmediate(baked); continue; }
 
             var wp = baked.vertices;
             Matrix4x4 ltw = smr.localToWorldMatrix;
@@ -103,6 +103,7 @@ public class FootOBBFromSkinnedMesh : MonoBehaviour
 
             var leftPts  = SelectPointsByBones(wp, bw, baked.triangles, leftSet,  weightThreshold, leftToePos,  leftDown,  soleEpsilon, normalMaxAngleDeg);
             var rightPts = SelectPointsByBones(wp, bw, baked.triangles, rightSet, weightThreshold, rightToePos, rightDown, soleEpsilon, normalMaxAngleDeg);
+            DestroyImmediate(baked);
 
             if (leftPts  != null && leftPts.Count  > 0) allLeftWorld.AddRange(leftPts);
             if (rightPts != null && rightPts.Count > 0) allRightWorld.AddRange(rightPts);
@@ -361,6 +362,8 @@ public class FootOBBFromSkinnedMesh : MonoBehaviour
         {
             fwdA = -fwdA;
             right = Vector3.Cross(n, fwdA).normalized;
+            float t = minX; minX = -maxX; maxX = -t;
+            t = minZ; minZ = -maxZ; maxZ = -t;
         }
 
         // Extents + centro en frame local {right, n, fwdA}
