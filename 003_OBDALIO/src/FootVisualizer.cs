@@ -114,17 +114,20 @@ public class FootVisualizer : MonoBehaviour
         heel.transform.SetParent(foot.transform, false);
         // In the unit foot frame the heel covers the rear half (z from -0.5 to 0) and each toe a
         // front quarter; the big toe sits on +x for the left foot and -x for the right.
-        heel.transform.localScale = new Vector3(1, 1, 0.5f);
+        heel.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+        heel.transform.localScale = new Vector3(1, 0.5f, 1);
         heel.transform.localPosition = new Vector3(0, 0, -0.25f);
         GameObject bigToe = GameObject.CreatePrimitive(PrimitiveType.Quad);
         bigToe.name = "BigToe";
         bigToe.transform.SetParent(foot.transform, false);
-        bigToe.transform.localScale = new Vector3(0.5f, 1, 0.5f);
+        bigToe.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+        bigToe.transform.localScale = new Vector3(0.5f, 0.5f, 1);
         bigToe.transform.localPosition = new Vector3(isLeft ? 0.25f : -0.25f, 0, 0.25f);
         GameObject smallToe = GameObject.CreatePrimitive(PrimitiveType.Quad);
         smallToe.name = "SmallToe";
         smallToe.transform.SetParent(foot.transform, false);
-        smallToe.transform.localScale = new Vector3(0.5f, 1, 0.5f);
+        smallToe.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+        smallToe.transform.localScale = new Vector3(0.5f, 0.5f, 1);
         smallToe.transform.localPosition = new Vector3(isLeft ? -0.25f : 0.25f, 0, 0.25f);
         
         FootParts parts = foot.AddComponent<FootParts>();
