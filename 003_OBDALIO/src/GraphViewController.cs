@@ -186,6 +186,7 @@ public class GraphViewController : MonoBehaviour
         // UpdateGraph, so every listed curve can be drawn.
         AnimationCurve[] curves = animation?.AnimationCurves.Values.Where(c => c.LocalRotations.Count > 2).ToArray() ?? new AnimationCurve[0];
         RefreshDropdown(CurveDropdown, _optionByCurve, curves, (curve) => curve.ShortPath);
+        OnCurveDropdown_ValueChanged(CurveDropdown.value);
     }
 
     void RefreshDropdowns()
