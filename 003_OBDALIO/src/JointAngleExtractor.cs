@@ -83,7 +83,9 @@ public class JointAngleExtractor : MonoBehaviour
         // Calculate angles in real-time
         Quaternion torsoRotation = rootReference.rotation;
 
-        Vector3 shoulderPos = joint.position;
+        Vector3 shoulderPos = (bone == HumanBodyBones.LeftShoulder || bone == HumanBodyBones.RightShoulder)
+            ? animator.GetBoneTransform(isLeftSide ? HumanBodyBones.LeftUpperArm : HumanBodyBones.RightUpperArm).position
+            : joint.position;
         Vector3 elbowPos = childJoint.position;
     
         Vector3 humerusDir = (elbowPos - shoulderPos).normalized;
@@ -93,9 +95,9 @@ public class JointAngleExtractor : MonoBehaviour
         
         Vector3 projectedX = torsoRight;
         Vector3 flexionUpperArm = Vector3.ProjectOnPlane(humerusDir, projectedX).normalized;
-        // Measured against world down around world right, not the torso axes, so the value depends
+        // Measured against torso down around torso right, so the value does not depend
         // on the avatar's facing in the scene.
-        flexionExtension = Vector3.SignedAngle(flexionUpperArm, -Vector3.up, Vector3.right);
+        flexionExtension = Vector3.SignedAngle(flexionUpperArm, torsoRotation * -Vector3.up, torsoRight);
     
         abductionAdduction = 0;
   
