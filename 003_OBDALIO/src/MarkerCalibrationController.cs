@@ -597,10 +597,11 @@ public class MarkerCalibrationController : MonoBehaviour {
                 continue;
             }
 
-            // The service has gone away, so editing is locked. The last known component is kept
-            // for comparison.
+            // The service has gone away, so editing is locked. The last known component is cleared
+            // so that the service is reloaded when it is seen again.
             if (component == null && _objectDetectionComponent != null) {
                 SetIsInteractable(false);
+                _objectDetectionComponent = null;
                 yield return null;
                 continue;
             }
