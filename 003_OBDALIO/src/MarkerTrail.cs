@@ -58,6 +58,7 @@ public class MarkerTrail : MonoBehaviour
             Start();
         _vertices = v.ToArray();
         _mesh.Clear();
+        _mesh.indexFormat = _vertices.Length > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
         _mesh.vertices = _vertices;
         _mesh.SetIndices(Enumerable.Range(0, v.Length).ToArray(), MeshTopology.LineStrip, 0);
     }
