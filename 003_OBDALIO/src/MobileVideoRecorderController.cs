@@ -279,6 +279,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         Device device,
         string destinationDirectory,
         string filename,
+        HashSet<string> batchFiles,
         ProgressEventHandler onProgress = null,
         CancellationToken? token = null)
     {
@@ -291,6 +292,15 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         Directory.CreateDirectory(destinationDirectory);
 
         var localTargetFile = GetValidLocalFileName(destinationDirectory, filename);
+        // A name that another device's file took in this batch is prefixed with the device id, so
+        // equal remote names from two devices get separate local files.
+        if (!batchFiles.Add(localTargetFile))
+        {
+            var devicePrefix = string.Concat(device.Descriptor.GetUniqueId()
+                .Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            localTargetFile = GetValidLocalFileName(destinationDirectory,
+                $"{devicePrefix}_{Path.GetFileName(filename)}");
+        }
         // A file left from an earlier download of the same name is replaced rather than added to.
         if (File.Exists(localTargetFile))
         {
@@ -441,6 +451,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
             $"DownloadLatestFilesAsync: planning {planned.Length} latest file(s) → \"{destinationDirectory}\".");
 
         var tasks = new List<Task>(planned.Length);
+        var batchFiles = new HashSet<string>();
         var queued = 0;
 
         foreach (var kvp in planned)
@@ -464,7 +475,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
             var displayedFileName = Path.GetFileName(fullPath);
             this.Log($"Queue: {device.Descriptor.Name} — \"{displayedFileName}\"");
             queued++;
-            tasks.Add(DownloadFileAsync(device, destinationDirectory, fullPath, onProgress));
+            tasks.Add(DownloadFileAsync(device, destinationDirectory, fullPath, batchFiles, onProgress));
         }
 
         if (queued == 0)
@@ -547,6 +558,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         var progressByFile = new Dictionary<string, float>();
         var empty = new Empty();
         var tasks = new List<Task>();
+        var batchFiles = new HashSet<string>();
 
         // Records the progress for each file. Only the count of entries is used later, which is
         // the number of files queued, not the number that succeeded.
@@ -605,6 +617,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
                     localDevice,
                     destinationDirectory,
                     localFile,
+                    batchFiles,
                     (status, progress) => Forward(localFile, status, progress)
                 );
 
@@ -1073,15 +1086,22 @@ public partial class MobileVideoRecorderController : MonoBehaviour
     /// </summary>
     private async void OnDisable()
     {
-        await StopRecordingAsync();
-        
-        if (!_cts.IsCancellationRequested)
-            _cts.Cancel();
+        var cts = _cts;
 
         StopAllCoroutines();
 
         if (ServiceManager.Server != null)
             ServiceManager.Server.OnRegistrationChanged -= OnServer_OnRegistrationChanged;
+
+        try
+        {
+            await StopRecordingAsync();
+        }
+        finally
+        {
+            if (!cts.IsCancellationRequested)
+                cts.Cancel();
+        }
     }
     #endregion
 }
