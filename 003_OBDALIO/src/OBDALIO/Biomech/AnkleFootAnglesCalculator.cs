@@ -26,10 +26,10 @@ namespace OBDALIO.Biomech
 
             var P = frames.Pelvis;
             // Both vectors are projected onto the sagittal plane, the plane normal to pelvis X. A
-            // positive signed angle about X is dorsiflexion.
+            // signed angle about X below the 90 degree neutral is dorsiflexion.
             var f_lat = f - Vector3.Dot(f,P.X)*P.X; var t_lat = t - Vector3.Dot(t,P.X)*P.X;
             if (KinematicsMath.SafeNormalize(ref f_lat,_num.Eps) && KinematicsMath.SafeNormalize(ref t_lat,_num.Eps)){
-                float s = Vector3.SignedAngle(f_lat,t_lat,P.X);
+                float s = 90f - Vector3.SignedAngle(f_lat,t_lat,P.X);
                 res.DorsiflexionDeg = Mathf.Max(0f,  s);
                 res.PlantarflexionDeg= Mathf.Max(0f, -s);
                 res.AnkleValid = AngleValidity.Ok;
