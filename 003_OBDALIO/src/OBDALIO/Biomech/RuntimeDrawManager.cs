@@ -35,6 +35,17 @@ namespace OBDALIO.Biomech
 		private readonly List<TextMesh> _labelPool = new List<TextMesh>();
 		private int _labelsUsed = 0;
 
+		private void OnEnable()
+		{
+			// Re-adopt child objects that outlived a script or scene reload.
+			if (_pool.Count == 0)
+				foreach (var lr in GetComponentsInChildren<LineRenderer>(true))
+					if (lr.transform.parent == transform && lr.gameObject.name == "BM_Line") _pool.Add(lr);
+			if (_labelPool.Count == 0)
+				foreach (var tm in GetComponentsInChildren<TextMesh>(true))
+					if (tm.transform.parent == transform && tm.gameObject.name == "BM_Label") _labelPool.Add(tm);
+		}
+
 		public void BeginFrame()
 		{
 			_used = 0;
