@@ -100,8 +100,8 @@ namespace OBDALIO
 
             // Corner 1 is the top-left and corner 0 the bottom-left, so a positive top distance
             // means the element sticks out above the viewport.
-            float distanceRemainingToTop = elementCorners[1].y - visibleRect[1].y;
-            float distanceRemainingToBottom = elementCorners[0].y - visibleRect[0].y;
+            float distanceRemainingToTop = viewport.InverseTransformPoint(elementCorners[1]).y - viewport.InverseTransformPoint(visibleRect[1]).y;
+            float distanceRemainingToBottom = viewport.InverseTransformPoint(elementCorners[0]).y - viewport.InverseTransformPoint(visibleRect[0]).y;
 
             float viewportHeight = viewport.rect.height;
             float contentHeight = content.rect.height;
