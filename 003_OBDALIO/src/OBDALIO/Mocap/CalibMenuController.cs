@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,6 +20,7 @@ namespace OBDALIO.Mocap
     public class CalibMenuController : MonoBehaviour
     {
         private CancellationTokenSource _cts;
+        private Channel _channel;
 
         [Tooltip("The minimum volume size in sqr meters of the capture area")]
         public float MinimumCaptureBoundsVolume;
@@ -60,7 +62,19 @@ namespace OBDALIO.Mocap
 
             // When no client can be built, GetCalibrationMode reports Idle, so a disconnected
             // service shows the Idle layout with its buttons non-interactable.
-            var cvMode = await GetCalibrationMode();
+            CalibrationModes cvMode;
+            try
+            {
+                cvMode = await GetCalibrationMode();
+            }
+            catch (RpcException)
+            {
+                return;
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
             var toggleButtonText = ToggleCameraCalibrationButton.GetComponentInChildren<Text>(true);
             switch (cvMode)
             {
@@ -132,6 +146,12 @@ namespace OBDALIO.Mocap
             StopAllCoroutines();
         }
 
+        private void OnDestroy()
+        {
+            _channel?.ShutdownAsync();
+            _channel = null;
+        }
+
         private ComponentDescriptor GetCalibrationServiceComponent()
         {
             return ServiceManager.Server?.FindService("CalibrationService");
@@ -144,7 +164,13 @@ namespace OBDALIO.Mocap
             {
                 return null;
             }
-            return new CalibrationClient(new Channel($"{connected.Ip}:{connected.Port}", ChannelCredentials.Insecure));
+            var target = $"{connected.Ip}:{connected.Port}";
+            if (_channel == null || _channel.Target != target)
+            {
+                _channel?.ShutdownAsync();
+                _channel = new Channel(target, ChannelCredentials.Insecure);
+            }
+            return new CalibrationClient(_channel);
         }
         
         
@@ -268,7 +294,7 @@ namespace OBDALIO.Mocap
                 return CalibrationModes.Idle;
             }
 
-            var response = client.GetVisualization(new Empty(), null, null, _cts.Token);
+            using var response = client.GetVisualization(new Empty(), null, null, _cts.Token);
             if (await response.ResponseStream.MoveNext(_cts.Token))
             {
                 return response.ResponseStream.Current.Mode;
