@@ -380,7 +380,7 @@ namespace OBDALIO.Mocap
             {
                 // Option labels such as "1.5x" are parsed after the "x" is removed. A label that
                 // fails to parse leaves the speed unchanged and only logs an error.
-                if (float.TryParse(PlaybackSpeedDropdown.options[i].text.Replace("x", ""), out float speed))
+                if (float.TryParse(PlaybackSpeedDropdown.options[i].text.Replace("x", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float speed))
                 {
                     await PlaybackManager.SetSpeed(speed);
                     Debug.Log($"{this.GetType().Name} setting playback speed to: {speed}");
