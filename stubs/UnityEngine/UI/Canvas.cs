@@ -28,6 +28,8 @@ namespace UnityEngine
 
         public Camera worldCamera { get; set; }
 
+        public float scaleFactor { get; set; } = 1f;
+
         public static void ForceUpdateCanvases()
         {
             foreach (var canvas in _enabled.ToArray())

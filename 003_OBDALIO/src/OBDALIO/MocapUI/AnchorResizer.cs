@@ -319,9 +319,9 @@ namespace OBDALIO.MocapUI
 
             // 1. Convert mouse delta to normalized coordinates (0-1)
             var canvasRect = parent.rect;
-            Vector2 delta = mousePosition - _initialMousePos;
-            // Pixel delta divided by parent size. For example, a 100 px drag in an 800 px wide
-            // parent moves the anchors by 0.125.
+            Vector2 delta = (mousePosition - _initialMousePos) / (_canvas != null ? _canvas.scaleFactor : 1f);
+            // Pixel delta, converted to canvas units, divided by parent size. For example, a 100
+            // unit drag in an 800 unit wide parent moves the anchors by 0.125.
             Vector2 normalizedDelta = delta / canvasRect.size;
 
             // 2. Calculate new anchors based on drag mode
