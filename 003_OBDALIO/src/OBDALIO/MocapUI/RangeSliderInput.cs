@@ -5,6 +5,7 @@ namespace OBDALIO.MocapUI
     using Battlehub.UIControls;
     using System;
     using System.Collections;
+    using System.Globalization;
     using System.Linq;
 
     public class RangeSliderInput : MonoBehaviour
@@ -121,7 +122,8 @@ namespace OBDALIO.MocapUI
 
             // The value is formatted and parsed back so the stored value equals what the fields
             // show, for example 0.256 becomes 0.26 with N2.
-            Range.TryParse(clampedValue.ToString(Format), out clampedValue);
+            if (float.TryParse(clampedValue.Min.ToString(Format), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out float parsedMin)) clampedValue.Min = parsedMin;
+            if (float.TryParse(clampedValue.Max.ToString(Format), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out float parsedMax)) clampedValue.Max = parsedMax;
 
             SetSliderValue(clampedValue);
 
@@ -184,6 +186,7 @@ namespace OBDALIO.MocapUI
             newValue.Min = Mathf.Min(newValue.Max - MinRangeWidth, newValue.Min);
 
             SetValue(newValue, true, false);
+            newValue = Value;
             if (newValue != oldValue)
             {
                 OnEndEdit?.Invoke(new RangeSliderInputEventArgs(this, oldValue, newValue));
@@ -211,6 +214,7 @@ namespace OBDALIO.MocapUI
             newValue.Max = Mathf.Max(newValue.Min + MinRangeWidth, newValue.Max);
 
             SetValue(newValue, true, false);
+            newValue = Value;
 
             StopDelayedSliderValueChanged();
 
