@@ -57,6 +57,8 @@ namespace UnityEngine
         public static string ToHtmlStringRGB(Color color) =>
             ToByte(color.r).ToString("X2") + ToByte(color.g).ToString("X2") + ToByte(color.b).ToString("X2");
 
+        public static string ToHtmlStringRGBA(Color color) => ToHtmlStringRGB(color) + ToByte(color.a).ToString("X2");
+
         private static byte ToByte(float value) => (byte)Mathf.Round(Mathf.Clamp01(value) * 255f);
     }
 

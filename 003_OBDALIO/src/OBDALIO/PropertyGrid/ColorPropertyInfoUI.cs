@@ -31,9 +31,8 @@ namespace OBDALIO.PropertyGrid
                 if (value is Color)
                 {
                     Color val = (Color)value;
-                    // Written as RGB hex only, so alpha is dropped and the color reads back as
-                    // opaque.
-                    _inputField.text = ColorUtility.ToHtmlStringRGB(val);
+                    // Written as RGBA hex, so alpha is kept when the color is read back.
+                    _inputField.text = ColorUtility.ToHtmlStringRGBA(val);
                     return;
                 }
 
