@@ -21,12 +21,11 @@ namespace OBDALIO.PropertyGrid
         public RectTransform InputField;
         public event EventHandler<(object oldValue, object newValue)> OnEndEdit;
 
-        public virtual bool IsFocused => false;
+        public virtual bool IsFocused => Array.Exists(GetComponentsInChildren<InputField>(), i => i.isFocused);
         /// <summary>
-        /// The base IsFocused is always false, so IsDirty is false unless a subclass overrides
-        /// IsFocused.
+        /// IsDirty is true while the row is not focused and the UI value differs from the model.
         /// </summary>
-        public virtual bool IsDirty => IsFocused && !object.Equals(UIValue, PropertyInfo.Value);
+        public virtual bool IsDirty => !IsFocused && !object.Equals(UIValue, PropertyInfo.Value);
         public virtual object UIValue { get { return null; } set { } }
 
         protected virtual void OnEndEditInternal(object oldValue, object newValue)
