@@ -208,11 +208,14 @@ namespace OBDALIO.Unity.SDK.Autodesk
                 // 0.15 and 0.25 report 0.175, 0.20, 0.225, 0.25.
                 float progress = Mathf.Lerp(startProgress, endProgress, (i + 1f) / meshNodes.Length);
                 InvokeProgress("Define Mesh: " + pair.Key.Name, progress);
+                int meshCount = 0;
                 foreach (int meshIndex in pair.Key.MeshIndices)
                 {
-                    // Every mesh on a node is attached to the same FbxNode; each SetNodeAttribute
-                    // call replaces the one before, so only the last mesh stays on the node.
-                    DefineNodeAsMesh(pair.Value, fbxScene.Meshes[meshIndex]);
+                    // The first mesh is attached to the node itself; each further mesh gets its own
+                    // child node with an identity transform, so no mesh replaces another.
+                    FbxNode meshNode = meshCount++ == 0 ? pair.Value : FbxNode.Create(pair.Value.GetFbxManager(), pair.Value.GetName() + "_" + meshCount);
+                    if (meshNode != pair.Value) pair.Value.AddChild(meshNode);
+                    DefineNodeAsMesh(meshNode, fbxScene.Meshes[meshIndex]);
                 }
             }
         }
