@@ -268,7 +268,7 @@ namespace OBDALIO.Unity.SDK.Autodesk
             }
             return eulerFilter;
         }
-        void DefineAnimation(FbxAnimLayer animLayer, FbxPropertyDouble3 property, List<VectorKey> keyframes)
+        void DefineAnimation(FbxAnimLayer animLayer, FbxPropertyDouble3 property, List<VectorKey> keyframes, double ticksPerSecond)
         {
             property.GetCurveNode(animLayer, true);
             string[] valueNames = new[]
@@ -285,9 +285,10 @@ namespace OBDALIO.Unity.SDK.Autodesk
             }
             foreach (VectorKey keyframe in keyframes)
             {
-                // Seconds are turned into whole frames, e.g. 0.5 s at 30 fps gives frame 15; keys
-                // landing on the same frame share one key index and the later value wins.
-                FbxTime fbxTime = FbxTime.FromFrame((long)Math.Round(FrameRate * keyframe.Time), TimeMode);
+                // Ticks are turned into whole frames, e.g. tick 60 at 120 ticks per second (0.5 s) at
+                // 30 fps gives frame 15; keys landing on the same frame share one key index and the
+                // later value wins.
+                FbxTime fbxTime = FbxTime.FromFrame((long)Math.Round(FrameRate * keyframe.Time / ticksPerSecond), TimeMode);
                 for (int valueIndex = 0; valueIndex < 3; valueIndex++)
                 {
                     float value = keyframe.Value[valueIndex];
@@ -324,7 +325,7 @@ namespace OBDALIO.Unity.SDK.Autodesk
                     if (channel.HasPositionKeys)
                     {
                         List<VectorKey> translations = filterFunc(channel.PositionKeys).MetersToCm();
-                        DefineAnimation(animLayer, fbxNode.LclTranslation, translations);
+                        DefineAnimation(animLayer, fbxNode.LclTranslation, translations, animation.TicksPerSecond);
                     }
                     if (channel.HasRotationKeys)
                     {
@@ -333,11 +334,11 @@ namespace OBDALIO.Unity.SDK.Autodesk
                         // jump would produce a false spin.
                         List<VectorKey> eulerFilter = EulerFilter(eulerAngles);
                         List<VectorKey> rotations = filterFunc(eulerFilter);
-                        DefineAnimation(animLayer, fbxNode.LclRotation, rotations);
+                        DefineAnimation(animLayer, fbxNode.LclRotation, rotations, animation.TicksPerSecond);
                     }
                     if (channel.HasScalingKeys)
                     {
-                        DefineAnimation(animLayer, fbxNode.LclScaling, channel.ScalingKeys);
+                        DefineAnimation(animLayer, fbxNode.LclScaling, channel.ScalingKeys, animation.TicksPerSecond);
                     }
                 }
             }

@@ -533,8 +533,9 @@ namespace OBDALIO.Unity.SDK.Exporters
 				curve.MetaData[NodeMetaDataKey] = node;
 
 				// Keys are already resampled and reduced at FrameRate, so their times are in
-				// seconds.
-				channel.PositionKeys.AddRange(curve.LocalPositions.ToAssimpRH());
+				// seconds; times FrameRate they are in ticks, as DurationInTicks and TicksPerSecond are.
+				channel.PositionKeys.AddRange(curve.LocalPositions.ToAssimpRH()
+					.Select(k => new VectorKey(k.Time * FrameRate, k.Value)));
 
 				var rots = curve.GetEulerFilteredRotations();
 
@@ -542,7 +543,7 @@ namespace OBDALIO.Unity.SDK.Exporters
 				{
 					var r = rots[i];
 					var q = r.Value.EulerToQuaternion2().ToAssimpRH();
-					channel.RotationKeys.Add(new QuaternionKey(r.Time, q));
+					channel.RotationKeys.Add(new QuaternionKey(r.Time * FrameRate, q));
 				}
 
 				// Scaling keys are never filled from the curve, so each channel gets a single
@@ -556,7 +557,7 @@ namespace OBDALIO.Unity.SDK.Exporters
 			var anim = new Assimp.Animation()
 			{
 				Name = animation.Name,
-				DurationInTicks = FrameRate * _animChannelByTransform.Values
+				DurationInTicks = _animChannelByTransform.Values
 					.Where(v => v.RotationKeyCount > 0)
 					.Select(v => v.RotationKeys.Max(vv => vv.Time))
 					.DefaultIfEmpty(0)
@@ -706,11 +707,11 @@ namespace OBDALIO.Unity.SDK.Exporters
 			{
 				// Any filter whose first extension contains "fbx" sorts ahead; the rest are
 				// ordered by extension.
-				if (a.Extensions[0].Contains("fbx"))
+				if (a.Extensions[0].Contains("fbx") && !b.Extensions[0].Contains("fbx"))
 				{
 					return -1;
 				}
-				if (b.Extensions[0].Contains("fbx"))
+				if (b.Extensions[0].Contains("fbx") && !a.Extensions[0].Contains("fbx"))
 				{
 					return 1;
 				}
