@@ -194,8 +194,8 @@ namespace OBDALIO.Unity.SDK.MocapUI
         /// <summary>
         /// Loaded models are deactivated and parented under this object, then appended after the
         /// prefabs already present. Because existing prefabs stay first, prefabs[0] in
-        /// OnAddTrackedObject_Click does not change. Null entries are skipped in the loop but are
-        /// still appended to the array.
+        /// OnAddTrackedObject_Click does not change. Null entries are skipped in the loop and are
+        /// not appended to the array.
         /// </summary>
         private void LoadPersistentFbxPrefabs()
         {
@@ -228,7 +228,7 @@ namespace OBDALIO.Unity.SDK.MocapUI
             var allPrefabsList = new System.Collections.Generic.List<GameObject>(ObjectDetectionConsumer.Instance.Prefabs);
             // Example: 2 existing prefabs and 3 loaded models give an array of 5, with the loaded
             // ones at indexes 2 to 4.
-            allPrefabsList.AddRange(loadedFbxModels);
+            allPrefabsList.AddRange(loadedFbxModels.Where(m => m != null));
             ObjectDetectionConsumer.Instance.Prefabs = allPrefabsList.ToArray();
 
             this.Log("Persistent FBX models successfully added to ObjectDetectionConsumer.Prefabs.");
@@ -313,6 +313,9 @@ namespace OBDALIO.Unity.SDK.MocapUI
 
             AddTrackedObjectMenuItem.onClick.RemoveAllListeners();
             ClearAllTrackedObjectsMenuItem.onClick.RemoveAllListeners();
+
+            ToolbarController.OnEndEdit.RemoveListener(OnToolbar_EndEdit);
+            ToolbarController.OnCancelEdit.RemoveListener(OnToolbar_CancelEdit);
         }
 
         private void Start()
