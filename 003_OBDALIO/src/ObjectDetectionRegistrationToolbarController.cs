@@ -320,6 +320,7 @@ public class ObjectDetectionRegistrationToolbarController : MonoBehaviour
         // Euler angles, so the angles stored in the grid may differ from the ones that were typed.
         m.Decompose(out var translation, out var rotation, out var scale);
         SetTransform(translation, rotation.eulerAngles, scale);
+        _modelLocalToWorld = _model.transform.localToWorldMatrix;
     }
 
     /// <summary>
@@ -382,6 +383,7 @@ public class ObjectDetectionRegistrationToolbarController : MonoBehaviour
         // The property grid has already written the edited values into _modelTransform. This
         // pushes them onto the model. It does not create an undo step.
         SetTransform(_modelTransform.Position, _modelTransform.Rotation, _modelTransform.Scale);
+        _modelLocalToWorld = _model.transform.localToWorldMatrix;
     }
 
     /// <summary>
@@ -912,7 +914,10 @@ public class ObjectDetectionRegistrationToolbarController : MonoBehaviour
         ModelDropdown.RefreshShownValue();
 
         // Syncs the property grid with the model's starting transform.
-        SetTransform(_model.transform.localToWorldMatrix);
+        if (_model)
+        {
+            SetTransform(_model.transform.localToWorldMatrix);
+        }
 
         // The grid's current items are saved so OnDisable can restore them after this panel's
         // transform grid is shown.
