@@ -228,8 +228,8 @@ public class ObjectMatcher : MonoBehaviour
         {
             var xAxis = (p[1].Position - p[0].Position).normalized;
             var zAxis = (p[2].Position - p[0].Position).normalized;
-            var yAxis = Vector3.Cross(xAxis, zAxis);
-            zAxis = Vector3.Cross(yAxis, xAxis);
+            var yAxis = Vector3.Cross(zAxis, xAxis).normalized;
+            zAxis = Vector3.Cross(xAxis, yAxis);
             var orientation = Matrix4x4.identity;
             orientation.SetColumn(0, xAxis);
             orientation.SetColumn(1, yAxis);
@@ -240,9 +240,9 @@ public class ObjectMatcher : MonoBehaviour
         public static Matrix4x4 GetTransform(ColorPoint[] src, ColorPoint[] dst)
         {
             var src_t = GetTransform(src);
-            // Compose the frame built on src with the inverse of the frame built on dst. Match
+            // Compose the frame built on dst with the inverse of the frame built on src. Match
             // applies the result to object points and compares them against the marker triplet.
-            return GetTransform(dst).inverse * src_t;
+            return GetTransform(dst) * src_t.inverse;
         }
     }
 
