@@ -46,7 +46,8 @@ public class PhoneCameraStream : ICameraStream
         this.Log($"Starting {this}");
 
         _frameTexture = new Texture2D(1, 1);
-        var client = new CameraServiceClient(new Channel(Camera.Endpoint, ChannelCredentials.Insecure));
+        var channel = new Channel(Camera.Endpoint, ChannelCredentials.Insecure);
+        var client = new CameraServiceClient(channel);
         // Width and Height are sent as maximums, so frames may arrive smaller; the texture takes
         // each JPEG's own size.
         var request = new CameraFeedRequest
@@ -97,6 +98,10 @@ public class PhoneCameraStream : ICameraStream
             {
                 this.LogError($"{this}, Error: {ex.Message}");
             }
+        }
+        finally
+        {
+            await channel.ShutdownAsync();
         }
         // Reached after a normal end of the stream and after any RpcException; other exceptions
         // fault the task instead.
