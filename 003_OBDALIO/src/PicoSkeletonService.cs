@@ -15,8 +15,8 @@ using Animation = OBDALIO.Unity.SDK.Recorder.Animation;
 
 /// <summary>
 /// Serves both the live skeleton stream and an entity registry rebuilt from the current playback
-/// animation. The registry dictionaries are plain, unlocked collections touched by gRPC handlers
-/// and playback events alike.
+/// animation. The registry dictionaries are touched by gRPC handlers and playback events alike,
+/// always under one lock.
 /// </summary>
 public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
 {
@@ -32,6 +32,7 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   /// replies, so every registry change must be followed by UpdateAnimationSkeletons.
   /// </summary>
   EntityRegistrationInfo _entityRegistrationInfo = new EntityRegistrationInfo();
+  private readonly object _registryLock = new object();
   Dictionary<string, List<Skeleton>> _skeletonsBySkeletonId = new Dictionary<string, List<Skeleton>>();
 
   public PicoSkeletonService(IEmulatorSettings.ISkeletonSettings settings)
@@ -81,28 +82,31 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   /// </summary>
   void OnPlaybackManager_AnimationChanged(object sender, (Animation previousAnimation, Animation newAnimation) e)
   {
-    _skeletonsBySkeletonId.Clear();
-    _entityRegistrationInfo._entityById.Clear();
-    if (e.newAnimation == null)
-      return;
-
     var stopwatch = Stopwatch.StartNew();
-    foreach (var keyframeCache in e.newAnimation.PlaybackKeyeframes)
+    lock (_registryLock)
     {
-      foreach (var skeleton in keyframeCache.Skeletons)
+      _skeletonsBySkeletonId.Clear();
+      _entityRegistrationInfo._entityById.Clear();
+      if (e.newAnimation == null)
+        return;
+
+      foreach (var keyframeCache in e.newAnimation.PlaybackKeyeframes)
       {
-        if (!_skeletonsBySkeletonId.TryGetValue(skeleton.Id, out var skeletons))
+        foreach (var skeleton in keyframeCache.Skeletons)
         {
-          _skeletonsBySkeletonId.Add(skeleton.Id, skeletons = new List<Skeleton>());
+          if (!_skeletonsBySkeletonId.TryGetValue(skeleton.Id, out var skeletons))
+          {
+            _skeletonsBySkeletonId.Add(skeleton.Id, skeletons = new List<Skeleton>());
+          }
+          string playbackEntityId = skeleton.skeletonReply.EntityId;
+          // The first name seen for an id wins; later keyframes carrying another name for the same
+          // id are ignored. Empty ids are never registered.
+          if (!string.IsNullOrEmpty(playbackEntityId) && !_entityRegistrationInfo._entityById.ContainsKey(playbackEntityId))
+          {
+            _entityRegistrationInfo._entityById.Add(playbackEntityId, new EntityMessage { Id = playbackEntityId, DisplayName = skeleton.skeletonReply.EntityDisplayName });
+          }
+          skeletons.Add(skeleton);
         }
-        string playbackEntityId = skeleton.skeletonReply.EntityId;
-        // The first name seen for an id wins; later keyframes carrying another name for the same
-        // id are ignored. Empty ids are never registered.
-        if (!string.IsNullOrEmpty(playbackEntityId) && !_entityRegistrationInfo._entityById.ContainsKey(playbackEntityId))
-        {
-          _entityRegistrationInfo._entityById.Add(playbackEntityId, new EntityMessage { Id = playbackEntityId, DisplayName = skeleton.skeletonReply.EntityDisplayName });
-        }
-        skeletons.Add(skeleton);
       }
     }
     stopwatch.Stop();
@@ -210,7 +214,8 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   {
     var result = new EntityListMessage();
 
-    result.Entities.AddRange(_entityRegistrationInfo._entityById.Values);
+    lock (_registryLock)
+      result.Entities.AddRange(_entityRegistrationInfo._entityById.Values);
     return Task.FromResult(result);
   }
 
@@ -222,11 +227,14 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   public override Task<Empty> UpdateEntityRegistry(EntityMessage request, ServerCallContext context)
   {
     // Unknown ids are silently ignored, yet skeletons are still refreshed.
-    if (_entityRegistrationInfo._entityById.TryGetValue(request.Id, out var entityMessage))
+    lock (_registryLock)
     {
-      entityMessage.DisplayName = request.DisplayName;
+      if (_entityRegistrationInfo._entityById.TryGetValue(request.Id, out var entityMessage))
+      {
+        entityMessage.DisplayName = request.DisplayName;
+      }
+      UpdateAnimationSkeletons();
     }
-    UpdateAnimationSkeletons();
     return Task.FromResult(new Empty());
   }
   
@@ -238,11 +246,14 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   public override Task<Empty> DeleteEntityRegistry(EntityMessage request, ServerCallContext context)
   {
     // Deleting an unknown id is a no-op apart from the skeleton refresh.
-    if (_entityRegistrationInfo._entityById.TryGetValue(request.Id, out var entityMessage))
+    lock (_registryLock)
     {
-      _entityRegistrationInfo._entityById.Remove(request.Id);
+      if (_entityRegistrationInfo._entityById.TryGetValue(request.Id, out var entityMessage))
+      {
+        _entityRegistrationInfo._entityById.Remove(request.Id);
+      }
+      UpdateAnimationSkeletons();
     }
-    UpdateAnimationSkeletons();
     return Task.FromResult(new Empty());
   }
   
@@ -255,8 +266,11 @@ public class PicoSkeletonService : SkeletonService.SkeletonServiceBase
   {
    // Clearing blanks the entity id on every recorded skeleton via UpdateAnimationSkeletons, so
    // names cannot come back without reloading the animation.
-   _entityRegistrationInfo._entityById.Clear();
-   UpdateAnimationSkeletons();
+   lock (_registryLock)
+   {
+     _entityRegistrationInfo._entityById.Clear();
+     UpdateAnimationSkeletons();
+   }
    return Task.FromResult(new Empty());
   }
 }
