@@ -53,6 +53,8 @@ public class Pose2DVisualizationController : MonoBehaviour
         {
             if(pose2DView.CameraView?.Gizmo == null)
             {
+                if (pose2DView.Camera)
+                    Destroy(pose2DView.Camera.gameObject);
                 Destroy(pose2DView.gameObject);
             }
         }
