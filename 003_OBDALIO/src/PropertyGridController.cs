@@ -12,6 +12,10 @@ public class PropertyGridController : MonoBehaviour
     void Start()
     {
         this.AreFieldsAssigned(nameof(PropertyGrid));
+        foreach (var toggleItem in ToggleItems)
+        {
+            AddToggleListener(toggleItem);
+        }
     }
 
     private void AddToggleListener(ToggleItem toggle)
