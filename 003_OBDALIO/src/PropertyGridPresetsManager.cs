@@ -178,9 +178,9 @@ public class PropertyGridPresetsManager : MonoBehaviour {
         var allowUndo = PropertyGrid.IsAllowUndo;
         PropertyGrid.IsAllowUndo = false;
 
-        // Keys are converted to type name and property name to match the saved JSON; ToDictionary
-        // throws if two items of the same type expose the same property.
-        var uiByTypeNameAndPropertyName = PropertyGrid.PropertyUIByItemPropertyName.ToDictionary(i => new Tuple<string, string>(i.Key.Item1.GetType().Name, i.Key.Item2), i => i.Value);
+        // Keys are converted to type name and property name to match the saved JSON; items of the
+        // same type that expose the same property share one key and all receive its value.
+        var uiByTypeNameAndPropertyName = PropertyGrid.PropertyUIByItemPropertyName.ToLookup(i => new Tuple<string, string>(i.Key.Item1.GetType().Name, i.Key.Item2), i => i.Value);
 
         foreach (var typeKeyPair in itemPropertyNameValue.AsObject) {
             string typeName = typeKeyPair.Key;
@@ -192,9 +192,11 @@ public class PropertyGridPresetsManager : MonoBehaviour {
 
                 // Keys found in the file but absent from the grid are logged and skipped, and grid
                 // properties absent from the file keep their current values.
-                if (uiByTypeNameAndPropertyName.TryGetValue(key, out var ui)) {
-                    ui.UIValue = value;
-                    ui.ViewToModel();
+                if (uiByTypeNameAndPropertyName.Contains(key)) {
+                    foreach (var ui in uiByTypeNameAndPropertyName[key]) {
+                        ui.UIValue = value;
+                        ui.ViewToModel();
+                    }
                 }
                 else {
                     this.LogWarning($"Could not find item {typeName} with property name {propertyName}.");
