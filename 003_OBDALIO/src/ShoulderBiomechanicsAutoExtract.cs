@@ -18,15 +18,15 @@ public struct AnatomicalPlanes
     
     /// <summary>
     /// Returns anatomical planes from this transform's rotation.
-    /// Computed as this quaternion's Inverse * <see cref="Default"/>
+    /// Computed as this quaternion * <see cref="Default"/>
     /// </summary>
     /// <param name="t">Reference transform</param>
     /// <returns>Anatomical planes</returns>
     public static AnatomicalPlanes FromTransform(Transform t)
     {
-        // Applies the inverse of the bone's current rotation, so the planes are captured once at
-        // that pose rather than tracking the bone.
-        return Quaternion.Inverse(t.rotation) * Default;
+        // Applies the bone's current rotation, so the planes are captured once at that pose
+        // rather than tracking the bone.
+        return t.rotation * Default;
     }
     
     /// <summary>
@@ -207,7 +207,7 @@ public class ShoulderBiomechanicsAutoExtract : MonoBehaviour
 
     float GetInternalExternalRotation(Vector3 BV, AnatomicalPlanes planes)
     {
-        var referenceDir = -planes.Transverse; // Pointing down at T-pose
+        var referenceDir = planes.Frontal; // Pointing forward at T-pose
         // The cross product of sagittal and frontal is the transverse axis, up to sign, given the
         // planes are orthonormal.
         var plane = Vector3.Cross(planes.Sagittal, planes.Frontal).normalized;
@@ -215,8 +215,8 @@ public class ShoulderBiomechanicsAutoExtract : MonoBehaviour
         var boneDir = Vector3.ProjectOnPlane(BV, plane);
         var referenceDirTransverse = Vector3.ProjectOnPlane(referenceDir, plane);
         
-        // The downward reference lies along this axis, so its projection is near zero and this
-        // angle has no stable reference.
+        // The forward reference lies within the plane normal to this axis, giving a stable
+        // reference for this angle.
         return Vector3.SignedAngle(boneDir, referenceDirTransverse, plane);
     }
 
