@@ -67,9 +67,10 @@ public class ToggleGroup : MonoBehaviour
             var button = toggle.GetComponent<UnityEngine.UI.Button>();
             if (button != null)
             {
-                // Only button listeners are removed here; the OnActivated listeners added in
-                // OnEnable stay, so each re-enable adds another.
+                // Both the button listeners and the OnActivated listeners added in OnEnable are
+                // removed here, so a re-enable does not add duplicates.
                 button.onClick.RemoveAllListeners();
+                toggle.OnActivated.RemoveAllListeners();
             }
         }
     }
