@@ -80,8 +80,8 @@ public class TouchWall : MonoBehaviour
         }
         foreach (var trackedMarkerItem in ObjectDetectionConsumer.Instance.TrackedMarkers)
         {
-            // A skipped item keeps its existing sphere at its last position, because Prune drops
-            // only destroyed keys.
+            // A disabled or inactive item loses its sphere here. A null item is skipped, and Prune
+            // drops its sphere once its key is destroyed.
             if (trackedMarkerItem.MarkerItem == null)
             {
                 continue;
@@ -89,11 +89,13 @@ public class TouchWall : MonoBehaviour
 
             if (!trackedMarkerItem.MarkerItemDescriptor.Enabled)
             {
+                RemoveCollider(trackedMarkerItem.MarkerItem);
                 continue;
             }
 
             if (!trackedMarkerItem.MarkerItem.activeSelf)
             {
+                RemoveCollider(trackedMarkerItem.MarkerItem);
                 continue;
             }
 
@@ -147,6 +149,18 @@ public class TouchWall : MonoBehaviour
             }
         }
         _deletionCandidates.Clear();
+    }
+
+    private void RemoveCollider(GameObject key)
+    {
+        if (_colliderByTransform.TryGetValue(key, out var collider))
+        {
+            _colliderByTransform.Remove(key);
+            if (collider)
+            {
+                Destroy(collider.gameObject);
+            }
+        }
     }
 
     private void Clear()
