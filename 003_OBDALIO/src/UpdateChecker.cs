@@ -315,7 +315,8 @@ public class UpdateChecker : MonoBehaviour
                 File.Delete(tempAppInstallerPath);
             }
 
-            if (!File.Exists(tempAppInstallerPath))
+            bool isAlreadyDownloaded = File.Exists(tempAppInstallerPath);
+            if (!isAlreadyDownloaded)
             {
                 // Start the download if the file does not exist or is a different size
                 request.downloadHandler = new DownloadHandlerFile(tempAppInstallerPath);
@@ -354,7 +355,7 @@ public class UpdateChecker : MonoBehaviour
             {
                 UpdateProgressUI("Download Cancelled.", 0);
             }
-            else if (request.result == UnityWebRequest.Result.Success || File.Exists(tempAppInstallerPath))
+            else if (request.result == UnityWebRequest.Result.Success || isAlreadyDownloaded)
             {
                 UpdateProgressUI("Download Complete. Installing...", 1);
                 onDownloadSuccess?.Invoke(tempAppInstallerPath);
