@@ -219,6 +219,18 @@ public class PhoneTests : IDisposable
     }
 
     [Fact]
+    public void FilesOfOneNameOnTwoPhonesAreBothDownloaded()
+    {
+        var folders = Start(new[] { "Front" }, new[] { "Side" });
+        File.WriteAllText(Path.Combine(folders[0], "Take.mp4"), "front");
+        File.WriteAllText(Path.Combine(folders[1], "Take.mp4"), "side");
+        var downloads = Path.Combine(_root, "downloads");
+        StandaloneFileBrowser.NextAnswer = new[] { downloads };
+        Click(Recorder.DownloadAllFilesButton);
+        StepUntil(() => Directory.Exists(downloads) && Directory.GetFiles(downloads).Count(f => folders.Any(p => Same(Path.Combine(p, "Take.mp4"), f))) == 2);
+    }
+
+    [Fact]
     public void ARefusedStartTurnsTheToggleBackOffAndAFailedDownloadIsReported()
     {
         var folder = Start(new[] { "Phone", "--max-width", "1920", "--max-height", "1080" })[0];
