@@ -89,6 +89,19 @@ public class BiomechanicsTests
         }
     }
 
+    // A foot flat on the ground under a straight shin is the ankle's neutral: no dorsi- or plantarflexion.
+    [Fact]
+    public void AFootFlatUnderAStraightShinReadsNoAnkleFlexion()
+    {
+        World.Reset();
+        var pose = Pose();
+        pose[HumanBodyBones.LeftToes] = new Vector3(-0.1f, 0.05f, 0.15f);
+        var angles = new KinematicsManager(new AnimatorBoneEstimator(Character(pose).AddComponent<Animator>())).ComputeFrame();
+
+        Assert.Equal(0f, angles.LeftAnkle.DorsiflexionDeg, 1);
+        Assert.Equal(0f, angles.LeftAnkle.PlantarflexionDeg, 1);
+    }
+
     [Fact]
     public void MissingPelvisGivesTheEmptyResult()
     {
