@@ -637,6 +637,23 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
+    // J30: a foot plane lies flat along the foot, its heel part as wide as the foot and half as long.
+    [Fact]
+    public void FootPlanesLieAlongTheFoot()
+    {
+        Build();
+        var feet = Object.FindObjectOfType<FootVisualizer>();
+        feet.ShowFootPlane = true;
+        Frame(Reply("P1", 0, Vector3.zero));
+        World.Step();
+
+        var heel = feet.transform.Find("P1").GetChild(1).Find("Heel");
+        var corners = heel.GetComponent<MeshFilter>().sharedMesh.vertices.Select(heel.TransformPoint).ToArray();
+        Assert.Equal(feet.FootWidth, corners.Max(c => c.x) - corners.Min(c => c.x), 3);
+        Assert.Equal(feet.FootLength / 2, corners.Max(c => c.z) - corners.Min(c => c.z), 3);
+        Assert.Equal(0f, corners.Max(c => c.y) - corners.Min(c => c.y), 3);
+    }
+
     // J31
     [Fact]
     public void KalmanMarkersSmoothEachJointOfEachPerson()
