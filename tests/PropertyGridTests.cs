@@ -119,6 +119,24 @@ public class PropertyGridTests
     }
 
     [Fact]
+    public void ARowShowsAChangeMadeElsewhereButNotWhileItIsTypedIn()
+    {
+        var item = new GameObject("Item").AddComponent<GridItem>();
+        var grid = Grid(item);
+        var field = Input(Row(grid, item, "Speed"));
+
+        item.Speed = 7f;
+        World.Step();
+        Assert.Equal("7", field.text);
+
+        field.Select();
+        field.text = "3.5";
+        World.Step();
+        EventSystem.current.SetSelectedGameObject(null);
+        Assert.Equal(3.5f, item.Speed);
+    }
+
+    [Fact]
     public void ClickingTheToggleEditsABoolAndUndoLeavesRedo()
     {
         var item = new GameObject("Item").AddComponent<GridItem>();
