@@ -17,6 +17,11 @@ public class PropertyGridTests
         public string Label = "arm";
     }
 
+    public class TintItem : MonoBehaviour
+    {
+        public Color Tint = new Color(1f, 0f, 0f, 0.4f);
+    }
+
     static T Ui<T>(string name, Transform parent) where T : Component
     {
         var go = new GameObject(name);
@@ -59,6 +64,7 @@ public class PropertyGridTests
         grid.CategoryPrefab = category;
         grid.StringField = Editor<StringPropertyInfoUI>(prefabs.transform, "StringField");
         grid.BoolField = Editor<BoolPropertyInfoUI>(prefabs.transform, "BoolField");
+        grid.ColorField = Editor<ColorPropertyInfoUI>(prefabs.transform, "ColorField");
         grid.Components = new[] { item };
 
         World.Step(2);
@@ -134,6 +140,18 @@ public class PropertyGridTests
         World.Step();
         EventSystem.current.SetSelectedGameObject(null);
         Assert.Equal(3.5f, item.Speed);
+    }
+
+    [Fact]
+    public void EditingAColourKeepsItsAlpha()
+    {
+        var item = new GameObject("Item").AddComponent<TintItem>();
+        var field = Input(Row(Grid(item), item, "Tint"));
+
+        Type(field, field.text.Replace("FF0000", "00FF00"));
+
+        Assert.Equal(1f, item.Tint.g);
+        Assert.Equal(0.4f, item.Tint.a, 3);
     }
 
     [Fact]
