@@ -155,6 +155,30 @@ public class ObjectsTests : IDisposable
     }
 
     [Fact]
+    public void TheMarkersAreKeptRelativeToTheModelWhoseMoveWasUndone()
+    {
+        Build();
+        See(Markers);
+        TrackedObjectDefinition value = null;
+        Panel.OnEndEdit.AddListener(() => value = Panel.GetValue());
+        Open(ObjectDetectionRegistrationToolbarController.Modes.Add, new TrackedObjectDefinition { Name = "Untitled", ModelName = "Torch", Enabled = true });
+        Cvs.Press(KeyCode.W);
+        var handle = Model.GetComponent<PositionHandle>();
+        handle.HostBeginDrag(EHitTest.X);
+        handle.HostDragBy(new Vector3(0.1f, 0, 0));
+        handle.HostEndDrag();
+        UndoManager.Undo();
+        Near(Vector3.zero, Model.transform.position);
+
+        Cvs.Press(KeyCode.Q);
+        MouseAt(new Vector3(-0.2f, 0.3f, 0), true);
+        MouseAt(new Vector3(0.5f, 1f, 0), true);
+        MouseAt(new Vector3(0.5f, 1f, 0), false);
+        Panel.OkButton.onClick.Invoke();
+        Near(new Vector3(0.3f, 0.5f, 0), value.Markers.Single(m => m.Type == "green").Position.ToUnity());
+    }
+
+    [Fact]
     public void AClickSelectsOneMarkerCtrlClickDeselectsItAndOkNeedsThree()
     {
         Build();
