@@ -58,6 +58,15 @@ public class ExportTests : IDisposable
         Assert.Contains("take.obdalio", text);
     }
 
+    [Fact]
+    public void TheScenesKeysAreInTicksAsItsDurationIs()
+    {
+        // The take lasts a second; its duration and its last key, in ticks, both come to a second.
+        var animation = new Assimp.AssimpContext().ImportFile(Export("scenetxt")).Animations.Single();
+        Assert.Equal(1, animation.DurationInTicks / animation.TicksPerSecond, 2);
+        Assert.Equal(1, animation.NodeAnimationChannels.SelectMany(c => c.PositionKeys).Max(k => k.Time) / animation.TicksPerSecond, 2);
+    }
+
     // ---- J40 ----
 
     [Fact]
