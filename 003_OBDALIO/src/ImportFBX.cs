@@ -135,6 +135,7 @@ public class ImportFBX : MonoBehaviour
                     var assimpMesh = scene.Meshes[meshIndex];
                     var material = scene.Materials[assimpMesh.MaterialIndex];
                     ImportMaterial(material);
+                    ImportMesh(meshGo, assimpMesh);
                 }
             }
         }
