@@ -4,7 +4,7 @@ using OBDALIO.Biomech;
 using UnityEngine;
 using Xunit;
 
-// Jobs J35 (joint angles), J32 (full-body FABRIK IK) and J37 (shoulder/hip angle components), driven over a
+// Joint angles, full-body FABRIK IK and the shoulder/hip angle components, driven over a
 // character whose humanoid bones are placeholder transforms, facing +Z with its right side at +X.
 public class BiomechanicsTests
 {
@@ -68,7 +68,7 @@ public class BiomechanicsTests
         Assert.True(angles.RightKnee.FlexionValid.Valid);
     }
 
-    // Issue 19.3: with the legs straight, a knee moved 4 cm inward reads valgus and one moved 4 cm outward
+    // With the legs straight, a knee moved 4 cm inward reads valgus and one moved 4 cm outward
     // reads varus, on either leg.
     [Fact]
     public void AKneeKnockedInReadsValgusAndOneBowedOutVarusOnEitherLeg()
@@ -118,7 +118,7 @@ public class BiomechanicsTests
         Assert.Equal(0f, angles.RightElbow.FlexionDeg);
     }
 
-    // Issue 16.2: a person facing +z with the right arm and thigh forward, the left arm 45 degrees back and
+    // A person facing +z with the right arm and thigh forward, the left arm 45 degrees back and
     // down and the feet straight reads flexion forward, extension back and no foot progression, and draws the
     // flexion arc forward; then with both upper arms out 20 degrees and the forearms forward, both shoulders
     // name their twist alike.

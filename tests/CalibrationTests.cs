@@ -18,8 +18,7 @@ using static Cvs;
 using Vector3 = UnityEngine.Vector3;
 using static World;
 
-// Jobs J16 and J17: the calibration menu and the calibration's progress display against the camera vision
-// server's stand-in.
+// The calibration menu and the calibration's progress display against the camera vision server's stand-in.
 public class CalibrationTests : CvsTestBase
 {
     // The scene with a server of two cameras whose calibration takes the given samples, 15 ms each.
@@ -54,7 +53,7 @@ public class CalibrationTests : CvsTestBase
 
     static string ToggleText => MainScene.CalibrationMenu.ToggleCameraCalibrationButton.GetComponentInChildren<Text>(true).text;
 
-    // ---- J16 ----
+    // ---- calibration menu ----
 
     [Fact]
     public void TheMenuGetsAndSetsTheCaptureVolumeAndStartsAndStopsCameraAndDeviceCalibration()
@@ -134,7 +133,7 @@ public class CalibrationTests : CvsTestBase
         World.Errors.Clear();
     }
 
-    // ---- J17 ----
+    // ---- calibration progress display ----
 
     [Fact]
     public void ACalibrationShowsItsProgressQualityErrorAndEachCamerasPointsUntilItEnds()
@@ -182,7 +181,7 @@ public class CalibrationTests : CvsTestBase
         StepUntil(() => progress.GetComponentsInChildren<PointCloud>().Any(c => c.name == "cam0"));
         Assert.DoesNotContain(progress.GetComponentsInChildren<PointCloud>(), c => c.name == "Debug");
     }
-    // ---- J19 ----
+    // ---- colour-marker (HSV) calibration ----
 
     static Dictionary<string, MarkerSettingsMessage> ServiceMarkers() =>
         ServiceManager.FindComponentByService("6DofService").CreateClient<ObjectDetectionService.ObjectDetectionServiceClient>()

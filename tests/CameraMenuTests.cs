@@ -9,7 +9,7 @@ using Xunit;
 using static Cvs;
 using static World;
 
-// Job J6 (the camera gizmos' right-click menu: which cameras' video is recorded), run in the main scene against
+// The camera gizmos' right-click menu (which cameras' video is recorded), run in the main scene against
 // the camera vision server's stand-in.
 public class CameraMenuTests : CvsTestBase
 {

@@ -149,7 +149,7 @@ public abstract class CvsTestBase : IDisposable
     }
 }
 
-// Jobs J1-J5, J7-J10, J13-J15, J23: the camera screen against the camera vision server's stand-in.
+// The camera screen against the camera vision server's stand-in.
 public class CameraTests : CvsTestBase
 {
     static CameraVisulizationContorller Screen => MainScene.Cameras;
@@ -163,7 +163,7 @@ public class CameraTests : CvsTestBase
         StepUntil(() => Views.Count == 2);
     }
 
-    // ---- J1 ----
+    // ---- camera discovery ----
 
     [Fact]
     public void TheCamerasOfARegisteredVisionServerAreListedWithTheirPoseAndLensAndLeaveWithIt()
@@ -226,7 +226,7 @@ public class CameraTests : CvsTestBase
         return port;
     }
 
-    // ---- J2 ----
+    // ---- camera screen ----
 
     [Fact]
     public void TheScreenOpensClosesAndInvertsTilesFiltersIdsAndShowsOneTileFullScreen()
@@ -267,7 +267,7 @@ public class CameraTests : CvsTestBase
         Assert.Equal(Screen.GizmoVideoRecordingIncludedColor, Views["cam1"].GizmoColor);
     }
 
-    // ---- J4 ----
+    // ---- live camera feed tile ----
 
     [Fact]
     public void ATileStreamsTheCamerasFramesWithItsLensOnTheUndistortMaterial()
@@ -292,7 +292,7 @@ public class CameraTests : CvsTestBase
         Assert.False(tile);
         Assert.Empty(World.Errors);
     }
-    // ---- J3 ----
+    // ---- look through a camera ----
 
     [Fact]
     public void ShiftOneFliesTheViewportOntoTheFirstCameraAndStreamsItUntilEscape()
@@ -318,7 +318,7 @@ public class CameraTests : CvsTestBase
         Assert.False(feed.GetComponent<CameraFeedImageView>().IsStreaming);
     }
 
-    // ---- J5 ----
+    // ---- remote camera settings ----
 
     [Fact]
     public void TheSlidersReadAndWriteTheSelectedCameraWithUndoAndCopyPasteOntoAnother()
@@ -384,7 +384,7 @@ public class CameraTests : CvsTestBase
         Assert.Equal(1, Field("cam1", "Gain"));
     }
 
-    // ---- J7 ----
+    // ---- camera auto-tune ----
 
     [Fact]
     public void AutoTuneRunsOnTheServersCamerasWhileTheButtonsFollowItsProgress()
@@ -443,7 +443,7 @@ public class CameraTests : CvsTestBase
         Assert.Equal(gain, Field("cam0", "Gain"));
     }
 
-    // ---- J8 ----
+    // ---- feed zoom and pan ----
 
     [Fact]
     public void AFullScreenTileZoomsByWheelPansByMiddleDragAndResetsByMiddleClick()
@@ -484,7 +484,7 @@ public class CameraTests : CvsTestBase
         World.Step(30);
         Assert.Equal(new Rect(0, 0, 1, 1), tile.RawImage.uvRect);
     }
-    // ---- J9 ----
+    // ---- camera coverage heatmap ----
 
     [Fact]
     public void TheHeatmapGetsEveryCamerasFrustumAndFitsItsPlateToTheCameras()
@@ -504,7 +504,7 @@ public class CameraTests : CvsTestBase
         Assert.Equal(0f, material.GetFloat("_NumCams"));
     }
 
-    // ---- J10 ----
+    // ---- tracked camera rig ----
 
     // The pointer over a world point in the viewport.
     static void PointAt(Vector3 world)
@@ -568,7 +568,7 @@ public class CameraTests : CvsTestBase
         Assert.True(Screen.Grid.activeSelf && cam0.Gizmo.activeSelf);
     }
 
-    // ---- J11 ----
+    // ---- recorded-video cameras ----
 
     // A recording folder: a calibrated camera "cam7" at (1, 2, -4) with two frames, and a take under it.
     string Recording()
@@ -623,7 +623,7 @@ public class CameraTests : CvsTestBase
         StepUntil(() => tile.RawImage.texture is Texture2D t && t.width == 32);
     }
 
-    // ---- J12 ----
+    // ---- CVS video-file playback control ----
 
     static CvsCameraIdRequest Vid0 => new CvsCameraIdRequest { CameraId = "vid0" };
 
@@ -671,7 +671,7 @@ public class CameraTests : CvsTestBase
         Assert.Empty(World.Errors);
     }
 
-    // ---- J13 ----
+    // ---- 2D pose overlay on feeds ----
 
     static ObjectDetectionReply Skeleton(Vector3 a, Vector3 b)
     {
@@ -713,7 +713,7 @@ public class CameraTests : CvsTestBase
         Assert.False(tile.Pose2DRawImage.enabled);
     }
 
-    // ---- J14 ----
+    // ---- viewport orbit camera ----
 
     [Fact]
     public void AltDragTumblesTheViewportAboutItsPivotAndHomeBringsItBack()
@@ -740,7 +740,7 @@ public class CameraTests : CvsTestBase
         AssertNear(home, camera.position);
     }
 
-    // ---- J15 ----
+    // ---- viewport render texture ----
 
     [Fact]
     public void TheViewportTextureFollowsTheViewportsSizeAndZoomAndTheOverlayCameraShares()
@@ -768,7 +768,7 @@ public class CameraTests : CvsTestBase
         }
     }
 
-    // ---- J23 ----
+    // ---- marker rays and trails ----
 
     static ObjectDetectionReply Marker(Vector3 p)
     {

@@ -22,7 +22,7 @@ static class ApplicationDataFolder
     internal static void UseTemporary() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("config").FullName);
 }
 
-// Jobs J56 (notifications), J57 (About box), J55 (update check), J59 (presets) and J46 (file menu shortcuts), and the
+// Notifications, the About box, the update check, the property-grid presets and the file menu shortcuts, and the
 // message box they all answer through, run in the main scene.
 public class DialogsTests
 {
@@ -68,7 +68,7 @@ public class DialogsTests
         World.Step(2);
     }
 
-    // ---- J56 notifications ----
+    // ---- notifications ----
 
     [Fact]
     public void AnErrorLoggedWhileRunningShowsAToastWithItsDetails()
@@ -206,7 +206,7 @@ public class DialogsTests
         Assert.Contains(World.Errors, e => e.Contains("No message box in the scene"));
     }
 
-    // ---- J57 About ----
+    // ---- About box ----
 
     [Fact]
     public void TheHelpMenuShowsTheAboutBoxWithTheVersion()
@@ -224,7 +224,7 @@ public class DialogsTests
         Assert.Empty(World.Errors);
     }
 
-    // ---- J55 update check ----
+    // ---- update check ----
 
     // A stand-in update server on this machine serving a folder of installers; the start finds its listing
     // through the setting. The running version is 2.0.0.
@@ -336,7 +336,7 @@ public class DialogsTests
         Assert.Single(World.Errors);
     }
 
-    // ---- J59 property-grid presets ----
+    // ---- property-grid presets ----
 
     static Button[] PresetButtons() => MainScene.Presets.PresetContainer.GetComponentsInChildren<Button>(true)
         .Where(b => b.transform.parent == MainScene.Presets.PresetContainer).ToArray();
@@ -402,7 +402,7 @@ public class DialogsTests
         Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
     }
 
-    // ---- J46 file menu shortcuts ----
+    // ---- file menu shortcuts ----
 
     [Fact]
     public void CtrlSExportsToThePickedFileAndCtrlQQuits()

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job J60's Edit menu in the main scene: its header opens the items, and Undo and Redo show the names of the
+// The Edit menu in the main scene: its header opens the items, and Undo and Redo show the names of the
 // actions they would undo or redo.
 public class EditingTests
 {
@@ -62,7 +62,7 @@ public class EditingTests
         Assert.Empty(World.Errors);
     }
 
-    // Issue 19.2: the items start closed; opened by the header after Ctrl+Z, they offer to redo what was undone.
+    // The items start closed; opened by the header after Ctrl+Z, they offer to redo what was undone.
     [Fact]
     public void TheEditItemsOpenedAfterCtrlZOfferTheRedo()
     {

@@ -17,8 +17,8 @@ using Xunit;
 using static Takes;
 using static World;
 
-// Jobs J50 (the services bar), J51 (the in-process camera vision server emulator serving a played take) and
-// J28 (entity identification through it), in the main scene, with the registration server run locally on a
+// The services bar, the in-process camera vision server emulator serving a played take and entity
+// identification through it, in the main scene, with the registration server run locally on a
 // discovery port of each test's own.
 public class EmulatorTests : IDisposable
 {
@@ -52,7 +52,7 @@ public class EmulatorTests : IDisposable
         StepUntil(() => ServiceManager.IsCvsConnected);
     }
 
-    // ---- J50 ----
+    // ---- service status bar ----
 
     [Fact]
     public void TheBarSearchesUntilALocalRegistrationServerIsRun()
@@ -75,7 +75,7 @@ public class EmulatorTests : IDisposable
         NoErrors();
     }
 
-    // ---- J51 ----
+    // ---- in-process CVS emulator ----
 
     [Fact]
     public void TheEmulatorRegistersAndStreamsThePlayedTakeToAClient()
@@ -115,7 +115,7 @@ public class EmulatorTests : IDisposable
         }
     }
 
-    // ---- J28 ----
+    // ---- entity identification ----
 
     [Fact]
     public void IdentificationThroughTheEmulatorRenamesTheTakesEntity()

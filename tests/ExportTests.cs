@@ -14,9 +14,9 @@ using Xunit;
 using static Takes;
 using static World;
 
-// Jobs J39-J43: a take opened from a file is exported from its row in the recording panel; the take is
+// A take opened from a file is exported from its row in the recording panel; the take is
 // first solved (replayed through the characters) and post-processed into a scene, then written by the
-// exporter the chosen file's extension picks. J46: the File menu's Export does the same for the take being played.
+// exporter the chosen file's extension picks. The File menu's Export does the same for the take being played.
 public class ExportTests : IDisposable
 {
     public ExportTests()
@@ -48,7 +48,7 @@ public class ExportTests : IDisposable
 
     static string[] Lines(string path) => File.ReadAllLines(path);
 
-    // ---- J39: the Assimp formats ----
+    // ---- the Assimp formats ----
 
     [Fact]
     public void AnAssimpFormatWritesTheSceneOfTheSolvedTake()
@@ -67,7 +67,7 @@ public class ExportTests : IDisposable
         Assert.Equal(1, animation.NodeAnimationChannels.SelectMany(c => c.PositionKeys).Max(k => k.Time) / animation.TicksPerSecond, 2);
     }
 
-    // ---- J40 ----
+    // ---- FBX export ----
 
     [Fact]
     public void FbxHoldsTheCharactersNodesAndTheirAnimationCurves()
@@ -90,7 +90,7 @@ public class ExportTests : IDisposable
         Assert.InRange(Math.Abs(x[^1] - x[0]), 90, 100);
     }
 
-    // ---- J22: an exported FBX comes back through the model store ----
+    // ---- an exported FBX comes back through the model store ----
 
     [Fact]
     public void TheModelStoreKeepsAnFbxAndImportsItAsObjects()
@@ -112,7 +112,7 @@ public class ExportTests : IDisposable
         File.Delete(Path.Combine(PersistentModelStore.GetStoragePath(), "broken.fbx"));
     }
 
-    // ---- J41 ----
+    // ---- CSV export ----
 
     [Fact]
     public void CsvWritesEachPersonsJointPositionsAndBiomechanicalAngles()
@@ -133,7 +133,7 @@ public class ExportTests : IDisposable
         Assert.True(bio[0].Split(',').Length > 10, bio[0]);
     }
 
-    // ---- J42 ----
+    // ---- C3D export ----
 
     [Fact]
     public void C3dWritesTheJointsAsMarkerTracks()
@@ -144,7 +144,7 @@ public class ExportTests : IDisposable
         Assert.True(BitConverter.ToInt16(bytes, 2) > 10);
     }
 
-    // ---- J43 ----
+    // ---- NPZ export ----
 
     [Fact]
     public void NpzHoldsTheMarkerTracksAsArrays()
@@ -170,7 +170,7 @@ public class ExportTests : IDisposable
         Assert.InRange(trans.GetSingle(0, 0) - trans.GetSingle(trans.shape[0] - 1, 0), 0.8f, 1.01f);
     }
 
-    // ---- J46: File > Export exports the take being played ----
+    // ---- File > Export exports the take being played ----
 
     [Fact]
     public void TheFileMenusExportWritesTheTakeBeingPlayed()

@@ -14,9 +14,9 @@ using UnityEngine.UI;
 using Xunit;
 using static World;
 
-// Jobs J20 (the tracked-object menu over the object detection service of the in-process emulator, with the
-// registration server run locally on a discovery port of each test's own) and J21 (register or edit one
-// tracked object) in the main scene.
+// The tracked-object menu over the object detection service of the in-process emulator (with the
+// registration server run locally on a discovery port of each test's own) and the panel that registers or edits
+// one tracked object, in the main scene.
 public class ObjectsTests : IDisposable
 {
     static ObjectDetectionRegistrationToolbarController Panel => MainScene.ObjectRegistration;
@@ -102,7 +102,7 @@ public class ObjectsTests : IDisposable
 
     static string[] SelectedRows => MainScene.PropertyGrid.Content.GetComponentsInChildren<SelectedMarkerView>().Select(v => v.Label.text).ToArray();
 
-    // J21
+    // Register or edit one tracked object.
     [Fact]
     public void ANewObjectGetsItsNameModelPlaceAndMarkers()
     {
@@ -273,7 +273,7 @@ public class ObjectsTests : IDisposable
 
     static Button Item(RectTransform container, string name) => container.Find(name).GetComponent<Button>();
 
-    // J20
+    // The tracked-object menu.
     [Fact]
     public void TheMenuAddsEditsDeletesAndClearsTheServicesObjectsUndoably()
     {

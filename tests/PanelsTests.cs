@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs J62 (panel resize, split, dock and drag) and J66 (colour-blind filter) in the main scene, whose
+// Panel resize, split, dock and drag, and the colour-blind filter, in the main scene, whose
 // canvas covers the default 1920x1080 screen.
 public class PanelsTests
 {
@@ -34,7 +34,6 @@ public class PanelsTests
 
     static string CursorName => MediaHost.CursorTexture?.name;
 
-    // J62
     [Fact]
     public void PanelsResizeFoldDragAndDock()
     {
@@ -123,7 +122,6 @@ public class PanelsTests
         Takes.NoErrors();
     }
 
-    // J66
     [Fact]
     public void TheColourBlindFilterBlitsEachFrameThroughItsMaterial()
     {

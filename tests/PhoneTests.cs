@@ -15,7 +15,7 @@ using Xunit;
 using static StandInServer;
 using static World;
 
-// Jobs J48 (the phones' recording panel) and J4 for phones (a phone camera's live feed), run in the main scene
+// The phones' recording panel and a phone camera's live feed, run in the main scene
 // against phone stand-ins that register at the registration server's stand-in on 127.0.0.1.
 public class PhoneTests : IDisposable
 {
@@ -123,7 +123,7 @@ public class PhoneTests : IDisposable
     static Dictionary<string, string> Video(string path) =>
         File.ReadAllLines(path).Where(l => l.Contains(": ")).ToDictionary(l => l.Split(": ")[0], l => l.Split(": ")[1]);
 
-    // ---- J48 ----
+    // ---- phone video recording ----
 
     [Fact]
     public void ThePanelSyncsThePhonesClocksRecordsATakeWithTheExposureAndDownloadsAndDeletesIt()
@@ -171,7 +171,7 @@ public class PhoneTests : IDisposable
         Assert.True(World.Errors.Count == 0, string.Join(" | ", World.Errors));
     }
 
-    // ---- J38, the phones' part ----
+    // ---- record takes, the phones' part ----
 
     [Fact]
     public void ATakeRecordedWithThePhoneSwitchOnRecords4K60OnEachPhoneUnderTheTakesName()
@@ -252,7 +252,7 @@ public class PhoneTests : IDisposable
         Assert.Contains(World.Errors, e => e.Contains("Download RPC failed: Phone_Take.mp4") && e.Contains("NotFound"));
     }
 
-    // ---- J4 for phones ----
+    // ---- live camera feed, for phones ----
 
     [Fact]
     public void APhoneCameraStreamsThePhonesFramesUntilStoppedAndEndsWhenThePhoneHasNone()

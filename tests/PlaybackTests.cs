@@ -14,7 +14,7 @@ using Xunit;
 using static Takes;
 using static World;
 
-// Jobs J44 (playback transport and timeline), J45 (open recordings) and J49 (the playback analysis), in the
+// The playback transport and timeline, opening recordings and the playback analysis, in the
 // main scene, from recording files the tests write.
 public class PlaybackTests : IDisposable
 {
@@ -36,7 +36,7 @@ public class PlaybackTests : IDisposable
 
     static Button FileHeader => MainScene.FileMenuController.GetComponentsInChildren<Button>().First(b => b.name == "File");
 
-    // ---- J45 ----
+    // ---- open recordings ----
 
     [Fact]
     public void TheFileGivenOnTheCommandLineIsOpenedPlayedAndRemembered()
@@ -134,7 +134,7 @@ public class PlaybackTests : IDisposable
         Assert.Equal(new[] { path }, RecentFilesManager.GetRecentFiles());
     }
 
-    // Issue 19.1: the File menu's items start closed and open from its header, which opens them again after a
+    // The File menu's items start closed and open from its header, which opens them again after a
     // recent file was chosen and closed them.
     [Fact]
     public void TheFileHeaderOpensTheItemsAgainAfterARecentFileIsChosen()
@@ -156,7 +156,7 @@ public class PlaybackTests : IDisposable
         Assert.False(menu.ExportButton.gameObject.activeInHierarchy);
     }
 
-    // ---- J44 ----
+    // ---- playback transport and timeline ----
 
     static void Press(KeyCode key)
     {
@@ -265,7 +265,7 @@ public class PlaybackTests : IDisposable
         Assert.False(player.Stop());
     }
 
-    // ---- J49 ----
+    // ---- playback filter and triangulation analysis ----
 
     [Fact]
     public void ThePlayedTakeIsFilteredAndDrawnAsTrails()

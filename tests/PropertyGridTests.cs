@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job J58: the runtime property grid shows an object's properties, and an edit in it writes back, undoably.
+// The runtime property grid shows an object's properties, and an edit in it writes back, undoably.
 public class PropertyGridTests
 {
     public class GridItem : MonoBehaviour

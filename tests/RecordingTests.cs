@@ -14,7 +14,7 @@ using static Takes;
 using AnimationCurve = OBDALIO.Unity.SDK.Recorder.AnimationCurve;
 using static World;
 
-// Jobs J38 (record takes) and J47 (the rotation-curve graph) in the main scene, and the rules of the takes'
+// Recording takes and the rotation-curve graph in the main scene, and the rules of the takes'
 // curves that playback, the graph and the exports rest on.
 public class RecordingTests : IDisposable
 {
@@ -42,7 +42,7 @@ public class RecordingTests : IDisposable
         return take;
     }
 
-    // ---- J38 ----
+    // ---- record takes ----
 
     [Fact]
     public void RecordingAPlaybackKeepsItsFramesAndTheCharactersCurves()
@@ -97,7 +97,7 @@ public class RecordingTests : IDisposable
         Assert.Equal(new[] { "live" }, recorder.Animations.Select(a => a.Name));
     }
 
-    // ---- J47 ----
+    // ---- rotation-curve graph ----
 
     [Fact]
     public void TheGraphPlotsTheEulerAnglesOfTheChosenCurve()

@@ -16,8 +16,8 @@ using UnityEngine.UI;
 using Xunit;
 using static World;
 
-// Jobs J50 (the registry side: the registration server found, run locally, lost and found again), J52
-// (device counters) and J54 (camera adapters), run in the main scene against the registration server's
+// The services bar's registry side (the registration server found, run locally, lost and found again), the
+// device counters and the camera adapters, run in the main scene against the registration server's
 // stand-in, which the manager starts on 127.0.0.1 on a discovery port of each test's own.
 public class ServicesTests : IDisposable
 {
@@ -42,7 +42,7 @@ public class ServicesTests : IDisposable
 
     static RegistrationClient Registrar() => new RegistrationClient(ServiceManager.Server.RegistrationServiceEndpoint);
 
-    // ---- J50 ----
+    // ---- service status bar ----
 
     [Fact]
     public void RunOmsStartsALocalRegistrationServerThatTheManagerFindsAndFollows()
@@ -64,7 +64,7 @@ public class ServicesTests : IDisposable
         Assert.Empty(World.Errors);
     }
 
-    // ---- J52 ----
+    // ---- device counters and XR tracking ----
 
     class CameraFeed : CameraFeedService.CameraFeedServiceBase
     {
@@ -118,7 +118,7 @@ public class ServicesTests : IDisposable
 
     static string Counts(OBDALIO.Mocap.RegistrationController r) => $"{r.CvsCameraCounter.text} {r.MobileCounter.text} {r.XRCounter.text}";
 
-    // ---- J54 ----
+    // ---- platform camera adapters ----
 
     [Fact]
     public void EachPlatformGetsItsCameraAdapterFromTheStart()

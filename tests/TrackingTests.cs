@@ -21,8 +21,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static World;
 
-// Issue 8, tracked persons and objects: the consumers fed as playback feeds them (OnSkeleton then SolveAll,
-// OnObjectDetected) and from the services' streams, and jobs J18, J24-J34, J36 and J64 that rest on them, in
+// Tracked persons and objects: the consumers fed as playback feeds them (OnSkeleton then SolveAll,
+// OnObjectDetected) and from the services' streams, and the views and tools that rest on them, in
 // the main scene. Services are served from the test on 127.0.0.1 and registered at the registration
 // server's stand-in, which the manager runs on a discovery port of each test's own.
 public class TrackingTests : IDisposable
@@ -394,7 +394,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J24
     [Fact]
     public void TrajectoriesFollowBallsAndFingertips()
     {
@@ -415,7 +414,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J25
     [Fact]
     public void TheTouchWallProjectsBallsAndFingertips()
     {
@@ -434,7 +432,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J26
     [Fact]
     public void TheCharacterMenuSetsTheCharacterOfAnEntityOrOfOnePerson()
     {
@@ -464,7 +461,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J26: a lost person (negative entity id) gets the character for itself only.
+    // A lost person (negative entity id) gets the character for itself only.
     [Fact]
     public void ALostPersonsCharacterIsNotSavedForEveryLostPerson()
     {
@@ -485,7 +482,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J27
     [Fact]
     public void LabelsShowEachPersonsIdsAndCharacterAboveItsHead()
     {
@@ -509,7 +505,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J27, J29: the labels are drawn by the main camera where it draws the points they are over.
+    // The labels are drawn by the main camera where it draws the points they are over.
     [Fact]
     public void LabelsSitOverTheirPersonsAsTheViewportShowsThem()
     {
@@ -543,7 +539,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J29
     [Fact]
     public void OverlaysMarkEachPersonsGroundHipsAndShoulders()
     {
@@ -573,7 +568,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J29: the yaw of the hips and shoulders over the feet.
+    // The yaw of the hips and shoulders over the feet.
     [Fact]
     public void OverlaysReadTheHipsAndShouldersYawOverTheFeet()
     {
@@ -597,7 +592,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J29: the overlays' options are set on the property grid.
+    // The overlays' options are set on the property grid.
     [Fact]
     public void TheOverlaysOptionsAreSetOnThePropertyGrid()
     {
@@ -612,7 +607,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J30
     [Fact]
     public void FootPlanesShowTheContactsInYellow()
     {
@@ -637,7 +631,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J30: a foot plane lies flat along the foot, its heel part as wide as the foot and half as long.
+    // A foot plane lies flat along the foot, its heel part as wide as the foot and half as long.
     [Fact]
     public void FootPlanesLieAlongTheFoot()
     {
@@ -654,7 +648,6 @@ public class TrackingTests : IDisposable
         Assert.Equal(0f, corners.Max(c => c.y) - corners.Min(c => c.y), 3);
     }
 
-    // J31
     [Fact]
     public void KalmanMarkersSmoothEachJointOfEachPerson()
     {
@@ -678,7 +671,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J32
     [Fact]
     public void FabrikSolvesTheIkCharacterOntoThePersonsJoints()
     {
@@ -697,7 +689,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J33
     [Fact]
     public void PoseCompareScoresThePersonAgainstTheReferencePose()
     {
@@ -717,7 +708,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J34
     [Fact]
     public void AnalyticsAndCyclingSwapTheNearestPersonsCharacter()
     {
@@ -739,7 +729,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J36
     [Fact]
     public void JointAnglesAreDrawnForEachPerson()
     {
@@ -759,7 +748,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J37: each person's character carries the single-joint angle prototypes, and a person tracked with its
+    // Each person's character carries the single-joint angle prototypes, and a person tracked with its
     // arms out 40 degrees gives their angles on it.
     [Fact]
     public void TrackedPersonsCharacterGivesThePrototypesAngles()
@@ -780,7 +769,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J18
     [Fact]
     public void CaptureVolumeFacesResizeTheBoundsUndoably()
     {
@@ -811,7 +799,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J64
     [Fact]
     public void TheViewMenuShowsSkeletonsMarkerItemsBoundsAndGrid()
     {
@@ -852,7 +839,7 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J64: the camera gizmos of a camera vision server's stand-in.
+    // The camera gizmos of a camera vision server's stand-in.
     [Fact]
     public void TheViewMenuHidesAndShowsTheCameraGizmos()
     {
@@ -999,7 +986,6 @@ public class TrackingTests : IDisposable
         Takes.NoErrors();
     }
 
-    // J28
     [Fact]
     public void IdentificationRegistersRenamesAndForgetsEntitiesOnTheSkeletonService()
     {

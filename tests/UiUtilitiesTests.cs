@@ -9,8 +9,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs J60 (undo and redo), J61 (viewport layouts and tabs), J63 (keyboard and input-field utilities),
-// J65 (floor grid and ruler), J67 (frame rate and time scale), and the slider/input pair SliderInput.
+// Undo and redo, viewport layouts and tabs, keyboard and input-field utilities, the floor grid and ruler,
+// frame rate and time scale, and the slider/input pair SliderInput.
 public class UiUtilitiesTests
 {
     // A fresh world with an event system, nothing pressed and an empty undo stack.
@@ -51,7 +51,7 @@ public class UiUtilitiesTests
     static void SetPrivate(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
-    // ---- J60 undo and redo ----
+    // ---- undo and redo ----
 
     [Fact]
     public void CtrlZUndoesAndCtrlShiftZRedoes()
@@ -97,7 +97,7 @@ public class UiUtilitiesTests
         Assert.Equal(2, value);
     }
 
-    // ---- J61 viewport layouts and tabs ----
+    // ---- viewport layouts and tabs ----
 
     [Fact]
     public void ViewportLayoutsSwitchByKeyAndButton()
@@ -158,7 +158,7 @@ public class UiUtilitiesTests
         Assert.True(panels[1].activeSelf);
     }
 
-    // ---- J63 keyboard and input-field utilities ----
+    // ---- keyboard and input-field utilities ----
 
     [Fact]
     public void KeyboardEventFiresOnItsChordOnly()
@@ -263,7 +263,7 @@ public class UiUtilitiesTests
         Assert.Equal(Color.white, label.color);
     }
 
-    // ---- J65 floor grid and ruler ----
+    // ---- floor grid and ruler ----
 
     static LineGrid Grid(params Material[] materials)
     {
@@ -336,7 +336,7 @@ public class UiUtilitiesTests
         Assert.Equal("1.25m", label.name);
     }
 
-    // ---- J67 frame rate and time scale ----
+    // ---- frame rate and time scale ----
 
     [Fact]
     public void FrameRateIsSetAndShown()

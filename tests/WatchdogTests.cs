@@ -12,7 +12,7 @@ using Xunit;
 using static StandInServer;
 using static World;
 
-// Job J53 (the servers' watchdog panel), run in the main scene against watchdog stand-ins that register at the
+// The servers' watchdog panel, run in the main scene against watchdog stand-ins that register at the
 // registration server's stand-in on 127.0.0.1 as observer clients.
 public class WatchdogTests : IDisposable
 {
@@ -65,7 +65,7 @@ public class WatchdogTests : IDisposable
         button.onClick.Invoke();
     }
 
-    // ---- J53 ----
+    // ---- server watchdog panel ----
 
     [Fact]
     public void EachServerHasARowWhoseButtonsFollowItsStateAndTheAllButtonsAskFirst()
