@@ -180,8 +180,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         foreach (var d in devices)
         {
             // Progress goes to OnProgress directly and not to the onProgress parameter.
-            var t = SyncDeviceTimeAsync(d, OnProgress);
-            tasks.Add(t);
+            tasks.Add(SyncDeviceTimeAsync(d, OnProgress));
         }
         await Task.WhenAll(tasks);
 
@@ -237,8 +236,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
             targetFile = Path.Combine(destinationDirectory, targetFile);
         }
 
-        var localTargetFile = Path.GetFullPath(targetFile);
-        return localTargetFile;
+        return Path.GetFullPath(targetFile);
     }
 
     /// <summary>
@@ -715,8 +713,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         
         for (var i = 0; i < tasks.Count; ++i)
         {
-            var task = tasks[i];
-            await task;
+            await tasks[i];
             onProgress?.Invoke($"Deleting progress... ({i + 1}/{planned.Length})", 0.5f + 0.5f * i / planned.Length);
         }
         
@@ -1039,8 +1036,7 @@ public partial class MobileVideoRecorderController : MonoBehaviour
         // back the current value and applies it again.
         if (float.TryParse(s, out var f))
         {
-            var v = (long)Math.Round(f*1e6);
-            SetSensorExposureTime(v);
+            SetSensorExposureTime((long)Math.Round(f*1e6));
         }
         else
         {

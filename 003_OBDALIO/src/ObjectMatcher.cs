@@ -451,9 +451,7 @@ public class ObjectMatcher : MonoBehaviour
                 // score the full pose.
                 var points = obj.Points.Select(p => trans * p).ToArray();
                 var match = markerGrid.FindNearestNeighbors(points, settings.EnreachedErrorThreshold);
-                var transform = trans;
-                var transformSrc = new ObjectTransform(obj, match, transform, triError);
-                results.Add(transformSrc);
+                results.Add(new ObjectTransform(obj, match, trans, triError));
             }
         }
 
@@ -544,8 +542,7 @@ public class ObjectMatcher : MonoBehaviour
         _markers = GenerateRandomMarkers(ColorCount, MarkerCount, Size);
         _objects = GetRandomObjects();
         _transforms = GetRandomTransform();
-        var targets = _transforms;
-        foreach (var target in targets)
+        foreach (var target in _transforms)
             foreach (var obj in _objects)
                 foreach (var p in obj.Points)
                     _markers[p.ColorCode] = _markers[p.ColorCode].Concat(new[] { target * p }).ToArray();

@@ -269,8 +269,7 @@ public class VideoCameraProvider : MonoBehaviour, ICameraProvider
 
     private DirectoryInfo GetCalibrationDirInfo(string path)
     {
-        var calibrationDirInfo = new DirectoryInfo(Path.Combine(path, "calibration"));
-        return calibrationDirInfo;
+        return new DirectoryInfo(Path.Combine(path, "calibration"));
     }
 
     private DirectoryInfo GetVideoDirInfo(string path)
@@ -342,8 +341,7 @@ public class VideoCameraProvider : MonoBehaviour, ICameraProvider
         {
             this.Log("Recording video & calibration files found in: " + _currentRootPath);
             var recordingDirectory = new DirectoryInfo(_currentRootPath).Parent.Parent;
-            var path = recordingDirectory.FullName;
-            Load(path);
+            Load(recordingDirectory.FullName);
             // Only a valid recording makes this provider override the live camera source.
             _cameraVisualizationController.OverrideCameraProvider = this;
         }
