@@ -54,7 +54,7 @@ public class PhoneCamera : ICamera
     {
         ComponentDescriptor = componentDescriptor;
         // 3840 / 2160 gives 1.777..., a 16:9 aspect ratio.
-        AspectRatio = (float)Width / (float)Height;
+        AspectRatio = (float)Width / Height;
         Type = CameraTypes.PhoneCamera;
     }
 
