@@ -61,8 +61,7 @@ public class PersonVis : MonoBehaviour {
     }
 
     /// <summary>
-    /// rightHipback holds the shoulder midpoint and leftHipback the hip midpoint; the hip line is
-    /// centred on the hip midpoint and spans the hip width times HipsLineScale.
+    /// The hip line is centred on the hip midpoint and spans the hip width times HipsLineScale.
     /// </summary>
     public void UpdateHips() {
         var rightHip = Animator.GetBoneTransform(HumanBodyBones.RightUpperLeg);
@@ -70,29 +69,29 @@ public class PersonVis : MonoBehaviour {
         var rightShoulder = Animator.GetBoneTransform(HumanBodyBones.RightUpperArm);
         var leftShoulder = Animator.GetBoneTransform(HumanBodyBones.LeftUpperArm);
 
-        var rightHipback = 0.5f * (rightShoulder.position + leftShoulder.position);
-        var leftHipback = 0.5f * (rightHip.position + leftHip.position);
-        var up = rightHip.position - leftHip.position;
+        var shoulderCenter = 0.5f * (rightShoulder.position + leftShoulder.position);
+        var hipCenter = 0.5f * (rightHip.position + leftHip.position);
+        var leftToRight = rightHip.position - leftHip.position;
 
         // With HipsLineScale 1.2 and hips 0.3 apart, each end sits 0.18 from the centre, so the
         // line is 0.36 long.
         HipsLine.Lines = new Vector3[] {
-            leftHipback + (up / 2f) * HipsLineScale,
-            leftHipback - (up / 2f) * HipsLineScale,
+            hipCenter + (leftToRight / 2f) * HipsLineScale,
+            hipCenter - (leftToRight / 2f) * HipsLineScale,
         };
         HipsLine.Refresh();
 
 
         // Points from the hip midpoint toward the shoulder midpoint, so the circle tilts with the
         // torso.
-        var forward = (rightHipback - leftHipback).normalized;
-        var right = up.normalized;
+        var forward = (shoulderCenter - hipCenter).normalized;
+        var right = leftToRight.normalized;
 
-        HipsCircle.transform.position = leftHipback;
+        HipsCircle.transform.position = hipCenter;
         HipsCircle.transform.rotation = Utils.CreateRotation(right, forward);
         // Yaw of the hip line around world up relative to the ground marker, which assumes
         // UpdateGround already ran this frame.
-        HipsCircle.Angle = Vector3.SignedAngle(Ground.right, up.normalized, Vector3.up);
+        HipsCircle.Angle = Vector3.SignedAngle(Ground.right, leftToRight.normalized, Vector3.up);
 
         // The label shows only the magnitude rounded to whole degrees, so -32.6 becomes "33°".
         HipsLabel.Text = string.Format("{0:N0}°", Mathf.Abs(HipsCircle.Angle));
@@ -111,22 +110,22 @@ public class PersonVis : MonoBehaviour {
         var neck = Animator.GetBoneTransform(HumanBodyBones.Neck);
 
         var shoulderCenter = 0.5f * (rightShoulder.position + leftShoulder.position);
-        var up = rightShoulder.position - leftShoulder.position;
+        var leftToRight = rightShoulder.position - leftShoulder.position;
 
         ShouldersLine.Lines = new Vector3[] {
-            shoulderCenter + (up / 2f) * ShouldersLineScale,
-            shoulderCenter - (up / 2f) * ShouldersLineScale,
+            shoulderCenter + (leftToRight / 2f) * ShouldersLineScale,
+            shoulderCenter - (leftToRight / 2f) * ShouldersLineScale,
         };
         ShouldersLine.Refresh();
 
         // Points from the shoulder midpoint up to the neck, so the circle follows the upper-body
         // lean.
         var forward = (neck.position - shoulderCenter).normalized;
-        var right = up.normalized;
+        var right = leftToRight.normalized;
 
         ShouldersCircle.transform.position = shoulderCenter;
         ShouldersCircle.transform.rotation = Utils.CreateRotation(right, forward);
-        ShouldersCircle.Angle = Vector3.SignedAngle(Ground.right, up.normalized, Vector3.up);
+        ShouldersCircle.Angle = Vector3.SignedAngle(Ground.right, leftToRight.normalized, Vector3.up);
 
         ShouldersLabel.Text = string.Format("{0:N0}°", Mathf.Abs(ShouldersCircle.Angle));
         ShouldersLabel.transform.position = ShouldersLine.Lines[0];

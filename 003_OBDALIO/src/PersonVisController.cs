@@ -23,8 +23,8 @@ public class PersonVisController : MonoBehaviour {
         vis.Animator = person.Model.GetComponent<Animator>();
         // A visual is shown only when its person's model is active and visualization is switched
         // on globally.
-        var b = person.Model.activeInHierarchy && SkeletonConsumer.Instance.ShowVisualization;
-        vis.gameObject.SetActive(b);
+        var isVisible = person.Model.activeInHierarchy && SkeletonConsumer.Instance.ShowVisualization;
+        vis.gameObject.SetActive(isVisible);
         _visByPerson.Add(person, vis);
     }
 
@@ -93,8 +93,8 @@ public class PersonVisController : MonoBehaviour {
         }
 
         foreach (var (person, vis) in _visByPerson.ToArray()) {
-            var b = person.Model.activeInHierarchy && SkeletonConsumer.Instance.ShowVisualization;
-            vis.gameObject.SetActive(b);
+            var isVisible = person.Model.activeInHierarchy && SkeletonConsumer.Instance.ShowVisualization;
+            vis.gameObject.SetActive(isVisible);
             vis.Animator = person.Model.GetComponent<Animator>();
             vis.HipsLabel.Camera = Camera;
             vis.ShouldersLabel.Camera = Camera;
