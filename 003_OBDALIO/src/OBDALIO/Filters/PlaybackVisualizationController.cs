@@ -310,12 +310,12 @@ namespace OBDALIO.Filters
                 {
                     // Raw joint indices: spine is 8 and the hips are 9 and 12. The spine is set to
                     // the hips' midpoint so it follows the moved hips.
-                    var hipsRight = 12;
-                    var hipsLeft = 9;
+                    var hipsLeft = 12;
+                    var hipsRight = 9;
                     var spine = 8;
                     skeletonInfo.LengthAdjustedPositionByJoint[spine][i] =
-                        0.5f * (skeletonInfo.LengthAdjustedPositionByJoint[hipsRight][i] +
-                                skeletonInfo.LengthAdjustedPositionByJoint[hipsLeft][i]);
+                        0.5f * (skeletonInfo.LengthAdjustedPositionByJoint[hipsLeft][i] +
+                                skeletonInfo.LengthAdjustedPositionByJoint[hipsRight][i]);
                 }
             }
         }

@@ -316,7 +316,7 @@ namespace OBDALIO.Mocap
 
             if (await PlaybackManager.IsPlaying)
             {
-                double task;
+                double currentTime;
                 // Both the full time bounds and the visible range are set to the clip span, so the
                 // whole clip is shown at start.
                 TimeLineView.TimeRange.MinTime = TimeLineView.TimeRange.MinRange =
@@ -326,8 +326,8 @@ namespace OBDALIO.Mocap
 
                 TimeLineView.FrameRate = FrameRate;
 
-                task = await PlaybackManager.GetCurrentTime();
-                TimeLineView.CurrentFrame = task * FrameRate;
+                currentTime = await PlaybackManager.GetCurrentTime();
+                TimeLineView.CurrentFrame = currentTime * FrameRate;
             }
         }
         #endregion
@@ -439,8 +439,8 @@ namespace OBDALIO.Mocap
 
                 TimeLineView.FrameRate = FrameRate;
 
-                var task = await PlaybackManager.GetCurrentTime();
-                TimeLineView.CurrentFrame = task * FrameRate;
+                var currentTime = await PlaybackManager.GetCurrentTime();
+                TimeLineView.CurrentFrame = currentTime * FrameRate;
 
 
                 PlaybackNameIndicator.text = Singleton<OBDALIO.Unity.SDK.Playback.PlaybackManager>.Instance.FileName;

@@ -115,15 +115,15 @@ namespace OBDALIO.Mocap.View
 
             Range.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rangeSize.x);
 
-            float rangeLabelWidth = MinRangeLabel.rectTransform.rect.width;
-            float rangeLabelWidth2 = MaxRangeLabel.rectTransform.rect.width;
+            float minRangeLabelWidth = MinRangeLabel.rectTransform.rect.width;
+            float maxRangeLabelWidth = MaxRangeLabel.rectTransform.rect.width;
 
             // Labels appear only when the slider has room beyond MinRangeWidth; the max label
             // needs room for both labels.
             var rangeSlackWidth = Range.rect.width - MinRangeWidth;
 
-            MinRangeLabel.enabled = rangeSlackWidth >= rangeLabelWidth;
-            MaxRangeLabel.enabled = rangeSlackWidth >= rangeLabelWidth + rangeLabelWidth2;
+            MinRangeLabel.enabled = rangeSlackWidth >= minRangeLabelWidth;
+            MaxRangeLabel.enabled = rangeSlackWidth >= minRangeLabelWidth + maxRangeLabelWidth;
 
             Vector3 pos = Range.localPosition;
             // Centers the slider on the window's midpoint relative to the Background center, then
