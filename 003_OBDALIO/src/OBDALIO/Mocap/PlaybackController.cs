@@ -157,8 +157,7 @@ namespace OBDALIO.Mocap
                 SkeletonConsumer.Instance.ResetCharacters();
             }
             double currentSpeed;
-            var speedTask = await PlaybackManager.GetSpeed();
-            currentSpeed = speedTask;
+            currentSpeed = await PlaybackManager.GetSpeed();
             // A zero speed would make the sign multiplication useless, so it falls back to 1
             // before the direction is applied.
             if (currentSpeed == 0)

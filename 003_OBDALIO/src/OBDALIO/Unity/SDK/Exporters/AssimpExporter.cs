@@ -68,12 +68,11 @@ namespace OBDALIO.Unity.SDK.Exporters
 			int vertexCount = unityMesh.vertexCount;
 			Transform[] unityBones = skinnedMeshRenderer.bones;
 
-			var unityBones2 = unityBones;
 			// Every bone must already have a node, so DefineNodes has to run first; a bone outside
 			// the exported hierarchy throws KeyNotFoundException.
-			var boneNameById = unityBones2.Select(b => _nodeByTransform[b].Name).ToArray();
+			var boneNameById = unityBones.Select(b => _nodeByTransform[b].Name).ToArray();
 
-			int boneCount = unityBones2.Length;
+			int boneCount = unityBones.Length;
 			var boneIndexByBone = new Dictionary<Transform, int>();
 			for (int i = 0; i < unityBones.Length; i++)
 			{
@@ -82,7 +81,7 @@ namespace OBDALIO.Unity.SDK.Exporters
 
 			// Each bind pose is looked up through the bone's index in the renderer's bone array,
 			// so entry i lines up with bones[i] and with unityMesh.bindposes.
-			var bindPoseByFeBone = unityBones2
+			var bindPoseByFeBone = unityBones
 				.Select(b => unityMesh.bindposes[boneIndexByBone[b]])
 				.ToArray();
 
@@ -104,13 +103,13 @@ namespace OBDALIO.Unity.SDK.Exporters
 				bones[i].Name = GetValidName(boneNameById[i]);
 				bones[i].OffsetMatrix = boneOffsetByBone[i].ToAssimpRH();
 
-				var boneIndex = boneIndexByBone[unityBones2[i]];
+				var boneIndex = boneIndexByBone[unityBones[i]];
 				// Maps a Unity bone index to its slot in bones; since both come from the same
 				// array the map is identity, and a duplicate transform in the bone array leaves
 				// only its last index mapped.
 				vertexByBoneId[boneIndex] = i;
 
-				_boneByTransform[unityBones2[i]] = bones[i];
+				_boneByTransform[unityBones[i]] = bones[i];
 			}
 
 			// Four weights are added per vertex even when a weight is zero, so every bone
