@@ -308,11 +308,11 @@ namespace OBDALIO.Filters
                 // set spine to middle of hips
                 for (int i = 0; i < skeletonInfo.FrameCount; i++)
                 {
-                    // Raw joint indices: spine is 8 and the hips are 9 and 12. The spine is set to
-                    // the hips' midpoint so it follows the moved hips.
-                    var hipsLeft = 12;
-                    var hipsRight = 9;
-                    var spine = 8;
+                    // The spine is the MidHip joint. It is set to the hips' midpoint so it follows
+                    // the moved hips.
+                    var hipsLeft = (int)Joints.LHip;
+                    var hipsRight = (int)Joints.RHip;
+                    var spine = (int)Joints.MidHip;
                     skeletonInfo.LengthAdjustedPositionByJoint[spine][i] =
                         0.5f * (skeletonInfo.LengthAdjustedPositionByJoint[hipsLeft][i] +
                                 skeletonInfo.LengthAdjustedPositionByJoint[hipsRight][i]);
