@@ -93,30 +93,30 @@ namespace OBDALIO.PropertyGrid
         {
             if (type == typeof(string))
             {
-                return (PropertyInfoUI)StringField;
+                return StringField;
             }
             if (type == typeof(bool))
             {
-                return (PropertyInfoUI)BoolField;
+                return BoolField;
             }
             if (type == typeof(Vector3))
             {
-                return (PropertyInfoUI)Vector3Field;
+                return Vector3Field;
             }
             if (type == typeof(Bounds))
             {
-                return (PropertyInfoUI)BoundsField;
+                return BoundsField;
             }
             if (type.IsEnum)
             {
-                return (PropertyInfoUI)EnumField;
+                return EnumField;
             }
             if (type == typeof(Color))
             {
-                return (PropertyInfoUI)ColorField;
+                return ColorField;
             }
 
-            return (PropertyInfoUI)StringField;
+            return StringField;
         }
 
         private IEnumerator AnimateScroll(float target)

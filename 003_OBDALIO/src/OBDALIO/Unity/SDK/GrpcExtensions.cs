@@ -144,7 +144,7 @@ namespace OBDALIO.Unity.SDK
             var channel = _channelByEndpoint.AddOrUpdate(endpoint,
                 e => new Channel(e, ChannelCredentials.Insecure),
                 (e, existing) => existing.State == ChannelState.Shutdown ? new Channel(e, ChannelCredentials.Insecure) : existing);
-            return (T)Activator.CreateInstance(typeof(T), (ChannelBase)channel);
+            return (T)Activator.CreateInstance(typeof(T), channel);
         }
 
         /// <summary>
