@@ -17,7 +17,7 @@ using ComponentDescriptor = OBDALIO.GRPC.OMS.ComponentDescriptor;
 /// </summary>
 public class CVSCameraProvider : ICameraProvider
 {
-    private readonly Dictionary<string, CameraFeedClientInfo> _clientByComponentId = new Dictionary<string, CameraFeedClientInfo>();
+    private readonly Dictionary<string, CameraFeedClientInfo> _clientByEndpoint = new Dictionary<string, CameraFeedClientInfo>();
     private ComponentDescriptor[] _componentDescriptors = Array.Empty<ComponentDescriptor>();
     private HashSet<string> _componentIdSet = new HashSet<string>();
 
@@ -63,14 +63,13 @@ public class CVSCameraProvider : ICameraProvider
     }
 
     /// <summary>
-    /// The cache is keyed by endpoint despite the field name. A disconnected client is replaced
-    /// rather than reused.
+    /// The cache is keyed by endpoint. A disconnected client is replaced rather than reused.
     /// </summary>
     public CameraFeedClientInfo GetClient(string endpoint)
     {
-        if (!_clientByComponentId.TryGetValue(endpoint, out var client) || !client.IsConnected)
+        if (!_clientByEndpoint.TryGetValue(endpoint, out var client) || !client.IsConnected)
         {
-            _clientByComponentId[endpoint] = client = new CameraFeedClientInfo(endpoint);
+            _clientByEndpoint[endpoint] = client = new CameraFeedClientInfo(endpoint);
         }
 
         return client;

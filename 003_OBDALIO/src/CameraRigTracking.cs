@@ -50,9 +50,9 @@ public class CameraRigTracking : MonoBehaviour
             yield break;
         }
 
-        var cameraVisulizer = FindObjectOfType<CameraVisulizationContorller>();
-        CameraView cameraFeed;
-        if (!cameraVisulizer.CameraViewByCameraId.TryGetValue(CameraId, out cameraFeed))
+        var cameraVisualizer = FindObjectOfType<CameraVisulizationContorller>();
+        CameraView cameraView;
+        if (!cameraVisualizer.CameraViewByCameraId.TryGetValue(CameraId, out cameraView))
         {
             Debug.LogError($"Could not find camera feed: {CameraId}.");
             _isTracking = false;
@@ -68,9 +68,9 @@ public class CameraRigTracking : MonoBehaviour
         _cameraInitialLocalToWorld = ViewportCamera.transform.localToWorldMatrix;
         
         FeedView.gameObject.SetActive(true);
-        FeedView.StartStreaming(cameraFeed);
-        cameraVisulizer.Grid.SetActive(false);
-        cameraVisulizer.ShowCameraGizmos = false;
+        FeedView.StartStreaming(cameraView);
+        cameraVisualizer.Grid.SetActive(false);
+        cameraVisualizer.ShowCameraGizmos = false;
         while (_isTracking)
         {
             // ReSharper disable once InvertIf
@@ -122,9 +122,9 @@ public class CameraRigTracking : MonoBehaviour
         
         ViewportCamera.transform.SetLocalToWorld(_cameraInitialLocalToWorld);
 
-        var camerVisulizer = FindObjectOfType<CameraVisulizationContorller>();
-        camerVisulizer.Grid.SetActive(true);
-        camerVisulizer.ShowCameraGizmos = true;
+        var cameraVisualizer = FindObjectOfType<CameraVisulizationContorller>();
+        cameraVisualizer.Grid.SetActive(true);
+        cameraVisualizer.ShowCameraGizmos = true;
     }
 
     /// <summary>

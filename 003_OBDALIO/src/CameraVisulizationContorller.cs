@@ -608,7 +608,7 @@ public class CameraVisulizationContorller : MonoBehaviour {
     }
 
     var isStreaming = _cameraFeedImageView && ( _cameraFeedImageView.IsStreaming || _cameraFeedImageView.IsPaused );
-    var isKeyDown = !Input.GetKeyDown( KeyCode.Escape );
+    var isEscapeNotPressed = !Input.GetKeyDown( KeyCode.Escape );
     var isIdle = ViewportCamera.Mode == FreeCameraView.CameraModes.Idle;
     var isPressingControlKeys = InputEx.GetControlKeys();
     var isAnimatingForThisCamera = ViewportCamera.Mode == FreeCameraView.CameraModes.Animated &&
@@ -616,7 +616,7 @@ public class CameraVisulizationContorller : MonoBehaviour {
     var isInProperMode = isIdle ||
                          isPressingControlKeys ||
                          isAnimatingForThisCamera;
-    return _cameraFeedImageView.IsLocked || isStreaming && isKeyDown && isInProperMode;
+    return _cameraFeedImageView.IsLocked || isStreaming && isEscapeNotPressed && isInProperMode;
   }
 
   /// <summary>

@@ -123,17 +123,17 @@ public class CharacterSelectContextMenuController : ContextMenuController
             return;
         }
 
-        var skeleton = _selectedPerson.LastSkeleton?.skeletonReply;
+        var reply = _selectedPerson.LastSkeleton?.skeletonReply;
         // An unidentified person (no entity id, or a negative one) cannot be remembered, so the
         // override applies only to this person and is not saved.
-        if (string.IsNullOrEmpty(skeleton?.EntityId) || int.TryParse(skeleton.EntityId, out var entityIdNumber) && entityIdNumber < 0)
+        if (string.IsNullOrEmpty(reply?.EntityId) || int.TryParse(reply.EntityId, out var entityIdNumber) && entityIdNumber < 0)
         {
             Singleton<SkeletonConsumer>.Instance.OverrideCharacter(_selectedPerson, characterPrefabName);
         }
         else
         {
             var personId = _selectedPerson.Id;
-            var entityId = skeleton.EntityId;
+            var entityId = reply.EntityId;
 
             var mappingEntry = _characterMappingStorage.AddMapping(entityId, characterPrefabName);
             var characterMapping = mappingEntry.ToCharacterMapping();

@@ -47,14 +47,13 @@ public class ContextMenuController : MonoBehaviour
     {
         if (_activeMenu)
         {
-            // True when the mouse is over any part of the menu. The name reads inverted: clicks
-            // outside close the menu.
-            var isInactive = ContextMenu.GetComponentsInChildren<RectTransform>().Any(r =>
+            // True when the mouse is over any part of the menu; clicks outside close the menu.
+            var isMouseOverMenu = ContextMenu.GetComponentsInChildren<RectTransform>().Any(r =>
             {
                 return RectTransformUtility.RectangleContainsScreenPoint(r, Input.mousePosition);
             });
 
-            if (!isInactive)
+            if (!isMouseOverMenu)
             {
                 if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2) || Input.GetKeyDown(KeyCode.Escape))
                     Hide();

@@ -57,8 +57,8 @@ public class DynamicGrid : MonoBehaviour
         _lastGridSize = new Vector2(gridWidth, gridHeight);
 
         // grid out elements initially to figure out how many will fit comfortably
-        float cellArea = Mathf.Sqrt(gridWidth * gridHeight / numChildren / this.AspectRatio) * this.AspectRatio;
-        int initialEstimatedColumns = Mathf.Max(1, Mathf.FloorToInt(gridWidth / cellArea));
+        float estimatedCellWidth = Mathf.Sqrt(gridWidth * gridHeight / numChildren / this.AspectRatio) * this.AspectRatio;
+        int initialEstimatedColumns = Mathf.Max(1, Mathf.FloorToInt(gridWidth / estimatedCellWidth));
         int initialEstimatedRows = Mathf.Max(1, Mathf.CeilToInt(numChildren / (float)initialEstimatedColumns));
 
         Vector2 cellSizeShortestChild = GetCellSize(grid, gridWidth, gridHeight, initialEstimatedColumns, initialEstimatedRows);

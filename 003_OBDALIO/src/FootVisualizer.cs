@@ -196,12 +196,12 @@ public class FootVisualizer : MonoBehaviour
             upVector = Vector3.up;
         }
         
-        var calcheel = 0.5f * (smallToe + bigToe) - heel;
+        var heelToToe = 0.5f * (smallToe + bigToe) - heel;
         // Heel and toes almost coincide (under about 3 mm apart), so no facing direction can be
         // formed and the previous pose is kept.
-        if (calcheel.sqrMagnitude < 1e-5) return;
+        if (heelToToe.sqrMagnitude < 1e-5) return;
 
-        Vector3 viewDir = calcheel.normalized;
+        Vector3 viewDir = heelToToe.normalized;
         Vector3 side = Vector3.ProjectOnPlane(upVector, viewDir).normalized;
         Vector3 up = Vector3.Cross(side, viewDir).normalized;
         // The two cross products turn up into the component of the leg vector at right angles to
@@ -209,7 +209,7 @@ public class FootVisualizer : MonoBehaviour
         up = Vector3.Cross(viewDir, up).normalized;
 
         // Calculate position
-        Vector3 position = heel + 0.5f * calcheel;
+        Vector3 position = heel + 0.5f * heelToToe;
         Quaternion orientation = viewDir == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(viewDir, up);
 
         // Moves the plane down its own up axis by UpOffset, cancelling the clamp height for a flat

@@ -420,29 +420,29 @@ public class FreeCameraView : MonoBehaviour
         RestoreParent();
         // The pan step grows with distance, so the scene moves at the same screen speed near or
         // far.
-        float num = this.moveSpeed * distanceToOrbit;
-        Vector3 translation = Vector3.right * (-x * num);
-        Vector3 vector = Vector3.up * (-y * num);
+        float speed = this.moveSpeed * distanceToOrbit;
+        Vector3 translation = Vector3.right * (-x * speed);
+        Vector3 upTranslation = Vector3.up * (-y * speed);
 
         transform.Translate(translation);
-        transform.Translate(vector);
+        transform.Translate(upTranslation);
 
         // To Orbit Parent
         _lookatTarget.transform.Translate(translation, transform);
-        _lookatTarget.transform.Translate(vector, transform);
+        _lookatTarget.transform.Translate(upTranslation, transform);
     }
 
     private void Tumble(float x, float y, float distanceToOrbit)
     {
         // A rotateSpeed below 1 is raised to 1. For values of 1 or more, clamping to [1,
         // rotateSpeed] changes nothing.
-        float num = Mathf.Clamp(this.rotateSpeed, 1f, this.rotateSpeed);
+        float speed = Mathf.Clamp(this.rotateSpeed, 1f, this.rotateSpeed);
 
         transform.parent = _lookatTarget.transform;
         // Pitch is around the pivot's local X and yaw around world up, so horizontal drag never
         // rolls the view.
-        _lookatTarget.transform.Rotate(Vector3.right * (y * num));
-        _lookatTarget.transform.Rotate(Vector3.up * (x * num), Space.World);
+        _lookatTarget.transform.Rotate(Vector3.right * (y * speed));
+        _lookatTarget.transform.Rotate(Vector3.up * (x * speed), Space.World);
         RestoreParent();
     }
 
@@ -451,9 +451,9 @@ public class FreeCameraView : MonoBehaviour
         RestoreParent();
         // Speed grows with distance but stays in [0.1, 2]; at 50 units and zoomSpeed 1.2 the
         // factor is 1.2.
-        float num = Mathf.Clamp(this.zoomSpeed * (distanceToOrbit / 50f), 0.1f, 2f);
+        float speed = Mathf.Clamp(this.zoomSpeed * (distanceToOrbit / 50f), 0.1f, 2f);
 
-        transform.Translate(Vector3.forward * (x * num));
+        transform.Translate(Vector3.forward * (x * speed));
 
         // change target pos to track camera pos
         var d = Vector3.Distance(_lookatTarget.transform.position, transform.position);

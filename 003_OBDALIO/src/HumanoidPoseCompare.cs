@@ -142,17 +142,17 @@ using UnityEngine;
             if (Source == null || Target == null || !Source.isHuman || !Target.isHuman)
                 return;
 
-            float score = Compare(Source, Target, BonesToCompare, out float[] distancePerBone);
+            float score = Compare(Source, Target, BonesToCompare, out float[] scorePerBone);
             var normalize = GetNormalizeTransform(Target);
 
             var poses = BonesToCompare.Select(bone => Target.GetBoneTransform(bone).position).ToArray();
             for (int i = 0; i < poses.Length; i++)
             {
                 var pos = poses[i];
-                var dist = distancePerBone[i];
+                var boneScore = scorePerBone[i];
                 // Per-bone scores lie in (0, 1], matching the gradient keys from red at 0 to green
                 // at 1.
-                Gizmos.color = GizmoGradient.Evaluate(dist);
+                Gizmos.color = GizmoGradient.Evaluate(boneScore);
                 // Spheres are placed at the world-space joint positions, not the normalized ones,
                 // so they sit on the Target model.
                 Gizmos.DrawWireSphere(pos, 0.1f);

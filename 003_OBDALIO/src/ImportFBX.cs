@@ -153,11 +153,11 @@ public class ImportFBX : MonoBehaviour
             StandaloneFileBrowser.OpenFilePanelAsync("Import FBX", "", new[]
             {
                 new ExtensionFilter("FBX File", "fbx"),
-            }, false, url =>
+            }, false, paths =>
             {
                 // Multiselect is off, but the callback receives an array, so every entry is
                 // imported.
-                foreach (var path in url)
+                foreach (var path in paths)
                 {
                     Import(path);
                 }

@@ -83,11 +83,11 @@ public class KalmanVisualizer : MonoBehaviour
         for (int i = 0; i < 25; i++)
         {
             // Markers are created in joint order, so child i matches filter i and RawPositions[i].
-            GameObject capsule = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            capsule.name = Joints.GetJointName(i) + "_" + person.Id;
-            capsule.transform.SetParent(data.Markers.transform);
-            Renderer capsuleRenderer = capsule.GetComponent<Renderer>();
-            capsuleRenderer.material.color = KalmanMarkerColor;
+            GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            sphere.name = Joints.GetJointName(i) + "_" + person.Id;
+            sphere.transform.SetParent(data.Markers.transform);
+            Renderer sphereRenderer = sphere.GetComponent<Renderer>();
+            sphereRenderer.material.color = KalmanMarkerColor;
 
             if (Model == KalmanModels.ConstantAcceleration)
             {
@@ -135,8 +135,8 @@ public class KalmanVisualizer : MonoBehaviour
         float confidence = person.Confidence[i];
         // Every joint of the skeleton shares the capture time, so each filter gets timestamps in
         // step with the others.
-        double unityTimestamp = (double)person.LastSkeleton.CaptureTimestamp;
-        kalman.Update(pos.x, pos.y, pos.z, unityTimestamp, confidence);
+        double captureTimestamp = (double)person.LastSkeleton.CaptureTimestamp;
+        kalman.Update(pos.x, pos.y, pos.z, captureTimestamp, confidence);
 
         marker.position = kalman.Position.ToUnity();
         marker.localScale = KalmanMarkerSize * Vector3.one;
