@@ -160,7 +160,7 @@ public class CameraFeedImageView : MonoBehaviour
     {
         // Width/Height set the aspect ratio only. For example, 640x480 gives 1.333, so a 300-high
         // rect becomes 400 wide.
-        float aspectRatio = (float)Width / (float)Height;
+        float aspectRatio = (float)Width / Height;
         if (IsFullScreen)
         {
             RectTransform rectTransform = _rawImage.rectTransform;
@@ -344,7 +344,7 @@ public class CameraFeedImageView : MonoBehaviour
             yield return null;
             ResolutionText.text = $"{Camera.Width}x{Camera.Height}@{_cameraStream.ActualFrameRate:N0}";
             UpdateUploadBounds(_cameraStream.UploadedBounds2D);
-            float aspectRatio = (float)Width / (float)Height;
+            float aspectRatio = (float)Width / Height;
             float adjustedWidth = aspectRatio * _rawImage.rectTransform.rect.height;
 
             _rawImage.texture = _cameraStream.Texture;

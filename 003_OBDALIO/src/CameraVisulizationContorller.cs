@@ -783,8 +783,8 @@ public class CameraVisulizationContorller : MonoBehaviour {
       return;
     }
 
-    float frameRate = Mathf.Clamp( ( float )FrameRatePool / ( float )streamingCameras.Length, FrameRateRange.start, FrameRateRange.end );
-    float quality   = Mathf.Clamp( ( float )QualityPool / ( float )streamingCameras.Length,   QualityRange.start,   QualityRange.end );
+    float frameRate = Mathf.Clamp( ( float )FrameRatePool / streamingCameras.Length, FrameRateRange.start, FrameRateRange.end );
+    float quality   = Mathf.Clamp( ( float )QualityPool / streamingCameras.Length,   QualityRange.start,   QualityRange.end );
 
     foreach ( var camera in streamingCameras ) {
       camera.FeedView.FrameRate = Mathf.RoundToInt( frameRate );

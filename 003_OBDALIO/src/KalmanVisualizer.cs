@@ -135,7 +135,7 @@ public class KalmanVisualizer : MonoBehaviour
         float confidence = person.Confidence[i];
         // Every joint of the skeleton shares the capture time, so each filter gets timestamps in
         // step with the others.
-        double captureTimestamp = (double)person.LastSkeleton.CaptureTimestamp;
+        double captureTimestamp = person.LastSkeleton.CaptureTimestamp;
         kalman.Update(pos.x, pos.y, pos.z, captureTimestamp, confidence);
 
         marker.position = kalman.Position.ToUnity();
