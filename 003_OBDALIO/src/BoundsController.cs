@@ -270,8 +270,7 @@ public class BoundsController : MonoBehaviour
         else
         {
             var skeletonConsumer = SkeletonConsumer.Instance;
-            var bounds = new Bounds() { center = center, size = size };
-            skeletonConsumer.ActiveBounds = bounds;
+            skeletonConsumer.ActiveBounds = new Bounds() { center = center, size = size };
             PropertyGrid.ModelToView(skeletonConsumer, nameof(skeletonConsumer.ActiveBounds));
         }
     }

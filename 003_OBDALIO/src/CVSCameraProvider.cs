@@ -115,8 +115,7 @@ public class CVSCameraProvider : ICameraProvider
             }
         }
 
-        var phoneCameras = GetPhoneCameras();
-        cameras.AddRange(phoneCameras);
+        cameras.AddRange(GetPhoneCameras());
 
         return cameras.ToArray();
     }

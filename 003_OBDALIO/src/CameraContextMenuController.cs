@@ -39,8 +39,7 @@ public class CameraContextMenuController : ContextMenuController
 
     void SetLookThroughButton(Button button, string cameraId, string prefix = "")
     {
-        var text = prefix + cameraId;
-        button.SetAllTexts(text);
+        button.SetAllTexts(prefix + cameraId);
         // Listeners are removed first because the fixed Look Through button is set up again on
         // every Show, and stacked listeners would fire more than once.
         button.onClick.RemoveAllListeners();

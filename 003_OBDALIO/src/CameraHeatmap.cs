@@ -182,9 +182,7 @@ public class CameraHeatmap : MonoBehaviour
                 continue;
             }
 
-            var camera = ToCamera(cameraView);
-
-            AddCamera(camera);
+            AddCamera(ToCamera(cameraView));
         }
 
         foreach (var camera in Cameras ?? Array.Empty<Camera>())
