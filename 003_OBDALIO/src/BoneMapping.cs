@@ -17,42 +17,42 @@ public static class BoneMapping
   public static readonly int[] JointToIndex = new int[76];
   /// <summary>
   /// Position in this array is the solver's compact slot for a joint id; for example, slot 14 holds
-  /// Spine1, id 69.
+  /// BodyPart.Spine0, id 69.
   /// </summary>
   public static readonly int[] IndexToJoint =
   {
-        14, // LAnkle
-        13, // LKnee
-        12, // LHip
-        11, // RAnkle
-        10, // RKnee
-        9,  // RHip
-        7,  // LWrist
-        6,  // LElbow
-        5,  // LShoulder
-        4,  // RWrist
-        3,  // RElbow
-        2,  // RShoulder
-        1,  // Neck
-        8,  // MidHip
-        69,  // Spine1
-        70,  // Spine2
-        71,  // Spine3
-        72,  // Spine4
-        73,  // Spine5
-        74,  // Spine6
-        75   // Spine7
+        BodyPart.LeftAnkle,
+        BodyPart.LeftKnee,
+        BodyPart.LeftHip,
+        BodyPart.RightAnkle,
+        BodyPart.RightKnee,
+        BodyPart.RightHip,
+        BodyPart.LeftWrist,
+        BodyPart.LeftElbow,
+        BodyPart.LeftShoulder,
+        BodyPart.RightWrist,
+        BodyPart.RightElbow,
+        BodyPart.RightShoulder,
+        BodyPart.Neck,
+        BodyPart.MidHip,
+        BodyPart.Spine0,
+        BodyPart.Spine1,
+        BodyPart.Spine2,
+        BodyPart.Spine3,
+        BodyPart.Spine4,
+        BodyPart.Spine5,
+        BodyPart.Spine6
     };
   /// <summary>Left leg chain: Ankle(14) → Knee(13) → Hip(12)</summary>
-  public static readonly int[] LeftLegChain = { 14, 13, 12 };
+  public static readonly int[] LeftLegChain = { BodyPart.LeftAnkle, BodyPart.LeftKnee, BodyPart.LeftHip };
   /// <summary>Right leg chain: Ankle(11) → Knee(10) → Hip(9)</summary>
-  public static readonly int[] RightLegChain = { 11, 10, 9 };
+  public static readonly int[] RightLegChain = { BodyPart.RightAnkle, BodyPart.RightKnee, BodyPart.RightHip };
   /// <summary>Left arm chain: Wrist(7) → Elbow(6) → Shoulder(5)</summary>
-  public static readonly int[] LeftArmChain = { 7, 6, 5 };
+  public static readonly int[] LeftArmChain = { BodyPart.LeftWrist, BodyPart.LeftElbow, BodyPart.LeftShoulder };
   /// <summary>Right arm chain: Wrist(4) → Elbow(3) → Shoulder(2)</summary>
-  public static readonly int[] RightArmChain = { 4, 3, 2 };
+  public static readonly int[] RightArmChain = { BodyPart.RightWrist, BodyPart.RightElbow, BodyPart.RightShoulder };
   /// <summary>Lower triangle: Hip(12) → MidHip(8) → Hip(9)</summary>
-  public static readonly int[] LowerTriangleChain = { 12, 8, 9 };
+  public static readonly int[] LowerTriangleChain = { BodyPart.LeftHip, BodyPart.MidHip, BodyPart.RightHip };
 
   /// <summary>
   /// Fills the inverse map; the ids must stay unique and below 76, or slots are overwritten or the
@@ -70,10 +70,10 @@ public static class BoneMapping
   {
     var triangle = new int[3];
     var j = 0;
-    triangle[j++] = 5;
+    triangle[j++] = BodyPart.LeftShoulder;
     // Top spine joint for the given count, e.g. 69 + 3 - 1 = 71 for three bones.
-    triangle[j++] = 69 + spineBoneCount - 1;
-    triangle[j++] = 2;
+    triangle[j++] = BodyPart.Spine0 + spineBoneCount - 1;
+    triangle[j++] = BodyPart.RightShoulder;
 
     return triangle;
   }
@@ -89,23 +89,23 @@ public static class BoneMapping
     int i = 0;
 
     // Left leg
-    chain[i++] = 14; // LAnkle
-    chain[i++] = 13; // LKnee
-    chain[i++] = 12; // LHip
+    chain[i++] = BodyPart.LeftAnkle;
+    chain[i++] = BodyPart.LeftKnee;
+    chain[i++] = BodyPart.LeftHip;
 
     // Root
-    chain[i++] = 8; // MidHip
+    chain[i++] = BodyPart.MidHip;
 
     // Spine chain
     for (int s = 0; s < spineBoneCount; s++)
     {
-      chain[i++] = 69 + s;
+      chain[i++] = BodyPart.Spine0 + s;
     }
 
     // Left arm
-    chain[i++] = 5; // LShoulder
-    chain[i++] = 6; // LElbow
-    chain[i++] = 7; // LWrist
+    chain[i++] = BodyPart.LeftShoulder;
+    chain[i++] = BodyPart.LeftElbow;
+    chain[i++] = BodyPart.LeftWrist;
 
     return chain;
   }
@@ -119,23 +119,23 @@ public static class BoneMapping
     int i = 0;
 
     // Right leg
-    chain[i++] = 11; // RAnkle
-    chain[i++] = 10; // RKnee
-    chain[i++] = 9;  // RHip
+    chain[i++] = BodyPart.RightAnkle;
+    chain[i++] = BodyPart.RightKnee;
+    chain[i++] = BodyPart.RightHip;
 
     // Root
-    chain[i++] = 8; // MidHip
+    chain[i++] = BodyPart.MidHip;
 
     // Spine chain
     for (int s = 0; s < spineBoneCount; s++)
     {
-      chain[i++] = 69 + s;
+      chain[i++] = BodyPart.Spine0 + s;
     }
 
     // Right arm
-    chain[i++] = 2; // RShoulder
-    chain[i++] = 3; // RElbow
-    chain[i++] = 4; // RWrist
+    chain[i++] = BodyPart.RightShoulder;
+    chain[i++] = BodyPart.RightElbow;
+    chain[i++] = BodyPart.RightWrist;
 
     return chain;
   }
@@ -150,12 +150,12 @@ public static class BoneMapping
     int i = 0;
 
     // Root
-    chain[i++] = 8; // MidHip
+    chain[i++] = BodyPart.MidHip;
 
     // Spine chain
     for (int s = 0; s < spineBoneCount; s++)
     {
-      chain[i++] = 69 + s;
+      chain[i++] = BodyPart.Spine0 + s;
     }
 
     return chain;
@@ -171,33 +171,33 @@ public static class BoneMapping
     switch (jointIndex)
     {
       // Left leg
-      case 14: return HumanBodyBones.LeftFoot;
-      case 13: return HumanBodyBones.LeftLowerLeg;
-      case 12: return HumanBodyBones.LeftUpperLeg;
+      case BodyPart.LeftAnkle: return HumanBodyBones.LeftFoot;
+      case BodyPart.LeftKnee: return HumanBodyBones.LeftLowerLeg;
+      case BodyPart.LeftHip: return HumanBodyBones.LeftUpperLeg;
 
       // Right leg
-      case 11: return HumanBodyBones.RightFoot;
-      case 10: return HumanBodyBones.RightLowerLeg;
-      case 9: return HumanBodyBones.RightUpperLeg;
+      case BodyPart.RightAnkle: return HumanBodyBones.RightFoot;
+      case BodyPart.RightKnee: return HumanBodyBones.RightLowerLeg;
+      case BodyPart.RightHip: return HumanBodyBones.RightUpperLeg;
 
       // Left arm
-      case 7: return HumanBodyBones.LeftHand;
-      case 6: return HumanBodyBones.LeftLowerArm;
-      case 5: return HumanBodyBones.LeftUpperArm;
+      case BodyPart.LeftWrist: return HumanBodyBones.LeftHand;
+      case BodyPart.LeftElbow: return HumanBodyBones.LeftLowerArm;
+      case BodyPart.LeftShoulder: return HumanBodyBones.LeftUpperArm;
 
       // Right arm
-      case 4: return HumanBodyBones.RightHand;
-      case 3: return HumanBodyBones.RightLowerArm;
-      case 2: return HumanBodyBones.RightUpperArm;
+      case BodyPart.RightWrist: return HumanBodyBones.RightHand;
+      case BodyPart.RightElbow: return HumanBodyBones.RightLowerArm;
+      case BodyPart.RightShoulder: return HumanBodyBones.RightUpperArm;
 
       // Root
-      case 1: return HumanBodyBones.Neck;
-      case 8: return HumanBodyBones.Hips;
+      case BodyPart.Neck: return HumanBodyBones.Neck;
+      case BodyPart.MidHip: return HumanBodyBones.Hips;
 
       // Spine
-      case 69: return HumanBodyBones.Spine; // Spine1
-      case 70: return HumanBodyBones.Chest; // Spine2
-      case 71: return HumanBodyBones.UpperChest; // Spine3
+      case BodyPart.Spine0: return HumanBodyBones.Spine;
+      case BodyPart.Spine1: return HumanBodyBones.Chest;
+      case BodyPart.Spine2: return HumanBodyBones.UpperChest;
 
       default: return HumanBodyBones.Hips;
     }

@@ -200,24 +200,24 @@ public class FabrikComponent : MonoBehaviour
     var ar51Character = transform.root.GetComponent<AR51Character>();
     if (ar51Character)
     {
-      LAnkle.position = ar51Character.Person.RawPositions[14];
-      LKnee.position = ar51Character.Person.RawPositions[13];
-      LHip.position = ar51Character.Person.RawPositions[12];
+      LAnkle.position = ar51Character.Person.RawPositions[BodyPart.LeftAnkle];
+      LKnee.position = ar51Character.Person.RawPositions[BodyPart.LeftKnee];
+      LHip.position = ar51Character.Person.RawPositions[BodyPart.LeftHip];
 
-      RAnkle.position = ar51Character.Person.RawPositions[11];
-      RKnee.position = ar51Character.Person.RawPositions[10];
-      RHip.position = ar51Character.Person.RawPositions[9];
+      RAnkle.position = ar51Character.Person.RawPositions[BodyPart.RightAnkle];
+      RKnee.position = ar51Character.Person.RawPositions[BodyPart.RightKnee];
+      RHip.position = ar51Character.Person.RawPositions[BodyPart.RightHip];
 
-      LWrist.position = ar51Character.Person.RawPositions[7];
-      LElbow.position = ar51Character.Person.RawPositions[6];
-      LShoulder.position = ar51Character.Person.RawPositions[5];
+      LWrist.position = ar51Character.Person.RawPositions[BodyPart.LeftWrist];
+      LElbow.position = ar51Character.Person.RawPositions[BodyPart.LeftElbow];
+      LShoulder.position = ar51Character.Person.RawPositions[BodyPart.LeftShoulder];
 
-      RWrist.position = ar51Character.Person.RawPositions[4];
-      RElbow.position = ar51Character.Person.RawPositions[3];
-      RShoulder.position = ar51Character.Person.RawPositions[2];
+      RWrist.position = ar51Character.Person.RawPositions[BodyPart.RightWrist];
+      RElbow.position = ar51Character.Person.RawPositions[BodyPart.RightElbow];
+      RShoulder.position = ar51Character.Person.RawPositions[BodyPart.RightShoulder];
 
-      Neck.position = ar51Character.Person.RawPositions[1];
-      MidHip.position = ar51Character.Person.RawPositions[8];
+      Neck.position = ar51Character.Person.RawPositions[BodyPart.Neck];
+      MidHip.position = ar51Character.Person.RawPositions[BodyPart.MidHip];
     }
 
     var data = new SkeletonData
@@ -287,9 +287,9 @@ public class FabrikComponent : MonoBehaviour
 
     // 69 is the first spine index, so with 3 spine bones this is 71, the top spine joint, joined
     // to the neck (1).
-    var lastBodyJoint = _solver.SpineBoneCount + 69 - 1;
+    var lastBodyJoint = _solver.SpineBoneCount + BodyPart.Spine0 - 1;
     Gizmos.color = Color.blue;
-    Gizmos.DrawWireSphere(_solver.Result[1], 0.02f);
-    Gizmos.DrawLine(_solver.Result[1], _solver.Result[lastBodyJoint]);
+    Gizmos.DrawWireSphere(_solver.Result[BodyPart.Neck], 0.02f);
+    Gizmos.DrawLine(_solver.Result[BodyPart.Neck], _solver.Result[lastBodyJoint]);
   }
 }
