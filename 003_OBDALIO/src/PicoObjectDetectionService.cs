@@ -85,7 +85,7 @@ public class PicoObjectDetectionService
             }
 
             // A restart seeds the same names again, replacing the earlier definitions.
-            _trackedObjectDefinitionByName[definition.Name] = definition;
+            lock (_trackedObjectDefinitionByName) _trackedObjectDefinitionByName[definition.Name] = definition;
         }
     }
 
@@ -144,7 +144,8 @@ public class PicoObjectDetectionService
         reply.Cameras.Add("EmulateCam2");
         reply.Cameras.Add("EmulateCam3");
         
-        var trackedObjectDefinitions = _trackedObjectDefinitionByName.Values.ToArray();
+        TrackedObjectDefinition[] trackedObjectDefinitions;
+        lock (_trackedObjectDefinitionByName) trackedObjectDefinitions = _trackedObjectDefinitionByName.Values.ToArray();
 
         // Marker ids are numbered across the whole reply: with three objects of three markers
         // each, objects take "0"-"8" and the registration corners continue at "9"-"12".
@@ -351,19 +352,22 @@ public class PicoObjectDetectionService
     {
         var response = new GetObjectsResponse();
         
-        response.Objects.AddRange(_trackedObjectDefinitionByName.Values);
+        lock (_trackedObjectDefinitionByName) response.Objects.AddRange(_trackedObjectDefinitionByName.Values);
         
         return Task.FromResult(response);
     }
     
     public override Task<EmptyMessage> AddObject(AddObjectRequest request, ServerCallContext context)
     {
-        foreach (var definition in request.Objects)
+        lock (_trackedObjectDefinitionByName)
         {
-            definition.Name = GetTrackedObjectUniqueName(definition.Name);
-            // Because the name was made unique just above, this adds a new entry and never
-            // overwrites an existing one.
-            _trackedObjectDefinitionByName[definition.Name] = definition;
+            foreach (var definition in request.Objects)
+            {
+                definition.Name = GetTrackedObjectUniqueName(definition.Name);
+                // Because the name was made unique just above, this adds a new entry and never
+                // overwrites an existing one.
+                _trackedObjectDefinitionByName[definition.Name] = definition;
+            }
         }
         
         return Task.FromResult(new EmptyMessage());
@@ -374,13 +378,16 @@ public class PicoObjectDetectionService
         string name = request.Object.Name;
         // Only replaces an existing definition; an unknown name is logged and the call still
         // returns success.
-        if (_trackedObjectDefinitionByName.ContainsKey(name))
+        lock (_trackedObjectDefinitionByName)
         {
-            _trackedObjectDefinitionByName[name] = request.Object;
-        }
-        else
-        {
-            this.LogError($"Cannot find object with name: {name}");
+            if (_trackedObjectDefinitionByName.ContainsKey(name))
+            {
+                _trackedObjectDefinitionByName[name] = request.Object;
+            }
+            else
+            {
+                this.LogError($"Cannot find object with name: {name}");
+            }
         }
         
         return Task.FromResult(new EmptyMessage());
@@ -389,13 +396,16 @@ public class PicoObjectDetectionService
     public override Task<EmptyMessage> RemoveObject(RemoveObjectRequest request, ServerCallContext context)
     {
         string name = request.Name;
-        if (_trackedObjectDefinitionByName.ContainsKey(name))
+        lock (_trackedObjectDefinitionByName)
         {
-            _trackedObjectDefinitionByName.Remove(name);
-        }
-        else
-        {
-            this.LogError($"Cannot find object with name: {name}");
+            if (_trackedObjectDefinitionByName.ContainsKey(name))
+            {
+                _trackedObjectDefinitionByName.Remove(name);
+            }
+            else
+            {
+                this.LogError($"Cannot find object with name: {name}");
+            }
         }
         
         return Task.FromResult(new EmptyMessage());
@@ -403,7 +413,7 @@ public class PicoObjectDetectionService
     
     public override Task<EmptyMessage> ClearObjects(ClearObjectsRequest request, ServerCallContext context)
     {
-        _trackedObjectDefinitionByName.Clear();
+        lock (_trackedObjectDefinitionByName) _trackedObjectDefinitionByName.Clear();
         
         return Task.FromResult(new EmptyMessage());
     }
