@@ -281,7 +281,8 @@ public class BandwidthManager : Singleton<BandwidthManager>
         //Allocate according to the calculated throttling values
         foreach (var weakRef in _allocators)
         {
-            var allocator = weakRef.Target as Allocator;
+            // A target collected since the loop above no longer needs an allocation.
+            if (!(weakRef.Target is Allocator allocator)) continue;
             // Each value is scaled from Requested rather than from the previous Allocated, so
             // repeated updates do not compound.
             allocator.Allocated.Width = Mathf.RoundToInt(allocator.Requested.Width * resThrottling);
