@@ -61,8 +61,11 @@ namespace OBDALIO.PropertyGrid
                     return;
 
                 // The value is converted once, and that single result is written to every selected
-                // item.
+                // item. Text that doesn't convert on a mixed selection has no shared value to fall
+                // back on, so nothing is written.
                 var v = ConvertFromObject(value);
+                if (value is string && v == null)
+                    return;
                 foreach (var item in Items)
                     _setter(item, v);
             }
@@ -76,7 +79,7 @@ namespace OBDALIO.PropertyGrid
             }
             set
             {
-                Value = TypeConverter.ConvertFromString(value);
+                Value = value;
             }
         }
 
