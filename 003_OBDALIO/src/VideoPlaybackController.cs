@@ -38,7 +38,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
         return Task.FromResult(true);
     }
     /// <summary>
-    /// Reports not paused when no camera view exists.
+    /// Reports not paused when no video camera view exists.
     /// </summary>
     async Task<bool> GetIsPaused()
     {
@@ -85,12 +85,17 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
         return isConnectedClient;
     }
     /// <summary>
-    /// Uses whichever camera view comes first as representative for queries that expect one shared
-    /// answer, such as duration or current time.
+    /// The views of the video-file cameras, the only ones that take video control commands.
+    /// </summary>
+    IEnumerable<CameraView> VideoCameraViews => CameraVisulizationContorller.CameraViewByCameraId.Values.Where(i => i.Camera.Type == CameraTypes.VideoFile);
+
+    /// <summary>
+    /// Uses whichever video camera view comes first as representative for queries that expect one
+    /// shared answer, such as duration or current time.
     /// </summary>
     bool TryGetAnyClient(out CameraFeedService.CameraFeedServiceClient client, out string cameraId)
     {
-        return TryGetClient(CameraVisulizationContorller.CameraViewByCameraId.Values.FirstOrDefault(), out client, out cameraId);
+        return TryGetClient(VideoCameraViews.FirstOrDefault(), out client, out cameraId);
     }
 
     /// <summary>
@@ -141,14 +146,14 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
         return Task.FromResult(1d);
     }
     /// <summary>
-    /// Sends the command to every camera at once and completes only when all calls have answered;
-    /// one failing call faults the whole task.
+    /// Sends the command to every video camera at once and completes only when all calls have
+    /// answered; one failing call faults the whole task.
     /// </summary>
     public async Task NextFrame()
     {
         List<Task> trackTasks = new List<Task>();
 
-        foreach (var cameraView in CameraVisulizationContorller.CameraViewByCameraId.Values)
+        foreach (var cameraView in VideoCameraViews)
         {
             TryGetClient(cameraView, out var client, out var cameraId);
 
@@ -162,7 +167,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
     {
         List<Task> trackTasks = new List<Task>();
 
-        foreach (var cameraView in CameraVisulizationContorller.CameraViewByCameraId.Values)
+        foreach (var cameraView in VideoCameraViews)
         {
             TryGetClient(cameraView, out var client, out var cameraId);
 
@@ -176,7 +181,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
     {
         List<Task> trackTasks = new List<Task>();
 
-        foreach (var cameraView in CameraVisulizationContorller.CameraViewByCameraId.Values)
+        foreach (var cameraView in VideoCameraViews)
         {
             TryGetClient(cameraView, out var client, out var cameraId);
 
@@ -190,7 +195,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
     {
         List<Task> trackTasks = new List<Task>();
 
-        foreach (var cameraView in CameraVisulizationContorller.CameraViewByCameraId.Values)
+        foreach (var cameraView in VideoCameraViews)
         {
             TryGetClient(cameraView, out var client, out var cameraId);
 
@@ -205,7 +210,7 @@ public class VideoPlaybackController : MonoBehaviour, IPlaybackProvider
     {
         List<Task> trackTasks = new List<Task>();
 
-        foreach (var cameraView in CameraVisulizationContorller.CameraViewByCameraId.Values)
+        foreach (var cameraView in VideoCameraViews)
         {
             TryGetClient(cameraView, out var client, out var cameraId);
 
