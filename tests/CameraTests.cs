@@ -470,6 +470,17 @@ public class CameraTests : CvsTestBase
         ExecuteEvents.Execute(tile.gameObject, drag, ExecuteEvents.endDragHandler);
         Assert.Equal(0.15f, tile.RawImage.uvRect.x, 4);
 
+        // A pan past the edge stops at it, and the next zoom starts from where the view stopped.
+        drag.delta = new Vector2(rect.width * 0.4f, 0);
+        ExecuteEvents.Execute(tile.gameObject, drag, ExecuteEvents.beginDragHandler);
+        ExecuteEvents.Execute(tile.gameObject, drag, ExecuteEvents.dragHandler);
+        ExecuteEvents.Execute(tile.gameObject, drag, ExecuteEvents.endDragHandler);
+        Assert.Equal(0f, tile.RawImage.uvRect.x, 4);
+        data.scrollDelta = new Vector2(0, 1);
+        ExecuteEvents.Execute(tile.gameObject, data, ExecuteEvents.scrollHandler);
+        World.Step(30);
+        Assert.Equal(new Rect(0.125f, 0.375f, 0.25f, 0.25f), tile.RawImage.uvRect);
+
         data.scrollDelta = new Vector2(0, -2);
         ExecuteEvents.Execute(tile.gameObject, data, ExecuteEvents.scrollHandler);
         World.Step(30);
@@ -634,8 +645,9 @@ public class CameraTests : CvsTestBase
         var video = Camera(_folder, "vid0", -6, "VideoFile");
         video["FrameRate"] = 10;
         video["Frames"] = Enumerable.Range(0, 10).Select(i => Frame(_folder, $"vid-{i:00}.jpg", 64, 48, i / 10f)).ToArray();
-        _cvs = Run(_folder, Server(video));
-        StepUntil(() => Views.Count == 1);
+        // A live camera listed first takes no video control.
+        _cvs = Run(_folder, Server(Camera(_folder, "live", 6), video));
+        StepUntil(() => Views.Count == 2);
         var playback = MainScene.Playback;
         var range = playback.TimeLineView.TimeRange;
         StepUntil(() => MainScene.VideoPlayback.VideoPlaybackIndicator.activeSelf && range.MaxTime == 120);

@@ -337,8 +337,8 @@ public class ZoomTest : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
                 handMove = Vector2.Scale( handMove, RawImage.uvRect.size );
 
                 var uvRect = RawImage.uvRect;
-                _currentUVRegion = new Rect( uvRect.x - handMove.x, uvRect.y - handMove.y, uvRect.width, uvRect.height );
-                RawImage.uvRect = Clamp01( _currentUVRegion );
+                _currentUVRegion = Clamp01( new Rect( uvRect.x - handMove.x, uvRect.y - handMove.y, uvRect.width, uvRect.height ) );
+                RawImage.uvRect = _currentUVRegion;
                 break;
 
             case Modes.ZoomInRegion:
